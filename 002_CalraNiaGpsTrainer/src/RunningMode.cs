@@ -1,0 +1,7 @@
+namespace CalraNia.GpsTrainer
+{
+	/// <summary>
+	/// Summary description for RunningMode.
+	/// </summary>
+	public enum RunningMode {Racing = 0, Training, Course}; 
+}

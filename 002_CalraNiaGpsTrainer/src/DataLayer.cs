@@ -13,7 +13,7 @@ using System.Threading;
 using System.Windows.Forms;
 using CalraNia.GpsTrainer.com.gpstrainer.www;
 using System.Globalization;
-using Logging;
+using static CalraNia.GpsTrainer.Logging;
 using Microsoft.Win32;
 using System.Collections.ObjectModel;
 

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Threading;
 using GeoFramework;
 using GeoFramework.Gps.Nmea;
-using CalraNia.GpsTrainer.Logging;
+using static CalraNia.GpsTrainer.Logging;
 using System.Windows.Forms;
 
 namespace CalraNia.GpsTrainer

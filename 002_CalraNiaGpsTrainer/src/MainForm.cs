@@ -8,7 +8,6 @@ using System.Timers;
 using System.Threading;
 using Microsoft.WindowsCE.Forms;
 using System.Windows.Forms;
-using DistanceEditControl;
 using System.Collections.Generic;
 
 namespace CalraNia.GpsTrainer
@@ -45,6 +44,7 @@ namespace CalraNia.GpsTrainer
 		private System.Windows.Forms.MenuItem menuItem21;
 		private System.Windows.Forms.MenuItem menuItem27;
 		private System.Windows.Forms.MenuItem menuItem28;
+		private System.Windows.Forms.MenuItem menuItemEditUser;
 		private System.Windows.Forms.MenuItem menuItemTrain;
 		private PocketPCDropDown.PocketPCDropDown pocketPCDropDownShow;
 		private PocketPCDropDown.PocketPCDropDown sortByDropDown;
@@ -223,6 +223,7 @@ namespace CalraNia.GpsTrainer
             this.menuItem21 = new System.Windows.Forms.MenuItem();
             this.menuItem27 = new System.Windows.Forms.MenuItem();
             this.menuItem28 = new System.Windows.Forms.MenuItem();
+            this.menuItemEditUser = new System.Windows.Forms.MenuItem();
             this.menuItem5 = new System.Windows.Forms.MenuItem();
             this.menuItemGpsInfo = new System.Windows.Forms.MenuItem();
             this.menuItem11 = new System.Windows.Forms.MenuItem();
@@ -281,6 +282,7 @@ namespace CalraNia.GpsTrainer
             // 
             this.menuItem21.MenuItems.Add(this.menuItem27);
             this.menuItem21.MenuItems.Add(this.menuItem28);
+            this.menuItem21.MenuItems.Add(this.menuItemEditUser);
             this.menuItem21.Text = "Edit";
             // 
             // menuItem27
@@ -292,6 +294,11 @@ namespace CalraNia.GpsTrainer
             // 
             this.menuItem28.Text = "Race/Train";
             this.menuItem28.Click += new System.EventHandler(this.menuItemEditRace_Click);
+            // 
+            // menuItemEditUser
+            // 
+            this.menuItemEditUser.Text = "User";
+            this.menuItemEditUser.Click += new System.EventHandler(this.menuItemEditUser_Click);
             // 
             // menuItem5
             // 

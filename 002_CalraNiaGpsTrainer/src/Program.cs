@@ -39,7 +39,7 @@ namespace CalraNia.GpsTrainer
                 Globals.Gps.Dispose();
                 Devices.CancelDetection();
                 FormManager.Shutdown();
-                DataLayer.DataLayer.Close();
+                DataLayer.Close();
                 Logging.CloseLogStream();
             }
 		}

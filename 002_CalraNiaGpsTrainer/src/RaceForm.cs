@@ -387,7 +387,10 @@ TimeSpanEditControl timeSpanEditTimeToStart;
 			Globals.StartGps(this);
 			// Simulation starts at once, as if Auto Start had been pressed after the GPS came up.
 			if (Globals.IsSimulating)
+			{
+				Globals.CurrentRunState.SetReadyToRace();
 				AutoStartButton_Click(null, null);
+			}
 		}
 
 

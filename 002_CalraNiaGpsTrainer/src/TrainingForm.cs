@@ -11,7 +11,7 @@ using System.Xml.Serialization;
 using GeoFramework;
 using GeoFramework.Gps;
 
-using Logging;
+using static CalraNia.GpsTrainer.Logging;
 #endregion
 
 namespace CalraNia.GpsTrainer {

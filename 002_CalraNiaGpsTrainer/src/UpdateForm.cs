@@ -4,7 +4,6 @@ using System;
 using System.Threading;
 using System.IO;
 using System.Drawing;
-using CalraNia.DataLayer;
 using CalraNia.GpsTrainer.com.gpstrainer.www;
 namespace CalraNia.GpsTrainer
 {
@@ -62,7 +61,7 @@ namespace CalraNia.GpsTrainer
                             }
                             // Synchronization runs before the program update, so account data is
                             // exchanged while the current version is still in place.
-                            DataLayer.DataLayer.Synchronize(RootClass.Root.CurrentUser.Login, RootClass.Root.CurrentUser.Password);
+                            DataLayer.Synchronize(RootClass.Root.CurrentUser.Login, RootClass.Root.CurrentUser.Password);
                         }
                         else
                         {

@@ -1,4 +1,5 @@
-namespace CalraNia.GpsTrainer {
+namespace PocketPCDropDown {
+   using CalraNia.GpsTrainer;
    using System;
    using System.Drawing;
    using System.ComponentModel;

@@ -1,0 +1,365 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data.SqlServerCe;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using GeoFramework;
+using Xunit;
+
+namespace CalraNia.GpsTrainer.Tests
+{
+	/// <summary>
+	/// Sign-in and the local database (issue 4; jobs 1-3, 9-13), run through the sign-in form, the main
+	/// form's handlers and DataLayer, on databases merged with a publisher of this class.
+	/// </summary>
+	public class DatabaseTests : IDisposable
+	{
+		static readonly string Folder = Path.Combine(Path.GetTempPath(), "gpstrainer-db-" + Guid.NewGuid().ToString("N"));
+		readonly string publisher = Path.Combine(Folder, Guid.NewGuid().ToString("N") + ".sqlite");
+
+		public DatabaseTests()
+		{
+			Directory.CreateDirectory(Folder);
+			Environment.SetEnvironmentVariable("GPSTRAINER_PUBLISHER", publisher);
+			RootClass.Root.CurrentUser = new User { Login = "demo", Password = "demo" };
+			if (DataLayer.DatabaseExits())
+				DataLayer.DeleteDatabase();
+		}
+
+		public void Dispose()
+		{
+			// The signed-in forms stay in the program's statics: take their handlers off and hide them.
+			Call(FormManager.Forms.LoginForm, "LoginForm_Closing", null, null);
+			FormManager.Forms.LoginForm.Hide();
+			if (FormManager.Exists(typeof(MainForm)))
+			{
+				Call(FormManager.Forms.MainForm, "UnhookEvents");
+				FormManager.Forms.MainForm.Hide();
+			}
+			File.Delete(publisher);
+		}
+
+		[Fact]
+		public void FirstSignInCreatesTheDatabaseLaterSignInsUseItAndTheLoginIsSaved()
+		{
+			Assert.Equal(new[] { "Attempting to create gpsTrainer database. Please enable your internet connection - ie. ActiveSync" },
+				SignIn("demo", "demo"));
+			Assert.True(DataLayer.DatabaseExits());
+			Assert.Equal("demo", RootClass.Root.CurrentUser.Login);
+			Assert.True(FormManager.Forms.MainForm.Visible);
+
+			Assert.Empty(SignIn("demo", "demo"));
+			Assert.Equal("demo", RootClass.Root.CurrentUser.Login);
+			Globals.CurrentRunState.ReadSettings();
+			Assert.Equal("demo", Globals.SignIn);
+			Assert.True(Globals.SavePassword);
+			Assert.Equal("demo", Globals.Password);
+		}
+
+		[Fact]
+		public void SignInRefusesAnEmptyLoginAWrongPasswordAndALoginTheServerDoesNotKnow()
+		{
+			DataLayer.CreateDatabase("demo", "demo");
+			Assert.Equal(new[] { "Please enter a login" }, SignIn("", "demo"));
+			Assert.Equal(new[] { "Sign In failed" }, SignIn("demo", "wrong"));
+
+			Assert.Equal("Sign In failed", SignIn("nobody", "nobody").Last());
+			Assert.False(DataLayer.DatabaseExits());
+		}
+
+		[Fact]
+		public void AnAccountThatIsNotActiveKeepsAtMostThreeCourses()
+		{
+			SignIn("demo", "demo");
+			for (int i = 0; i < 3; i++)
+				Record("Course " + i, 3, 5, 50, TimeSpan.FromMinutes(30));
+			Relist();
+
+			Assert.False(RootClass.Root.CurrentUser.IsActive);
+			Assert.Equal(new[] { "In order to save more than 3 courses you must set up an account at www.coursesite.example" },
+				Dialogs(() => Call(FormManager.Forms.MainForm, "menuItemNewCourse_Click", new MenuItem(), EventArgs.Empty)));
+			Assert.False(FormManager.Forms.CourseForm.Visible);
+		}
+
+		[Fact]
+		public void TheCourseListShowsASportSortsByEachColumnAndUpDownMoveTheSelection()
+		{
+			SignIn("demo", "demo");
+			Record("A", 3, 5, 50, TimeSpan.FromMinutes(30));
+			Record("B", 1, 20, 10, TimeSpan.FromMinutes(40));
+			Record("C", 3, 10, 100, TimeSpan.FromMinutes(20));
+			Relist();
+			Form main = FormManager.Forms.MainForm;
+
+			string[] expected = { "BAC", "ACB", "CAB", "ABC" };
+			for (int i = 0; i < expected.Length; i++)
+			{
+				DropDown("sortByDropDown").SelectedIndex = i;
+				Assert.Equal(expected[i], Listed());
+			}
+
+			ListBox show = DropDown("pocketPCDropDownShow");
+			show.SelectedIndex = show.Items.Cast<CourseCategory>().ToList().FindIndex(c => c.Name == "Running");
+			Assert.Equal("AC", Listed());
+			foreach (bool up in new[] { false, false, false, true })
+				Call(main, "MainForm_KeyDown", main, new KeyEventArgs(up ? Keys.Up : Keys.Down));
+			Assert.Equal("A", Selected());
+			show = DropDown("pocketPCDropDownShow");
+			show.SelectedIndex = show.Items.Count - 1;
+			Assert.Equal("ABC", Listed());
+		}
+
+		[Fact]
+		public void RenameACourseThenDeleteARaceAndACourse()
+		{
+			SignIn("demo", "demo");
+			Course a = Record("A", 3, 5, 50, TimeSpan.FromMinutes(30));
+			Course b = Record("B", 3, 8, 50, TimeSpan.FromMinutes(30));
+			Relist();
+			MainForm main = FormManager.Forms.MainForm;
+			a = RootClass.Root.Courses.Find("A");
+			b = RootClass.Root.Courses.Find("B");
+
+			Dialogs(() => main.RenameCourse(a), "Hill Loop");
+			Assert.NotNull(DataLayer.FindCourseDefinition("Hill Loop"));
+			Assert.Equal("BHill Loop", Listed());
+
+			Race r = a.Races[0];
+			Dialogs(() => main.DeleteRace(r));
+			Assert.Empty(DataLayer.Races(a));
+			Assert.Empty(DataLayer.Positions(r));
+			Dialogs(() => main.DeleteCourse(b));
+			Assert.Equal(new[] { "Hill Loop" }, DataLayer.Courses().Select(c => c.Name));
+			Assert.Empty(DataLayer.Waypoints(b.CourseId));
+			Assert.Equal("Hill Loop", Listed());
+		}
+
+		[Fact]
+		public void SynchronizeAfterMovingToTheServerThenRestore()
+		{
+			SignIn("demo", "demo");
+			Record("A", 3, 5, 50, TimeSpan.FromMinutes(30));
+			Record("B", 3, 8, 50, TimeSpan.FromMinutes(30));
+			Record("B", 3, 8, 50, TimeSpan.FromMinutes(25));
+			MainForm main = FormManager.Forms.MainForm;
+			Dialogs(() => Call(main, "menuItemSynchronizeDatabase_Click", null, EventArgs.Empty));
+			Assert.Equal("AB", Listed());
+			Course a = RootClass.Root.Courses.Find("A");
+			Course b = RootClass.Root.Courses.Find("B");
+
+			Dialogs(() => main.MoveCourseToServer(a));
+			Dialogs(() => main.MoveRaceToServer(b.Races[0]));
+			Assert.Equal("B", Listed());
+			Dialogs(() => Call(main, "menuItemSynchronizeDatabase_Click", null, EventArgs.Empty));
+			Assert.Equal("B", Listed());
+			Assert.Single(RootClass.Root.Courses.Find("B").Races);
+			Assert.Equal(3, PublisherCount("SELECT count(*) FROM Race"));
+
+			Assert.Equal(new[] { "Database Exists - Overwrite?" },
+				Dialogs(() => Call(main, "menuItemRestoreDatabase_Click", null, EventArgs.Empty)));
+			Assert.Equal("B", Listed());
+			Assert.Single(RootClass.Root.Courses.Find("B").Races);
+			Assert.Equal(2, DataLayer.Waypoints(b.CourseId).Count);
+			Assert.Equal(2, PublisherCount("SELECT count(*) FROM Course"));
+		}
+
+		[Fact]
+		public void ExportThenImportIntoAFreshDatabase()
+		{
+			SignIn("demo", "demo");
+			Course a = Record("A", 3, 5, 50, TimeSpan.FromMinutes(30));
+			MainForm main = FormManager.Forms.MainForm;
+			Call(main, "menuItemExport_Click", null, EventArgs.Empty);
+			DataLayer.DeleteDatabase();
+			Assert.True(DataLayer.CreateDatabase("demo", "demo"));
+
+			Call(main, "menuItemImport_Click", null, EventArgs.Empty);
+			Assert.Equal("A", Listed());
+			Course c = RootClass.Root.Courses.Find("A");
+			Assert.Equal(5, c.ElapsedDistance.ToKilometers().Value, 6);
+			Assert.Equal(TimeSpan.FromMinutes(30), c.Races[0].ElapsedTime);
+			Assert.Equal(2, DataLayer.Waypoints(a.CourseId).Count);
+			Assert.Equal(2, DataLayer.Positions(c.Races[0]).Count);
+		}
+
+		[Fact]
+		public void CompactShrinksTheDatabaseAndKeepsItsCourses()
+		{
+			SignIn("demo", "demo");
+			Course a = Record("A", 3, 5, 50, TimeSpan.FromMinutes(30), 2000);
+			Record("B", 3, 8, 50, TimeSpan.FromMinutes(30));
+			DataLayer.DeleteCourse(a);
+			long size = DataLayer.DatabaseSize();
+
+			Dialogs(() => Call(FormManager.Forms.MainForm, "menuItemCompactDatabase_Click", null, EventArgs.Empty));
+			Assert.True(DataLayer.DatabaseSize() < size);
+			Assert.Equal(new[] { "B" }, DataLayer.Courses().Select(c => c.Name));
+		}
+
+		/// <summary>
+		/// Signs in through the sign-in form's button with Save Password checked; returns the messages shown.
+		/// </summary>
+		static List<string> SignIn(string login, string password)
+		{
+			Form f = FormManager.Forms.LoginForm;
+			f.Show();
+			f.GetType().GetField("currentUser", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(f, null);
+			((TextBox)Field(f, "textBoxSignIn")).Text = login;
+			((TextBox)Field(f, "textBoxPassword")).Text = password;
+			((CheckBox)Field(f, "checkBoxSavePassword")).Checked = true;
+			return Dialogs(() => Call(f, "buttonSignIn_Click", null, EventArgs.Empty));
+		}
+
+		/// <summary>
+		/// Runs the action; every message box it opens is recorded and answered Yes, the course name
+		/// dialog gets the name, and the database forms are closed once their work is done.
+		/// </summary>
+		static List<string> Dialogs(Action action, string courseName = null)
+		{
+			List<string> messages = new List<string>();
+			Timer timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) =>
+			{
+				foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+				{
+					if (f.GetType().Name == "MessageBoxForm")
+					{
+						messages.Add((string)Field(f, "msgbox_text"));
+						f.DialogResult = DialogResult.Yes;
+					}
+					else if (f is ChangeCourseName)
+					{
+						((TextBox)Field(f, "textBoxName")).Text = courseName;
+						Call(f, "menuItemOK_Click", null, EventArgs.Empty);
+					}
+					else if ((bool)Field(f, f is DatabaseCompactForm ? "pollerFinished" : "finished"))
+						f.Close();
+				}
+			};
+			timer.Start();
+			try
+			{
+				action();
+			}
+			finally
+			{
+				timer.Dispose();
+			}
+			return messages;
+		}
+
+		/// <summary>
+		/// Saves a course with its start and finish waypoints and one race, as RunState.FinishCourse does.
+		/// </summary>
+		static Course Record(string name, int sport, double km, double gainM, TimeSpan time, int extraWaypoints = 0)
+		{
+			Course c = DataLayer.FindCourseDefinition(name);
+			DateTime start = new DateTime(2008, 1, 1, 12, 0, 0);
+			Position p0 = new Position(new Latitude(47.0), new Longitude(8.0));
+			Position p1 = p0.TranslateTo(new Azimuth(90), Distance.FromKilometers(km));
+			if (c == null)
+			{
+				c = new Course();
+				c.Name = name;
+				c.CourseCategoryKey = sport;
+				c.Laps = 1;
+				DataLayer.InsertWaypoint(new Waypoint(c.CourseId, start, p0, new Altitude(0.4), new Azimuth(90), Distance.FromKilometers(0), WaypointType.Start));
+				for (int i = 1; i <= extraWaypoints; i++)
+					DataLayer.InsertWaypoint(new Waypoint(c.CourseId, start.AddMilliseconds(i), p0, new Altitude(0.4), new Azimuth(90), Distance.FromMeters(i / 1000.0), WaypointType.Continue));
+				DataLayer.InsertWaypoint(new Waypoint(c.CourseId, start + time, p1, new Altitude(0.4 + gainM / 1000), new Azimuth(90), Distance.FromKilometers(km), WaypointType.Finish));
+				c.ElapsedDistance = Distance.FromKilometers(km);
+				c.AltitudeGain = Distance.FromMeters(gainM);
+				c.AltitudeLoss = Distance.FromMeters(0);
+				c.Login = RootClass.Root.CurrentUser.Login;
+				c.WaypointsVerified = DataLayer.Validate(DataLayer.RelevantWaypoints(c.CourseId));
+				DataLayer.InsertCourse(c);
+			}
+			Race r = new Race(c);
+			r.TargetRaceId = r.RaceId;
+			r.StartTime = start;
+			r.FinishTime = start + time;
+			r.ElapsedDistance = c.ElapsedDistance;
+			r.AltitudeGain = c.AltitudeGain;
+			r.AltitudeLoss = c.AltitudeLoss;
+			r.Login = RootClass.Root.CurrentUser.Login;
+			DataLayer.InsertPosition(p0, start, r);
+			DataLayer.InsertPosition(p1, start + time, r);
+			c.Races.Add(r);
+			DataLayer.InsertRace(r);
+			return c;
+		}
+
+		/// <summary>
+		/// Reloads the courses and rebuilds the main form's list, as Synchronize and Import do.
+		/// </summary>
+		static void Relist()
+		{
+			RootClass.FillRoot();
+			Call(FormManager.Forms.MainForm, "ReInitialize");
+		}
+
+		/// <summary>
+		/// The first letters of the listed course names, top row first ("Hill Loop" whole).
+		/// </summary>
+		static string Listed()
+		{
+			Hashtable rows = (Hashtable)Field(FormManager.Forms.MainForm, "courseTable");
+			return string.Concat(rows.Values.Cast<object>().Select(t => (Control)Field(t, "courseLabel")).OrderBy(l => l.Top).Select(l => l.Text));
+		}
+
+		/// <summary>
+		/// The list of one of the main form's drop-downs (rebuilt by each change of sort or sport).
+		/// </summary>
+		static ListBox DropDown(string name)
+		{
+			return ((PocketPCDropDown.PocketPCDropDown)Field(FormManager.Forms.MainForm, name)).ListBox;
+		}
+
+		static string Selected()
+		{
+			object row = Field(FormManager.Forms.MainForm, "selectedItem");
+			return row == null ? null : ((Course)Field(row, "c")).Name;
+		}
+
+		long PublisherCount(string sql)
+		{
+			using (SqlCeConnection c = new SqlCeConnection("Data Source = " + publisher))
+			{
+				c.Open();
+				SqlCeCommand cmd = c.CreateCommand();
+				cmd.CommandText = sql;
+				SqlCeDataReader r = cmd.ExecuteReader();
+				r.Read();
+				long n = Convert.ToInt64(r[0]);
+				r.Close();
+				return n;
+			}
+		}
+
+		static object Field(object o, string name)
+		{
+			for (Type t = o.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+				if (f != null)
+					return f.GetValue(o);
+			}
+			throw new MissingFieldException(o.GetType().Name, name);
+		}
+
+		static void Call(object o, string method, params object[] args)
+		{
+			try
+			{
+				o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
+			}
+			catch (TargetInvocationException e)
+			{
+				throw e.InnerException;
+			}
+		}
+	}
+}

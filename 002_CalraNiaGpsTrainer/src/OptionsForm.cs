@@ -614,6 +614,7 @@ namespace CalraNia.GpsTrainer
                 ec.Visible = false;
                 b.Text = "Dist";
                 dec.Value = d;
+                ec.Time = ts;
             }
             else
             {

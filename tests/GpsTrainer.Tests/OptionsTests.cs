@@ -1,0 +1,129 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using GeoFramework;
+using Xunit;
+
+namespace CalraNia.GpsTrainer.Tests
+{
+	/// <summary>
+	/// Tools > Options (job 14): the form's tabs are set through its controls and saved by its
+	/// closing handler; a new Settings.Read gives them back.
+	/// </summary>
+	public class OptionsTests : IDisposable
+	{
+		private static readonly string SettingsFile = Utilities.GetPath.Replace('\\', Path.DirectorySeparatorChar) + "Settings.xml";
+		private readonly string savedSettings;
+		private OptionsForm form;
+
+		public OptionsTests()
+		{
+			savedSettings = File.Exists(SettingsFile) ? File.ReadAllText(SettingsFile) : null;
+			File.Delete(SettingsFile);
+			Globals.Settings.Read();
+			string[] sports = { "Cycling", "Rowing" };
+			for (int i = 0; i < sports.Length; i++)
+				if (RootClass.Root.CourseCategories.Find(sports[i]) == null)
+					RootClass.Root.CourseCategories.Add(new CourseCategory(1000 + i, sports[i]));
+		}
+
+		public void Dispose()
+		{
+			if (form != null)
+				form.Dispose();
+			if (savedSettings == null)
+				File.Delete(SettingsFile);
+			else
+				File.WriteAllText(SettingsFile, savedSettings);
+			Globals.Settings.Read();
+		}
+
+		/// <summary>
+		/// Opens the form as RaceForm and RunningForm do, for a sport and a speech profile.
+		/// </summary>
+		private void Open(string sport, string profile)
+		{
+			form = (OptionsForm)Activator.CreateInstance(typeof(OptionsForm), true);
+			form.Show(null, RootClass.Root.CourseCategories.Find(sport), profile);
+		}
+
+		private T Get<T>(string name)
+		{
+			return (T)typeof(OptionsForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+		}
+
+		private void Click(string button)
+		{
+			typeof(OptionsForm).GetMethod(button + "_Click", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(form, new object[] { null, EventArgs.Empty });
+		}
+
+		[Fact]
+		public void ClosingSavesEveryTabAndANewReadGivesThemBack()
+		{
+			Open("Rowing", "Race Rowing");
+			Get<RadioButton>("radioButtonEnglish").Checked = true;
+			Get<RadioButton>("radioButtonPace").Checked = true;
+			Get<DistanceEditControl>("distanceEditControlSplits").Value = Distance.FromStatuteMiles(0.5);
+			while (Get<Button>("buttonPace").Text != "Time")
+				Click("buttonPace");
+			Get<TimeSpanEditControl>("timeSpanEditPace").Time = TimeSpan.FromMinutes(2);
+			Click("buttonSummit");
+			Get<DistanceEditControl>("distanceEditControlSummitFor").Value = Distance.FromMeters(200);
+			Get<CheckBox>("checkBoxVerbose").Checked = false;
+			form.Close();
+
+			Globals.Settings.Read();
+			CourseCategory rowing = RootClass.Root.CourseCategories.Find("Rowing");
+			Assert.True(Globals.EnglishUnits(rowing));
+			Assert.False(Globals.Speed(rowing));
+			Assert.Equal(Distance.FromStatuteMiles(0.5), Globals.SplitDistance("Rowing"));
+			Assert.Equal("Time", Globals.Settings.GetString("Race RowingPaceMode"));
+			Assert.Equal(TimeSpan.FromMinutes(2), Globals.Settings.GetTimeSpan("Race RowingPacePeriod", TimeSpan.Zero));
+			Assert.Equal("For", Globals.Settings.GetString("SummitMode"));
+			Assert.Equal(Distance.FromMeters(200), Globals.Settings.GetDistance("SummitFor", Distance.Empty));
+			Assert.False(Globals.Verbose);
+		}
+
+		[Fact]
+		public void ASpeechPeriodStoredUnderDistModeSurvivesTheForm()
+		{
+			Globals.SetTracker("RowingDistance", TimeSpan.FromMinutes(3));
+			Globals.SetTracker("RowingDistance", Distance.FromMeters(500));
+			RunState.WriteSettings();
+			Open("Rowing", "Rowing");
+			form.Close();
+
+			Globals.Settings.Read();
+			Assert.Equal("Dist", Globals.Settings.GetString("RowingDistanceMode"));
+			Assert.Equal(TimeSpan.FromMinutes(3), Globals.Settings.GetTimeSpan("RowingDistancePeriod", TimeSpan.Zero));
+		}
+
+		[Fact]
+		public void CalConstantThatIsNoNumberIsRefusedAndKeepsTheFormOpen()
+		{
+			Open("Cycling", "Cycling");
+			Get<TextBox>("textBoxCalConstant").Text = "abc";
+			string shown = null;
+			Timer t = new Timer();
+			t.Interval = 100;
+			t.Tick += delegate
+			{
+				Form box = Application.OpenForms[Application.OpenForms.Count - 1];
+				if (box == form)
+					return;
+				t.Stop();
+				shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+				box.Close();
+			};
+			t.Start();
+			form.Close();
+			t.Dispose();
+
+			Assert.Equal("Illegal number entered", shown);
+			Assert.True(form.Visible);
+			Assert.Equal("??", Get<TextBox>("textBoxCalConstant").Text);
+		}
+	}
+}

@@ -52,9 +52,9 @@ namespace CalraNia.GpsTrainer
         {
             get
             {
-                // Feet-based distances give miles per hour; all others give knots. Example: a
-                // Value of 0.5 over 15 minutes gives 0.5 / 0.25 = 2.
-                if (currentDistance.Units == DistanceUnit.Feet)      // AMERICA !!!!
+                // Distances in miles give miles per hour; all others (kilometres) give km/h. A
+                // zero speed is given in knots. Example: a Value of 0.5 over 15 minutes gives 2.
+                if (currentDistance.Units == DistanceUnit.StatuteMiles)      // AMERICA !!!!
                 {
                     if (ElapsedTime == TimeSpan.MinValue)
                         return new Speed(0, SpeedUnit.MilesPerHour);
@@ -66,7 +66,7 @@ namespace CalraNia.GpsTrainer
                     if (ElapsedTime == TimeSpan.MinValue)
                         return new Speed(0, SpeedUnit.Knots);
                     else
-                        return new Speed(ElapsedDistance.Value / ElapsedTime.TotalHours, SpeedUnit.Knots);
+                        return new Speed(ElapsedDistance.Value / ElapsedTime.TotalHours, SpeedUnit.KilometersPerHour);
                 }
             }
         }

@@ -202,7 +202,7 @@ namespace CalraNia.GpsTrainer.Tests
 		/// <summary>
 		/// Signs in through the sign-in form's button with Save Password checked; returns the messages shown.
 		/// </summary>
-		static List<string> SignIn(string login, string password)
+		internal static List<string> SignIn(string login, string password)
 		{
 			Form f = FormManager.Forms.LoginForm;
 			f.Show();
@@ -339,7 +339,7 @@ namespace CalraNia.GpsTrainer.Tests
 			}
 		}
 
-		static object Field(object o, string name)
+		internal static object Field(object o, string name)
 		{
 			for (Type t = o.GetType(); t != null; t = t.BaseType)
 			{
@@ -350,7 +350,7 @@ namespace CalraNia.GpsTrainer.Tests
 			throw new MissingFieldException(o.GetType().Name, name);
 		}
 
-		static void Call(object o, string method, params object[] args)
+		internal static void Call(object o, string method, params object[] args)
 		{
 			try
 			{

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace CalraNia.GpsTrainer.Tests
+{
+	/// <summary>
+	/// The main form's Edit > User, Tools > About and Exit (jobs 18, 19, 22), after a sign-in.
+	/// </summary>
+	public class FormsTests : IDisposable
+	{
+		readonly string publisher = Path.Combine(Path.GetTempPath(), "gpstrainer-forms-" + Guid.NewGuid().ToString("N") + ".sqlite");
+
+		public FormsTests()
+		{
+			Environment.SetEnvironmentVariable("GPSTRAINER_PUBLISHER", publisher);
+			RootClass.Root.CurrentUser = new User { Login = "demo", Password = "demo" };
+			if (!DataLayer.DatabaseExits())
+				DataLayer.CreateDatabase("demo", "demo");
+			DatabaseTests.SignIn("demo", "demo");
+		}
+
+		public void Dispose()
+		{
+			File.Delete(publisher);
+		}
+
+		[Fact]
+		public void EditUserShowsTheSignedInUser()
+		{
+			MainForm main = FormManager.Forms.MainForm;
+			Menu(main, "Edit", "User").PerformClick();
+
+			UserForm f = FormManager.Forms.UserForm;
+			Assert.True(f.Visible);
+			Assert.False(main.Visible);
+			Assert.Equal("demo", ((TextBox)DatabaseTests.Field(f, "textBoxName")).Text);
+			f.Hide();
+		}
+
+		[Fact]
+		public void ThreeTapsOnTheAboutPictureToggleDebugAndKeepIt()
+		{
+			bool debug = Globals.Debug;
+			Menu(FormManager.Forms.MainForm, "Tools", "About").PerformClick();
+			AboutForm about = FormManager.Forms.AboutForm;
+			Assert.True(about.Visible);
+			try
+			{
+				for (int tap = 1; tap <= 3; tap++)
+				{
+					Assert.Equal(debug, Globals.Debug);
+					DatabaseTests.Call(about, "pictureBox1_Click", null, EventArgs.Empty);
+				}
+				Assert.Equal(!debug, Globals.Debug);
+				lock (Globals.Settings)
+					Globals.Settings.Read();
+				Assert.Equal(!debug, Globals.Debug);
+			}
+			finally
+			{
+				Globals.Debug = debug;
+				RunState.WriteSettings();
+				about.Close();
+			}
+		}
+
+		[Fact]
+		public void ExitClosesTheProgramOnceNoFormIsLeftOpen()
+		{
+			MainForm main = FormManager.Forms.MainForm;
+			LoginForm login = FormManager.Forms.LoginForm;
+			foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != main).ToList())
+				f.Hide();
+
+			Menu(main, "Exit").PerformClick();
+
+			Assert.False(main.Visible);
+			Assert.True(login.IsDisposed);
+			// As Program.Main's finally block does, so the next test starts with new forms.
+			FormManager.Shutdown();
+		}
+
+		static MenuItem Menu(Form f, params string[] path)
+		{
+			MenuItem item = null;
+			foreach (string text in path)
+				item = (item == null ? f.Menu.MenuItems : item.MenuItems).Cast<MenuItem>().Single(m => m.Text == text);
+			return item;
+		}
+	}
+}

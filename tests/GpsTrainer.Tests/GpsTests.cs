@@ -1,0 +1,233 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using GeoFramework;
+using GeoFramework.Gps.Nmea;
+using Xunit;
+
+namespace CalraNia.GpsTrainer.Tests
+{
+	/// <summary>
+	/// Issue 5: recording a course, racing and training on it, the spoken tokens and the NMEA
+	/// stream, replayed from data/route.gps (a 240 m triangle run at 4.5 m/s, climbing 12 m).
+	/// </summary>
+	public class GpsTests
+	{
+		static readonly string Route = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "route.gps");
+		static readonly Position Start = new Position(new Latitude(47.6), new Longitude(-122.3));
+		static readonly Position Finish = new Position(new Latitude(47.600178525), new Longitude(-122.299536678));
+		static Form ui;
+
+		/// <summary>
+		/// RunState raises its events on the start form, so that form gets a thread with a message
+		/// loop; the database comes from the publisher stand-in with the demo account.
+		/// </summary>
+		static GpsTests()
+		{
+			Environment.SetEnvironmentVariable("GPSTRAINER_PUBLISHER", Path.Combine(Path.GetTempPath(), "gpstests-" + Guid.NewGuid().ToString("N") + ".sqlite"));
+			ManualResetEvent ready = new ManualResetEvent(false);
+			Form form = null;
+			Thread t = new Thread(() =>
+			{
+				form = Globals.StartForm;
+				IntPtr h = form.Handle;
+				ready.Set();
+				Application.Run();
+			});
+			t.IsBackground = true;
+			t.SetApartmentState(ApartmentState.STA);
+			t.Start();
+			ready.WaitOne();
+			ui = form;
+			DataLayer.Close();
+			RootClass.Root.CurrentUser.Login = "demo";
+			if (!DataLayer.DatabaseExits())
+				Assert.True(DataLayer.CreateDatabase("demo", "demo"));
+		}
+
+		static string NewName()
+		{
+			return "Loop " + Guid.NewGuid().ToString("N").Substring(0, 8);
+		}
+
+		static List<string> Tokens(Action action)
+		{
+			List<string> tokens = new List<string>();
+			RunState.SpeechEventHandler h = delegate(string s) { lock (tokens) tokens.Add(s); };
+			Globals.CurrentRunState.SpeechChangedEvent += h;
+			try { action(); }
+			finally { Globals.CurrentRunState.SpeechChangedEvent -= h; }
+			return tokens;
+		}
+
+		static string course;
+
+		/// <summary>The course learned from the route by SimTest, once for the tests that need one.</summary>
+		static string LearnedCourse()
+		{
+			if (course == null)
+			{
+				string name = NewName();
+				Assert.NotNull(new SimTest().SimulateCourse("demo", "demo", name, "triangle", Route, Start, Finish));
+				course = name;
+			}
+			return course;
+		}
+
+		static void OnUi(Action a)
+		{
+			ui.Invoke(a);
+		}
+
+		static object Field(object o, string name)
+		{
+			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		static void Call(object o, string method, params object[] args)
+		{
+			Type t = o.GetType();
+			MethodInfo m = null;
+			for (; m == null; t = t.BaseType)
+				m = t.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly);
+			m.Invoke(o, args);
+		}
+
+		[Fact]
+		public void CourseLearnedFromTheRouteKeepsItsTurnsAndIsRacedAgainst()
+		{
+			string name = LearnedCourse();
+			Course c = DataLayer.FindCourseDefinition(name);
+			Assert.Contains(DataLayer.RelevantWaypoints(c.CourseId), w => w.IsTurn);
+
+			Race r = null;
+			List<string> tokens = Tokens(() => r = SimTest.SimulateRace("demo", "demo", name, Route));
+			Assert.NotNull(r);
+			Race learned = DataLayer.Races(c).Cast<Race>().First(x => x.TargetRaceId == x.RaceId);
+			Race saved = DataLayer.Races(c).Cast<Race>().First(x => x.RaceId == r.RaceId);
+			Assert.Equal(learned.RaceId, saved.TargetRaceId);
+			Assert.InRange(saved.ElapsedTime.TotalSeconds, learned.ElapsedTime.TotalSeconds - 2, learned.ElapsedTime.TotalSeconds + 2);
+			// The finish summary: time, distance, average speed, climb, then the checkpoint against
+			// the target race.
+			int at = tokens.LastIndexOf("Time");
+			foreach (string word in new[] { "Distance", "AvgSpeed", "Altitude", "Gained", "CheckPoint" })
+				Assert.True((at = tokens.IndexOf(word, at + 1)) > 0, word);
+			Assert.Contains(tokens.Last(), new[] { "Ahead", "Behind" });
+		}
+
+		[Fact]
+		public void TrainingFromTheUiWhileSimulatingSavesARaceWithNoTarget()
+		{
+			Course c = DataLayer.FindCourseDefinition(LearnedCourse());
+			Globals.IsSimulating = true;
+			try
+			{
+				OnUi(() => FormManager.Forms.MainForm.StartTraining(c));
+				SimulateForm sim = FormManager.Forms.SimulateForm;
+				OnUi(() =>
+				{
+					Assert.True(sim.Visible);
+					((TextBox)Field(sim, "textBoxSimFile")).Text = Route;
+					Call(sim, "buttonStartRaceSim_Click", null, EventArgs.Empty);
+				});
+				for (int i = 0; i < 1800 && !Globals.CurrentRunState.RaceCompleted; i++)
+					Thread.Sleep(100);
+				Assert.True(Globals.CurrentRunState.RaceCompleted);
+			}
+			finally
+			{
+				Globals.IsSimulating = false;
+			}
+			Race r = null;
+			OnUi(() => r = (Race)Field(FormManager.Forms.RaceSummaryForm, "r"));
+			Assert.Equal(Guid.Empty, r.TargetRaceId);
+			Assert.Contains(DataLayer.Races(c).Cast<Race>(), x => x.RaceId == r.RaceId && x.TargetRaceId == Guid.Empty);
+		}
+
+		[Fact]
+		public void LogGpsDataRecordsTheDeviceStreamAsAGpsFile()
+		{
+			string path = Logging.LogStreamPath();
+			long before = File.Exists(path) ? new FileInfo(path).Length : 0;
+			Environment.SetEnvironmentVariable("GPSTRAINER_GPS_PORT", Route);
+			Globals.Logging = true;
+			try
+			{
+				RunState.WriteSettings();
+				Globals.CurrentRunState.ReadSettings();
+				Globals.Gps.Start();
+				string route = File.ReadAllText(Route);
+				for (int i = 0; i < 100 && new FileInfo(path).Length < before + route.Length; i++)
+					Thread.Sleep(100);
+				using (FileStream f = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+				{
+					f.Position = before;
+					Assert.Equal(route, new StreamReader(f).ReadToEnd());
+				}
+			}
+			finally
+			{
+				Globals.Gps.Stop();
+				Globals.Logging = false;
+				RunState.WriteSettings();
+				Globals.CurrentRunState.ReadSettings();
+				Environment.SetEnvironmentVariable("GPSTRAINER_GPS_PORT", null);
+			}
+		}
+
+		[Fact]
+		public void SentenceWithABadChecksumIsReportedAndSkipped()
+		{
+			string good = "$GPRMC,235959.000,A,4735.9784,N,12218.0000,W,8.7,0.0,010199,,,";
+			int sum = 0;
+			foreach (char ch in good.Substring(1))
+				sum ^= ch;
+			Globals.CurrentRunState.Reset();
+			List<string> status = new List<string>();
+			RunState.StatusChangedEventHandler h = s => status.Add(s);
+			Globals.CurrentRunState.StatusChangedEvent += h;
+			try
+			{
+				Globals.Gps.Parse(good + "*" + (sum ^ 1).ToString("X2"));
+				Assert.Contains(status, s => s.Contains("checksum"));
+				Assert.NotEqual(new DateTime(1999, 1, 1, 23, 59, 59), Globals.Gps.UtcDateTime);
+				Globals.Gps.Parse(good + "*" + sum.ToString("X2"));
+				Assert.Equal(new DateTime(1999, 1, 1, 23, 59, 59), Globals.Gps.UtcDateTime);
+			}
+			finally
+			{
+				Globals.CurrentRunState.StatusChangedEvent -= h;
+			}
+		}
+
+		[Fact]
+		public void FinishSummaryIsSpokenAsClipTokensThatReachSoundPlay()
+		{
+			bool verbose = Globals.Verbose;
+			Globals.Verbose = true;
+			string log = Utilities.GetPath + "errors.txt";
+			long before = File.Exists(log) ? new FileInfo(log).Length : 0;
+			LoginForm login = FormManager.Forms.LoginForm;
+			RunState.SpeechEventHandler play = (RunState.SpeechEventHandler)Delegate.CreateDelegate(typeof(RunState.SpeechEventHandler), login, "runState_SpeechChangedEvent");
+			Globals.CurrentRunState.SpeechChangedEvent += play;
+			try
+			{
+				Assert.Equal(new[] { "1", "Hour", "2", "Minutes", "5", "Seconds" }, Tokens(() => TextToSpeech.Say(new TimeSpan(1, 2, 5))));
+				Assert.Equal(new[] { "2", "Point", "4", "Kilos" }, Tokens(() => TextToSpeech.Say(Distance.FromKilometers(2.4))));
+				Assert.Equal(new[] { "100", "20", "Meters" }, Tokens(() => TextToSpeech.Say(new Altitude(Distance.FromMeters(123)))));
+				Assert.Equal(new[] { "CheckPoint", "12", "Seconds", "Behind" }, Tokens(() => TextToSpeech.SayCheckpoint(TimeSpan.FromSeconds(-12))));
+			}
+			finally
+			{
+				Globals.CurrentRunState.SpeechChangedEvent -= play;
+				Globals.Verbose = verbose;
+			}
+			Assert.True(new FileInfo(log).Length > before);
+			Assert.Contains("Sound.Play", File.ReadAllText(log).Substring((int)before));
+		}
+	}
+}

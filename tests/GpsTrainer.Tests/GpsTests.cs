@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -45,8 +47,10 @@ namespace CalraNia.GpsTrainer.Tests
 			ui = form;
 			DataLayer.Close();
 			RootClass.Root.CurrentUser.Login = "demo";
-			if (!DataLayer.DatabaseExits())
-				Assert.True(DataLayer.CreateDatabase("demo", "demo"));
+			// A fresh database, so the demo account's three-course limit is not reached.
+			if (DataLayer.DatabaseExits())
+				DataLayer.DeleteDatabase();
+			Assert.True(DataLayer.CreateDatabase("demo", "demo"));
 		}
 
 		static string NewName()
@@ -146,6 +150,87 @@ namespace CalraNia.GpsTrainer.Tests
 			OnUi(() => r = (Race)Field(FormManager.Forms.RaceSummaryForm, "r"));
 			Assert.Equal(Guid.Empty, r.TargetRaceId);
 			Assert.Contains(DataLayer.Races(c).Cast<Race>(), x => x.RaceId == r.RaceId && x.TargetRaceId == Guid.Empty);
+		}
+
+		static void WaitFor(Func<bool> done)
+		{
+			for (int i = 0; i < 1200 && !done(); i++)
+				Thread.Sleep(100);
+			Assert.True(done());
+		}
+
+		[Fact]
+		public void NewCourseFromTheUiIsRecordedFinishedNowListedAndSummarised()
+		{
+			string name = NewName();
+			MainForm main = null;
+			CourseForm form = null;
+			OnUi(() => { main = FormManager.Forms.MainForm; main.Show(); });
+			Globals.IsSimulating = true;
+			try
+			{
+				OnUi(() =>
+				{
+					Call(main, "menuItemNewCourse_Click", Field(main, "menuItemNewCourse"), EventArgs.Empty);
+					form = FormManager.Forms.CourseForm;
+					((TextBox)Field(FormManager.Forms.SimulateForm, "textBoxSimFile")).Text = Route;
+					Call(FormManager.Forms.SimulateForm, "buttonStartRaceSim_Click", null, EventArgs.Empty);
+					Assert.True(form.Visible);
+				});
+				WaitFor(() => Globals.CurrentRunState.CurrentState == State.WaitingForStart);
+				OnUi(() =>
+				{
+					((TextBox)Field(form, "textBoxName")).Text = name;
+					Call(form, "StartButton_Click", null, EventArgs.Empty);
+				});
+				WaitFor(() => Globals.CurrentRunState.CurrentState == State.Learning);
+				RunningForm running = null;
+				OnUi(() => running = FormManager.Forms.CourseRunningForm);
+				MenuItem finishNow = (MenuItem)typeof(RunningForm).GetField("menuItemFinishNow", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(running);
+				WaitFor(() => finishNow.Enabled);
+				OnUi(() => Call(running, "menuItemFinishNow_Click", finishNow, EventArgs.Empty));
+				WaitFor(() => Globals.CurrentRunState.RaceCompleted);
+			}
+			finally
+			{
+				Globals.IsSimulating = false;
+				Globals.StopGps();
+			}
+			Course c = null;
+			OnUi(() => c = (Course)Field(FormManager.Forms.CourseSummaryForm, "c"));
+			Assert.Equal(name, c.Name);
+			Assert.Contains(RootClass.Root.Courses.Cast<Course>(), x => x.Name == name);
+			Assert.Single(DataLayer.Races(DataLayer.FindCourseDefinition(name)));
+		}
+
+		[Fact]
+		public void RemoteDisplaySendsTheSpokenTokensOverTcp()
+		{
+			TcpListener receiver = new TcpListener(IPAddress.Loopback, 8001);
+			receiver.Start();
+			RemoteDisplay form = null;
+			try
+			{
+				OnUi(() =>
+				{
+					form = FormManager.Forms.RemoteDisplayForm;
+					((TextBox)Field(form, "textBoxTxmtIP")).Text = "127.0.0.1";
+					Call(form, "buttonTransmitter_Click", null, EventArgs.Empty);
+				});
+				using (TcpClient client = receiver.AcceptTcpClient())
+				using (StreamReader r = new StreamReader(client.GetStream()))
+				{
+					TextToSpeech.Say(34);
+					Assert.Equal("30", r.ReadLine());
+					Assert.Equal("4", r.ReadLine());
+					OnUi(() => Call(form, "buttonStop_Click", null, EventArgs.Empty));
+					Assert.Equal("EOS", r.ReadLine());
+				}
+			}
+			finally
+			{
+				receiver.Stop();
+			}
 		}
 
 		[Fact]

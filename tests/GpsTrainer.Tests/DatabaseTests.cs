@@ -22,6 +22,8 @@ namespace CalraNia.GpsTrainer.Tests
 
 		public DatabaseTests()
 		{
+			// Forms built on another test class's thread are dropped, as at the program's end.
+			FormManager.Shutdown();
 			Directory.CreateDirectory(Folder);
 			Environment.SetEnvironmentVariable("GPSTRAINER_PUBLISHER", publisher);
 			RootClass.Root.CurrentUser = new User { Login = "demo", Password = "demo" };

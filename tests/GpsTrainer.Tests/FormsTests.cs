@@ -16,6 +16,7 @@ namespace CalraNia.GpsTrainer.Tests
 
 		public FormsTests()
 		{
+			FormManager.Shutdown();
 			Environment.SetEnvironmentVariable("GPSTRAINER_PUBLISHER", publisher);
 			RootClass.Root.CurrentUser = new User { Login = "demo", Password = "demo" };
 			if (!DataLayer.DatabaseExits())

@@ -30,6 +30,8 @@ namespace CalraNia.GpsTrainer.Tests
 		/// </summary>
 		static GpsTests()
 		{
+			// Forms that other test classes built on their own thread are dropped, as at the program's end.
+			FormManager.Shutdown();
 			Environment.SetEnvironmentVariable("GPSTRAINER_PUBLISHER", Path.Combine(Path.GetTempPath(), "gpstests-" + Guid.NewGuid().ToString("N") + ".sqlite"));
 			ManualResetEvent ready = new ManualResetEvent(false);
 			Form form = null;

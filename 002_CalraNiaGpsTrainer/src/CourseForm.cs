@@ -257,7 +257,6 @@ namespace CalraNia.GpsTrainer
 		{
 			ControlBox = true;
 			menuItemAbort.Enabled = false;
-			textBoxName.Text = "";
 			textBoxComment.Text = "";
 			numericUpDownLaps.Value = 0;
 			SetInputsEnabled(true);
@@ -275,6 +274,8 @@ namespace CalraNia.GpsTrainer
 			comboBoxSport.SelectedItem = Globals.DefaultSport;
 			if (comboBoxSport.SelectedIndex < 0 && comboBoxSport.Items.Count > 0)
 				comboBoxSport.SelectedIndex = 0;
+			// A free name is offered: the sport and the date, numbered when the day already has one.
+			textBoxName.Text = DataLayer.GenName((string)comboBoxSport.SelectedItem);
 
 			// A new course must not inherit the state of an earlier run.
 			Globals.CurrentRunState.Reset();

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using GeoFramework;
 using Xunit;
+using static CalraNia.GpsTrainer.Tests.Shared;
 
 namespace CalraNia.GpsTrainer.Tests
 {
@@ -22,8 +23,7 @@ namespace CalraNia.GpsTrainer.Tests
 
 		public DatabaseTests()
 		{
-			// Forms built on another test class's thread are dropped, as at the program's end.
-			FormManager.Shutdown();
+			Shared.DropForms();
 			Directory.CreateDirectory(Folder);
 			Environment.SetEnvironmentVariable("GPSTRAINER_PUBLISHER", publisher);
 			RootClass.Root.CurrentUser = new User { Login = "demo", Password = "demo" };
@@ -33,14 +33,7 @@ namespace CalraNia.GpsTrainer.Tests
 
 		public void Dispose()
 		{
-			// The signed-in forms stay in the program's statics: take their handlers off and hide them.
-			Call(FormManager.Forms.LoginForm, "LoginForm_Closing", null, null);
-			FormManager.Forms.LoginForm.Hide();
-			if (FormManager.Exists(typeof(MainForm)))
-			{
-				Call(FormManager.Forms.MainForm, "UnhookEvents");
-				FormManager.Forms.MainForm.Hide();
-			}
+			Shared.DropForms();
 			File.Delete(publisher);
 		}
 
@@ -147,6 +140,8 @@ namespace CalraNia.GpsTrainer.Tests
 			Record("B", 3, 8, 50, TimeSpan.FromMinutes(30));
 			Record("B", 3, 8, 50, TimeSpan.FromMinutes(25));
 			MainForm main = FormManager.Forms.MainForm;
+			// Unsorted, the list keeps the database's order (by course id); sorted by name it is fixed.
+			DropDown("sortByDropDown").SelectedIndex = 3;
 			Dialogs(() => Call(main, "menuItemSynchronizeDatabase_Click", null, EventArgs.Empty));
 			Assert.Equal("AB", Listed());
 			Course a = RootClass.Root.Courses.Find("A");
@@ -216,41 +211,21 @@ namespace CalraNia.GpsTrainer.Tests
 		}
 
 		/// <summary>
-		/// Runs the action; every message box it opens is recorded and answered Yes, the course name
-		/// dialog gets the name, and the database forms are closed once their work is done.
+		/// Runs the action answering its dialogs: message boxes Yes, the course name dialog gets the
+		/// name, and the database forms are closed once their work is done.
 		/// </summary>
 		static List<string> Dialogs(Action action, string courseName = null)
 		{
-			List<string> messages = new List<string>();
-			Timer timer = new Timer { Interval = 50 };
-			timer.Tick += (s, e) =>
+			return Shared.Dialogs(action, f =>
 			{
-				foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+				if (f is ChangeCourseName)
 				{
-					if (f.GetType().Name == "MessageBoxForm")
-					{
-						messages.Add((string)Field(f, "msgbox_text"));
-						f.DialogResult = DialogResult.Yes;
-					}
-					else if (f is ChangeCourseName)
-					{
-						((TextBox)Field(f, "textBoxName")).Text = courseName;
-						Call(f, "menuItemOK_Click", null, EventArgs.Empty);
-					}
-					else if ((bool)Field(f, f is DatabaseCompactForm ? "pollerFinished" : "finished"))
-						f.Close();
+					((TextBox)Field(f, "textBoxName")).Text = courseName;
+					Call(f, "menuItemOK_Click", null, EventArgs.Empty);
 				}
-			};
-			timer.Start();
-			try
-			{
-				action();
-			}
-			finally
-			{
-				timer.Dispose();
-			}
-			return messages;
+				else if ((bool)Field(f, f is DatabaseCompactForm ? "pollerFinished" : "finished"))
+					f.Close();
+			});
 		}
 
 		/// <summary>
@@ -338,29 +313,6 @@ namespace CalraNia.GpsTrainer.Tests
 				long n = Convert.ToInt64(r[0]);
 				r.Close();
 				return n;
-			}
-		}
-
-		internal static object Field(object o, string name)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-				if (f != null)
-					return f.GetValue(o);
-			}
-			throw new MissingFieldException(o.GetType().Name, name);
-		}
-
-		internal static void Call(object o, string method, params object[] args)
-		{
-			try
-			{
-				o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
-			}
-			catch (TargetInvocationException e)
-			{
-				throw e.InnerException;
 			}
 		}
 	}

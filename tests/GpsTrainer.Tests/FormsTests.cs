@@ -16,16 +16,18 @@ namespace CalraNia.GpsTrainer.Tests
 
 		public FormsTests()
 		{
-			FormManager.Shutdown();
+			Shared.DropForms();
 			Environment.SetEnvironmentVariable("GPSTRAINER_PUBLISHER", publisher);
 			RootClass.Root.CurrentUser = new User { Login = "demo", Password = "demo" };
-			if (!DataLayer.DatabaseExits())
-				DataLayer.CreateDatabase("demo", "demo");
+			if (DataLayer.DatabaseExits())
+				DataLayer.DeleteDatabase();
+			DataLayer.CreateDatabase("demo", "demo");
 			DatabaseTests.SignIn("demo", "demo");
 		}
 
 		public void Dispose()
 		{
+			Shared.DropForms();
 			File.Delete(publisher);
 		}
 
@@ -38,7 +40,7 @@ namespace CalraNia.GpsTrainer.Tests
 			UserForm f = FormManager.Forms.UserForm;
 			Assert.True(f.Visible);
 			Assert.False(main.Visible);
-			Assert.Equal("demo", ((TextBox)DatabaseTests.Field(f, "textBoxName")).Text);
+			Assert.Equal("demo", ((TextBox)Shared.Field(f, "textBoxName")).Text);
 			f.Hide();
 		}
 
@@ -54,7 +56,7 @@ namespace CalraNia.GpsTrainer.Tests
 				for (int tap = 1; tap <= 3; tap++)
 				{
 					Assert.Equal(debug, Globals.Debug);
-					DatabaseTests.Call(about, "pictureBox1_Click", null, EventArgs.Empty);
+					Shared.Call(about, "pictureBox1_Click", null, EventArgs.Empty);
 				}
 				Assert.Equal(!debug, Globals.Debug);
 				lock (Globals.Settings)
@@ -81,8 +83,6 @@ namespace CalraNia.GpsTrainer.Tests
 
 			Assert.False(main.Visible);
 			Assert.True(login.IsDisposed);
-			// As Program.Main's finally block does, so the next test starts with new forms.
-			FormManager.Shutdown();
 		}
 
 		static MenuItem Menu(Form f, params string[] path)

@@ -4,12 +4,12 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using GeoFramework;
 using GeoFramework.Gps.Nmea;
 using Xunit;
+using static CalraNia.GpsTrainer.Tests.Shared;
 
 namespace CalraNia.GpsTrainer.Tests
 {
@@ -17,7 +17,7 @@ namespace CalraNia.GpsTrainer.Tests
 	/// Issue 5: recording a course, racing and training on it, the spoken tokens and the NMEA
 	/// stream, replayed from data/route.gps (a 240 m triangle run at 4.5 m/s, climbing 12 m).
 	/// </summary>
-	public class GpsTests
+	public class GpsTests : IClassFixture<GpsTests.UiThread>
 	{
 		static readonly string Route = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "route.gps");
 		static readonly Position Start = new Position(new Latitude(47.6), new Longitude(-122.3));
@@ -26,33 +26,44 @@ namespace CalraNia.GpsTrainer.Tests
 
 		/// <summary>
 		/// RunState raises its events on the start form, so that form gets a thread with a message
-		/// loop; the database comes from the publisher stand-in with the demo account.
+		/// loop, whose forms are dropped on it at the end; the database is a fresh one from the
+		/// publisher stand-in with the demo account, and the root holds its courses.
 		/// </summary>
-		static GpsTests()
+		public class UiThread : IDisposable
 		{
-			// Forms that other test classes built on their own thread are dropped, as at the program's end.
-			FormManager.Shutdown();
-			Environment.SetEnvironmentVariable("GPSTRAINER_PUBLISHER", Path.Combine(Path.GetTempPath(), "gpstests-" + Guid.NewGuid().ToString("N") + ".sqlite"));
-			ManualResetEvent ready = new ManualResetEvent(false);
-			Form form = null;
-			Thread t = new Thread(() =>
+			public UiThread()
 			{
-				form = Globals.StartForm;
-				IntPtr h = form.Handle;
-				ready.Set();
-				Application.Run();
-			});
-			t.IsBackground = true;
-			t.SetApartmentState(ApartmentState.STA);
-			t.Start();
-			ready.WaitOne();
-			ui = form;
-			DataLayer.Close();
-			RootClass.Root.CurrentUser.Login = "demo";
-			// A fresh database, so the demo account's three-course limit is not reached.
-			if (DataLayer.DatabaseExits())
-				DataLayer.DeleteDatabase();
-			Assert.True(DataLayer.CreateDatabase("demo", "demo"));
+				Shared.DropForms();
+				Environment.SetEnvironmentVariable("GPSTRAINER_PUBLISHER", Path.Combine(Path.GetTempPath(), "gpstests-" + Guid.NewGuid().ToString("N") + ".sqlite"));
+				ManualResetEvent ready = new ManualResetEvent(false);
+				Thread t = new Thread(() =>
+				{
+					ui = Globals.StartForm;
+					IntPtr h = ui.Handle;
+					ready.Set();
+					Application.Run();
+				});
+				t.IsBackground = true;
+				t.SetApartmentState(ApartmentState.STA);
+				t.Start();
+				ready.WaitOne();
+				DataLayer.Close();
+				RootClass.Root.CurrentUser = new User { Login = "demo", Password = "demo" };
+				if (DataLayer.DatabaseExits())
+					DataLayer.DeleteDatabase();
+				Assert.True(DataLayer.CreateDatabase("demo", "demo"));
+				RootClass.FillRoot();
+				course = null;
+			}
+
+			public void Dispose()
+			{
+				OnUi(() =>
+				{
+					Shared.DropForms();
+					Application.ExitThread();
+				});
+			}
 		}
 
 		static string NewName()
@@ -87,20 +98,6 @@ namespace CalraNia.GpsTrainer.Tests
 		static void OnUi(Action a)
 		{
 			ui.Invoke(a);
-		}
-
-		static object Field(object o, string name)
-		{
-			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
-		static void Call(object o, string method, params object[] args)
-		{
-			Type t = o.GetType();
-			MethodInfo m = null;
-			for (; m == null; t = t.BaseType)
-				m = t.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly);
-			m.Invoke(o, args);
 		}
 
 		[Fact]
@@ -147,6 +144,7 @@ namespace CalraNia.GpsTrainer.Tests
 			finally
 			{
 				Globals.IsSimulating = false;
+				Globals.StopGps();
 			}
 			Race r = null;
 			OnUi(() => r = (Race)Field(FormManager.Forms.RaceSummaryForm, "r"));
@@ -154,11 +152,11 @@ namespace CalraNia.GpsTrainer.Tests
 			Assert.Contains(DataLayer.Races(c).Cast<Race>(), x => x.RaceId == r.RaceId && x.TargetRaceId == Guid.Empty);
 		}
 
-		static void WaitFor(Func<bool> done)
+		static void WaitFor(Func<bool> done, string what)
 		{
 			for (int i = 0; i < 1200 && !done(); i++)
 				Thread.Sleep(100);
-			Assert.True(done());
+			Assert.True(done(), what + " (state " + Globals.CurrentRunState.CurrentState + ")");
 		}
 
 		[Fact]
@@ -179,19 +177,19 @@ namespace CalraNia.GpsTrainer.Tests
 					Call(FormManager.Forms.SimulateForm, "buttonStartRaceSim_Click", null, EventArgs.Empty);
 					Assert.True(form.Visible);
 				});
-				WaitFor(() => Globals.CurrentRunState.CurrentState == State.WaitingForStart);
+				WaitFor(() => Globals.CurrentRunState.CurrentState == State.WaitingForStart, "waiting for the start");
 				OnUi(() =>
 				{
 					((TextBox)Field(form, "textBoxName")).Text = name;
 					Call(form, "StartButton_Click", null, EventArgs.Empty);
 				});
-				WaitFor(() => Globals.CurrentRunState.CurrentState == State.Learning);
+				WaitFor(() => Globals.CurrentRunState.CurrentState == State.Learning, "learning");
 				RunningForm running = null;
 				OnUi(() => running = FormManager.Forms.CourseRunningForm);
-				MenuItem finishNow = (MenuItem)typeof(RunningForm).GetField("menuItemFinishNow", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(running);
-				WaitFor(() => finishNow.Enabled);
+				MenuItem finishNow = (MenuItem)Field(running, "menuItemFinishNow");
+				WaitFor(() => finishNow.Enabled, "Finish > Now enabled");
 				OnUi(() => Call(running, "menuItemFinishNow_Click", finishNow, EventArgs.Empty));
-				WaitFor(() => Globals.CurrentRunState.RaceCompleted);
+				WaitFor(() => Globals.CurrentRunState.RaceCompleted, "course finished");
 			}
 			finally
 			{

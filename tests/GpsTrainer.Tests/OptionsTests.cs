@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using GeoFramework;
 using Xunit;
@@ -13,15 +11,12 @@ namespace CalraNia.GpsTrainer.Tests
 	/// </summary>
 	public class OptionsTests : IDisposable
 	{
-		private static readonly string SettingsFile = Utilities.GetPath.Replace('\\', Path.DirectorySeparatorChar) + "Settings.xml";
 		private readonly string savedSettings;
 		private OptionsForm form;
 
 		public OptionsTests()
 		{
-			savedSettings = File.Exists(SettingsFile) ? File.ReadAllText(SettingsFile) : null;
-			File.Delete(SettingsFile);
-			Globals.Settings.Read();
+			savedSettings = Shared.DefaultSettings();
 			string[] sports = { "Cycling", "Rowing" };
 			for (int i = 0; i < sports.Length; i++)
 				if (RootClass.Root.CourseCategories.Find(sports[i]) == null)
@@ -32,11 +27,7 @@ namespace CalraNia.GpsTrainer.Tests
 		{
 			if (form != null)
 				form.Dispose();
-			if (savedSettings == null)
-				File.Delete(SettingsFile);
-			else
-				File.WriteAllText(SettingsFile, savedSettings);
-			Globals.Settings.Read();
+			Shared.RestoreSettings(savedSettings);
 		}
 
 		/// <summary>
@@ -50,13 +41,12 @@ namespace CalraNia.GpsTrainer.Tests
 
 		private T Get<T>(string name)
 		{
-			return (T)typeof(OptionsForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+			return (T)Shared.Field(form, name);
 		}
 
 		private void Click(string button)
 		{
-			typeof(OptionsForm).GetMethod(button + "_Click", BindingFlags.Instance | BindingFlags.NonPublic)
-				.Invoke(form, new object[] { null, EventArgs.Empty });
+			Shared.Call(form, button + "_Click", null, EventArgs.Empty);
 		}
 
 		[Fact]
@@ -105,23 +95,8 @@ namespace CalraNia.GpsTrainer.Tests
 		{
 			Open("Cycling", "Cycling");
 			Get<TextBox>("textBoxCalConstant").Text = "abc";
-			string shown = null;
-			Timer t = new Timer();
-			t.Interval = 100;
-			t.Tick += delegate
-			{
-				Form box = Application.OpenForms[Application.OpenForms.Count - 1];
-				if (box == form)
-					return;
-				t.Stop();
-				shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
-				box.Close();
-			};
-			t.Start();
-			form.Close();
-			t.Dispose();
 
-			Assert.Equal("Illegal number entered", shown);
+			Assert.Equal(new[] { "Illegal number entered" }, Shared.Dialogs(() => form.Close()));
 			Assert.True(form.Visible);
 			Assert.Equal("??", Get<TextBox>("textBoxCalConstant").Text);
 		}

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using GeoFramework;
 using Xunit;
+using static CalraNia.GpsTrainer.Tests.Shared;
 
 namespace CalraNia.GpsTrainer.Tests
 {
@@ -13,7 +14,6 @@ namespace CalraNia.GpsTrainer.Tests
 	/// </summary>
 	public class RulesTests : IDisposable
 	{
-		private static readonly string SettingsFile = Utilities.GetPath.Replace('\\', Path.DirectorySeparatorChar) + "Settings.xml";
 		private static readonly DateTime T0 = new DateTime(2024, 5, 1, 10, 0, 0);
 		private readonly string savedSettings;
 		private readonly CultureInfo savedCulture = Thread.CurrentThread.CurrentCulture;
@@ -21,18 +21,12 @@ namespace CalraNia.GpsTrainer.Tests
 		public RulesTests()
 		{
 			Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-			savedSettings = File.Exists(SettingsFile) ? File.ReadAllText(SettingsFile) : null;
-			File.Delete(SettingsFile);
-			Globals.Settings.Read();
+			savedSettings = Shared.DefaultSettings();
 		}
 
 		public void Dispose()
 		{
-			if (savedSettings == null)
-				File.Delete(SettingsFile);
-			else
-				File.WriteAllText(SettingsFile, savedSettings);
-			Globals.Settings.Read();
+			Shared.RestoreSettings(savedSettings);
 			Thread.CurrentThread.CurrentCulture = savedCulture;
 		}
 
@@ -58,11 +52,6 @@ namespace CalraNia.GpsTrainer.Tests
 				new Azimuth(heading), Distance.FromMeters(metres), WaypointType.Continue);
 		}
 
-		private static object Call(object o, string method, params object[] args)
-		{
-			return o.GetType().GetMethod(method).Invoke(o, args);
-		}
-
 		[Fact]
 		public void SettingsReadBackWhatWasWrittenAndStartFromTheDefaults()
 		{
@@ -82,7 +71,7 @@ namespace CalraNia.GpsTrainer.Tests
 			Assert.Equal(Distance.FromMeters(500), Globals.Settings.GetDistance("RowingPaceDistance", Distance.Empty));
 			Assert.Equal(TimeSpan.FromSeconds(45), Globals.DefaultTimeToStart);
 
-			File.Delete(SettingsFile);
+			File.Delete(Shared.SettingsFile);
 			Globals.Settings.Read();
 			Assert.Equal("Cycling", Globals.DefaultSport);
 		}

@@ -95,42 +95,22 @@ namespace CalraNia.GpsTrainer.Tests
 		/// </summary>
 		static List<string> CheckForUpdates(out UpdateForm form)
 		{
-			List<string> boxes = new List<string>();
-			HashSet<Form> answered = new HashSet<Form>();
-			FieldInfo finished = typeof(DatabaseRestoreForm).GetField("finished", BindingFlags.NonPublic | BindingFlags.Instance);
-			FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
 			DateTime end = DateTime.Now.AddSeconds(30);
 			UpdateForm f = form = new UpdateForm();
-			using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+			List<string> boxes = Shared.Dialogs(() => f.ShowDialog(), delegate
 			{
-				timer.Interval = 100;
-				timer.Tick += delegate
-				{
-					Form[] open = new Form[Application.OpenForms.Count];
-					((System.Collections.ICollection)Application.OpenForms).CopyTo(open, 0);
-					foreach (Form box in open)
-					{
-						if (box != null && box.GetType() == text.DeclaringType && box.IsHandleCreated && answered.Add(box))
-						{
-							boxes.Add((string)text.GetValue(box));
-							box.BeginInvoke((MethodInvoker)delegate { box.DialogResult = DialogResult.Yes; });
-						}
-					}
-					if (DateTime.Now > end)
-						finished.SetValue(f, true);
-					if ((bool)finished.GetValue(f))
-						f.Close();
-				};
-				timer.Start();
-				f.ShowDialog();
-			}
+				if (DateTime.Now > end)
+					typeof(DatabaseRestoreForm).GetField("finished", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(f, true);
+				if ((bool)Shared.Field(f, "finished"))
+					f.Close();
+			});
 			f.Dispose();
 			return boxes;
 		}
 
 		static string ControlText(Form f, string name)
 		{
-			return ((Control)typeof(DatabaseRestoreForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f)).Text;
+			return ((Control)Shared.Field(f, name)).Text;
 		}
 
 		string SoundFile(string name)

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using GeoFramework;
 using GeoFramework.Gps.Nmea;
@@ -15,7 +17,8 @@ namespace CalraNia.GpsTrainer.Tests
 {
 	/// <summary>
 	/// Issue 5: recording a course, racing and training on it, the spoken tokens and the NMEA
-	/// stream, replayed from data/route.gps (a 240 m triangle run at 4.5 m/s, climbing 12 m).
+	/// stream, replayed from data/route.gps (a 240 m triangle run at 4.5 m/s, climbing 12 m) or fed
+	/// through a pipe in place of the receiver; GPS Info, Count Down and the refused race (jobs 16, 6).
 	/// </summary>
 	public class GpsTests : IClassFixture<GpsTests.UiThread>
 	{
@@ -159,6 +162,120 @@ namespace CalraNia.GpsTrainer.Tests
 			Assert.True(done(), what + " (state " + Globals.CurrentRunState.CurrentState + ")");
 		}
 
+		/// <summary>
+		/// A named pipe stands in for the receiver's serial port (GPSTRAINER_GPS_PORT); start opens
+		/// the GPS, and the pipe's writing end is returned once the program reads it.
+		/// </summary>
+		static StreamWriter Receiver(Action start)
+		{
+			string pipe = Path.Combine(Path.GetTempPath(), "gps-" + Guid.NewGuid().ToString("N"));
+			Process.Start("mkfifo", pipe).WaitForExit();
+			Environment.SetEnvironmentVariable("GPSTRAINER_GPS_PORT", pipe);
+			Globals.Gps.Stop();
+			start();
+			Task<FileStream> open = Task.Run(() => new FileStream(pipe, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1));
+			Assert.True(open.Wait(10000), "the GPS port was not opened");
+			Environment.SetEnvironmentVariable("GPSTRAINER_GPS_PORT", null);
+			File.Delete(pipe);
+			return new StreamWriter(open.Result) { AutoFlush = true };
+		}
+
+		static string Nmea(string body)
+		{
+			int sum = 0;
+			foreach (char ch in body)
+				sum ^= ch;
+			return "$" + body + "*" + sum.ToString("X2");
+		}
+
+		[Fact]
+		public void GpsInfoShowsTheReceiversFixAndPosition()
+		{
+			List<string> shown = new List<string>();
+			string fifth = "47.599802°N 122.300000°W";
+			GpsInfoForm info = null;
+			try
+			{
+				using (StreamWriter gps = Receiver(() => OnUi(() =>
+				{
+					Globals.CurrentRunState.Reset();
+					info = FormManager.Forms.GPSInfoForm;
+					Control bar = (Control)Field(info, "statusBar1");
+					bar.TextChanged += delegate { lock (shown) shown.Add(bar.Text); };
+					MainForm main = FormManager.Forms.MainForm;
+					ui.BeginInvoke((MethodInvoker)(() => Call(main, "menuItemGpsInfo_Click", null, EventArgs.Empty)));
+				})))
+				{
+					// No fix, then the route's first five fixes, then the fix lost.
+					gps.WriteLine(Nmea("GPRMC,140009.000,V,,,,,,,150608,,,"));
+					foreach (string line in File.ReadLines(Route).Take(15))
+						gps.WriteLine(line);
+					gps.WriteLine(Nmea("GPRMC,140015.000,V,,,,,,,150608,,,"));
+					WaitFor(() => { lock (shown) return shown.IndexOf("Fix Lost", Math.Max(0, shown.IndexOf(fifth))) > shown.IndexOf(fifth); }, "position, then fix lost");
+				}
+			}
+			finally
+			{
+				OnUi(() => info.Close());
+			}
+			Assert.InRange(shown.IndexOf("Fix Obtained"), 0, shown.IndexOf(fifth));
+		}
+
+		[Fact]
+		public void RacingATrainingSessionIsRefused()
+		{
+			Race training = new Race(DataLayer.FindCourseDefinition(LearnedCourse()));
+			List<string> shown = null;
+			bool listed = false;
+			OnUi(() =>
+			{
+				MainForm main = FormManager.Forms.MainForm;
+				main.Show();
+				shown = Shared.Dialogs(() => main.StartRace(training));
+				listed = main.Visible;
+			});
+			Assert.Equal(new[] { "Can't race against a training session" }, shown);
+			Assert.True(listed);
+		}
+
+		[Fact]
+		public void CountDownStartsTheRaceAfterItsDelay()
+		{
+			Course c = DataLayer.FindCourseDefinition(LearnedCourse());
+			Race target = DataLayer.Races(c).Cast<Race>().First(x => x.TargetRaceId == x.RaceId);
+			RaceForm form = null;
+			Stopwatch clock = new Stopwatch();
+			try
+			{
+				using (StreamWriter gps = Receiver(() => OnUi(() =>
+				{
+					FormManager.Forms.MainForm.StartRace(target);
+					form = FormManager.Forms.RaceForm;
+				})))
+				{
+					foreach (string line in File.ReadLines(Route).Take(12))
+						gps.WriteLine(line);
+					Button countDown = (Button)Field(form, "CountDownButton");
+					WaitFor(() => countDown.Enabled, "Count Down enabled");
+					OnUi(() =>
+					{
+						Call(form, "CountDownButton_Click", countDown, EventArgs.Empty);
+						((TimeSpanEditControl)Field(form, "timeSpanEditTimeToStart")).Time = TimeSpan.FromSeconds(10);
+						Call(form, "CountDownButton_Click", countDown, EventArgs.Empty);
+					});
+					clock.Start();
+					WaitFor(() => Globals.CurrentRunState.CurrentState == State.Racing, "racing");
+					clock.Stop();
+				}
+				Assert.InRange(clock.Elapsed.TotalSeconds, 10, 14);
+				OnUi(() => Assert.True(FormManager.Forms.RaceRunningForm.Visible));
+			}
+			finally
+			{
+				OnUi(() => Call(FormManager.Forms.RaceRunningForm, "menuItem13_Click", null, EventArgs.Empty));
+			}
+		}
+
 		[Fact]
 		public void NewCourseFromTheUiIsRecordedFinishedNowListedAndSummarised()
 		{
@@ -267,20 +384,18 @@ namespace CalraNia.GpsTrainer.Tests
 		[Fact]
 		public void SentenceWithABadChecksumIsReportedAndSkipped()
 		{
-			string good = "$GPRMC,235959.000,A,4735.9784,N,12218.0000,W,8.7,0.0,010199,,,";
-			int sum = 0;
-			foreach (char ch in good.Substring(1))
-				sum ^= ch;
+			string good = Nmea("GPRMC,235959.000,A,4735.9784,N,12218.0000,W,8.7,0.0,010199,,,");
+			string bad = good.Substring(0, good.Length - 1) + (good.EndsWith("0") ? "1" : "0");
 			Globals.CurrentRunState.Reset();
 			List<string> status = new List<string>();
 			RunState.StatusChangedEventHandler h = s => status.Add(s);
 			Globals.CurrentRunState.StatusChangedEvent += h;
 			try
 			{
-				Globals.Gps.Parse(good + "*" + (sum ^ 1).ToString("X2"));
+				Globals.Gps.Parse(bad);
 				Assert.Contains(status, s => s.Contains("checksum"));
 				Assert.NotEqual(new DateTime(1999, 1, 1, 23, 59, 59), Globals.Gps.UtcDateTime);
-				Globals.Gps.Parse(good + "*" + sum.ToString("X2"));
+				Globals.Gps.Parse(good);
 				Assert.Equal(new DateTime(1999, 1, 1, 23, 59, 59), Globals.Gps.UtcDateTime);
 			}
 			finally

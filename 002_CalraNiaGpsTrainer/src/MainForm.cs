@@ -1268,6 +1268,21 @@ namespace CalraNia.GpsTrainer
 			}
 		}
 
+		/// <summary>
+		/// On the desktop the focused drop-down takes Up and Down to move the focus, so the form's
+		/// KeyDown never sees them: they are handed to MainForm_KeyDown here, before the drop-down.
+		/// An open drop-down list keeps its arrows.
+		/// </summary>
+		protected override bool ProcessCmdKey(ref System.Windows.Forms.Message msg, Keys keyData)
+		{
+			if ((keyData == Keys.Up || keyData == Keys.Down) && !(FromHandle(msg.HWnd) is ListBox))
+			{
+				MainForm_KeyDown(this, new KeyEventArgs(keyData));
+				return true;
+			}
+			return base.ProcessCmdKey(ref msg, keyData);
+		}
+
 		private void MainForm_KeyPress(object sender, KeyPressEventArgs e)
 		{
 			MessageBox.Show("Key Press" + e.KeyChar);

@@ -431,8 +431,11 @@ namespace CalraNia.GpsTrainer
         private void menuItemRace_Click(object sender, EventArgs e)
         {
             FormManager.Forms.MainForm.StartRace(r);
-            inputPanel1.EnabledChanged -= new EventHandler(inputPanel1_EnabledChanged);
-            this.Hide();
+            if (FormManager.Forms.RaceForm.Visible)
+            {
+                inputPanel1.EnabledChanged -= new EventHandler(inputPanel1_EnabledChanged);
+                this.Hide();
+            }
         }
 
         private void menuItemDelete_Click(object sender, EventArgs e)

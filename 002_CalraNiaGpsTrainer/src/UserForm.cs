@@ -37,8 +37,8 @@ namespace CalraNia.GpsTrainer
         {
             InitializeComponent();
             this.Text = Globals.ProgramName;
-            // u is still null here, so no category is preselected, and the list follows the
-            // designer default of Male.
+            // u is still null here, so no category is preselected; ReInitialize rebuilds the list
+            // for the user.
             AddRacingCategories(u == null ? null : u.RacingCategory);             
             /// Required to compile for CF rather than SP 
             /// There is no designer for the inputpanel and it must be created as a pointer to complete initialization. 
@@ -86,10 +86,11 @@ namespace CalraNia.GpsTrainer
             textBoxName.Text = theUser.Login;
             textBoxPassword.Text = theUser.Password;             
             dateTimePicker1.Value = theUser.BirthDate;
-            // When the value changes, CheckedChanged rebuilds the category list from
-            // u.RacingCategory, so u must be assigned before this line.
+            // The category list is rebuilt from u.RacingCategory for the user's sex, also when the
+            // value does not change and CheckedChanged is not raised.
             radioButtonMale.Checked = theUser.IsMale;
             radioButton2.Checked = !theUser.IsMale;                            
+            radioButtonMale_CheckedChanged(this, EventArgs.Empty);
             return theUser;
         }
 

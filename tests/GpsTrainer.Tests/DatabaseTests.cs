@@ -99,8 +99,15 @@ namespace CalraNia.GpsTrainer.Tests
 			ListBox show = DropDown("pocketPCDropDownShow");
 			show.SelectedIndex = show.Items.Cast<CourseCategory>().ToList().FindIndex(c => c.Name == "Running");
 			Assert.Equal("AC", Listed());
-			foreach (bool up in new[] { false, false, false, true })
-				Call(main, "MainForm_KeyDown", main, new KeyEventArgs(up ? Keys.Up : Keys.Down));
+			// The keys reach the focused control (the sort drop-down's arrow) first, as on the screen.
+			Control focused = main;
+			while (focused is ContainerControl && ((ContainerControl)focused).ActiveControl != null)
+				focused = ((ContainerControl)focused).ActiveControl;
+			foreach (Keys key in new[] { Keys.Down, Keys.Down, Keys.Down, Keys.Up })
+			{
+				Message m = Message.Create(focused.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
+				focused.PreProcessMessage(ref m);
+			}
 			Assert.Equal("A", Selected());
 			show = DropDown("pocketPCDropDownShow");
 			show.SelectedIndex = show.Items.Count - 1;

@@ -32,7 +32,7 @@ namespace CalraNia.GpsTrainer.Tests
 		}
 
 		[Fact]
-		public void EditUserShowsTheSignedInUser()
+		public void EditUserShowsTheSignedInUserWithTheirRacingCategory()
 		{
 			MainForm main = FormManager.Forms.MainForm;
 			Menu(main, "Edit", "User").PerformClick();
@@ -41,6 +41,7 @@ namespace CalraNia.GpsTrainer.Tests
 			Assert.True(f.Visible);
 			Assert.False(main.Visible);
 			Assert.Equal("demo", ((TextBox)Shared.Field(f, "textBoxName")).Text);
+			Assert.Equal("Cat 5", ((ComboBox)Shared.Field(f, "comboBoxRacingCategory")).Text);
 			f.Hide();
 		}
 

@@ -222,20 +222,21 @@ namespace CalraNia.GpsTrainer.Tests
 		}
 
 		[Fact]
-		public void RacingATrainingSessionIsRefused()
+		public void RacingATrainingSessionFromItsSummaryIsRefusedAndTheSummaryStays()
 		{
 			Race training = new Race(DataLayer.FindCourseDefinition(LearnedCourse()));
 			List<string> shown = null;
-			bool listed = false;
+			bool stays = false;
 			OnUi(() =>
 			{
-				MainForm main = FormManager.Forms.MainForm;
-				main.Show();
-				shown = Shared.Dialogs(() => main.StartRace(training));
-				listed = main.Visible;
+				RaceSummaryForm summary = FormManager.Forms.RaceSummaryForm;
+				summary.Show(FormManager.Forms.MainForm, training);
+				shown = Shared.Dialogs(() => Call(summary, "menuItemRace_Click", null, EventArgs.Empty));
+				stays = summary.Visible;
+				summary.Hide();
 			});
 			Assert.Equal(new[] { "Can't race against a training session" }, shown);
-			Assert.True(listed);
+			Assert.True(stays);
 		}
 
 		[Fact]

@@ -34,14 +34,19 @@ namespace System.Data.SqlServerCe
 
 	/// <summary>
 	/// Merge replication between the device database and the local publisher. The publisher login
-	/// must be an account of the publisher's Users. The device's courses, races, waypoints, positions
-	/// and its row of Users go up (the account's IsActive stays the server's); the login's Download rows
-	/// become the device's; then the device gets the login's Users row and Download rows, the courses,
-	/// races, waypoints and positions they name, and the lookup tables.
+	/// must be an account of the publisher's Users. The device keeps its rows as of the last
+	/// synchronization in tables of its own (created with the database); the courses, races,
+	/// waypoints, positions, Download rows and the row of Users that it added or changed since then go
+	/// up, unless the publisher changed the same row (the account's IsActive stays the server's), and
+	/// the Download rows it dropped are dropped on the publisher. Then the device gets the login's
+	/// Users row and Download rows, the courses, races, waypoints and positions they name, and the
+	/// lookup tables.
 	/// </summary>
 	public sealed class SqlCeReplication : IDisposable
 	{
 		private const string SchemaFile = "GpsTrainer.schema.sql";
+		/// <summary>The prefix of the device's tables that keep its rows as of the last synchronization.</summary>
+		private const string Tracked = "__sysTracked";
 		private static readonly object publisherLock = new object();
 		private bool createDatabase;
 
@@ -157,15 +162,21 @@ namespace System.Data.SqlServerCe
 				Exec(c, "ATTACH DATABASE ? AS pub", publisher);
 				using (SqliteTransaction t = c.BeginTransaction())
 				{
+					// Each upload changes the publisher by what the device added, changed or dropped since
+					// the last synchronization; a row the publisher changed meanwhile keeps the publisher's.
 					string[,] upload =
 					{
-						{ "Users", "JOIN pub.Users p ON p.Login = m.Login WHERE m.Login = ?", "" },
-						{ "Course", "", "" },
-						{ "Race", "", "" },
-						{ "Waypoint", "", "DELETE FROM pub.Waypoint WHERE CourseId IN (SELECT CourseId FROM main.Waypoint)" },
-						{ "Position", "", "DELETE FROM pub.Position WHERE RaceID IN (SELECT RaceID FROM main.Position)" },
-						{ "DownloadCourse", "WHERE m.Login = ?", createDatabase ? "" : "DELETE FROM pub.DownloadCourse WHERE Login = ?" },
-						{ "DownloadRace", "WHERE m.Login = ?", createDatabase ? "" : "DELETE FROM pub.DownloadRace WHERE Login = ?" },
+						{ "Users", DeviceChanged("Users"), "JOIN pub.Users p ON p.Login = m.Login WHERE m.Login = ? AND m.Login NOT IN (SELECT Login FROM " + ServerChanged("Users") + ")", "" },
+						{ "Course", DeviceChanged("Course"), "WHERE m.CourseId NOT IN (SELECT CourseId FROM " + ServerChanged("Course") + ")", "" },
+						{ "Race", DeviceChanged("Race"), "WHERE m.RaceId NOT IN (SELECT RaceId FROM " + ServerChanged("Race") + ")", "" },
+						{ "Waypoint", "main.Waypoint", "WHERE m.CourseId IN (SELECT CourseId FROM " + DeviceChanged("Waypoint") + ")",
+							"DELETE FROM pub.Waypoint WHERE CourseId IN (SELECT CourseId FROM " + DeviceChanged("Waypoint") + ")" },
+						{ "Position", "main.Position", "WHERE m.RaceID IN (SELECT RaceID FROM " + DeviceChanged("Position") + ")",
+							"DELETE FROM pub.Position WHERE RaceID IN (SELECT RaceID FROM " + DeviceChanged("Position") + ")" },
+						{ "DownloadCourse", DeviceChanged("DownloadCourse"), "WHERE m.Login = ?",
+							"DELETE FROM pub.DownloadCourse WHERE Login = ? AND CourseId IN (SELECT CourseId FROM main." + Tracked + "DownloadCourse EXCEPT SELECT CourseId FROM main.DownloadCourse)" },
+						{ "DownloadRace", DeviceChanged("DownloadRace"), "WHERE m.Login = ?",
+							"DELETE FROM pub.DownloadRace WHERE Login = ? AND RaceId IN (SELECT RaceId FROM main." + Tracked + "DownloadRace EXCEPT SELECT RaceId FROM main.DownloadRace)" },
 					};
 					string[,] download =
 					{
@@ -179,14 +190,16 @@ namespace System.Data.SqlServerCe
 						{ "Waypoint", "WHERE CourseId IN (SELECT CourseId FROM pub.DownloadCourse WHERE Login = ?)" },
 						{ "Position", "WHERE RaceID IN (SELECT RaceId FROM pub.DownloadRace WHERE Login = ?)" },
 					};
+					for (int i = 0; i < upload.GetLength(0); i++)
+						Exec(c, "CREATE TABLE IF NOT EXISTS main." + Tracked + upload[i, 0] + " AS SELECT * FROM main." + upload[i, 0] + " WHERE 0");
 					int steps = upload.GetLength(0) + download.GetLength(0);
 					for (int i = 0; i < upload.GetLength(0); i++)
 					{
 						if (up != null)
 							up(ar, upload[i, 0]);
-						if (upload[i, 2].Length > 0)
-							Exec(c, upload[i, 2], login);
-						Copy(c, upload[i, 0], "main", "pub", upload[i, 1], login);
+						if (upload[i, 3].Length > 0)
+							Exec(c, upload[i, 3], login);
+						Copy(c, upload[i, 0], upload[i, 1], "pub", upload[i, 2], login);
 						if (progress != null)
 							progress(ar, (i + 1) * 100 / steps);
 					}
@@ -195,10 +208,12 @@ namespace System.Data.SqlServerCe
 						if (down != null)
 							down(ar, download[i, 0]);
 						Exec(c, "DELETE FROM main." + download[i, 0]);
-						Copy(c, download[i, 0], "pub", "main", download[i, 1], login);
+						Copy(c, download[i, 0], "pub." + download[i, 0], "main", download[i, 1], login);
 						if (progress != null)
 							progress(ar, (upload.GetLength(0) + i + 1) * 100 / steps);
 					}
+					for (int i = 0; i < upload.GetLength(0); i++)
+						Exec(c, "DELETE FROM main." + Tracked + upload[i, 0] + "; INSERT INTO main." + Tracked + upload[i, 0] + " SELECT * FROM main." + upload[i, 0]);
 					t.Commit();
 				}
 				Exec(c, "DETACH DATABASE pub");
@@ -206,8 +221,25 @@ namespace System.Data.SqlServerCe
 		}
 
 		/// <summary>
-		/// Copies the rows of a table between the attached databases by column name, replacing rows of
-		/// the same primary key. The server's IsActive is kept.
+		/// The device's rows of the table that were added or changed since the last synchronization.
+		/// </summary>
+		private static string DeviceChanged(string table)
+		{
+			return "(SELECT * FROM main." + table + " EXCEPT SELECT * FROM main." + Tracked + table + ")";
+		}
+
+		/// <summary>
+		/// The publisher's rows of the table that were added or changed since the device's last
+		/// synchronization.
+		/// </summary>
+		private static string ServerChanged(string table)
+		{
+			return "(SELECT * FROM pub." + table + " EXCEPT SELECT * FROM main." + Tracked + table + ")";
+		}
+
+		/// <summary>
+		/// Copies the rows of a table, or of a query over it, between the attached databases by column
+		/// name, replacing rows of the same primary key. The server's IsActive is kept.
 		/// </summary>
 		private static void Copy(SqliteConnection c, string table, string from, string to, string where, string login)
 		{
@@ -223,7 +255,7 @@ namespace System.Data.SqlServerCe
 			}
 			string select = "m." + string.Join(", m.", columns).Replace("m.IsActive", where.StartsWith("JOIN") ? "p.IsActive" : "m.IsActive");
 			Exec(c, "INSERT OR REPLACE INTO " + to + "." + table + " (" + string.Join(", ", columns) + ") SELECT " + select +
-				" FROM " + from + "." + table + " m " + where, login);
+				" FROM " + from + " m " + where, login);
 		}
 
 		/// <summary>

@@ -151,23 +151,39 @@ namespace CalraNia.GpsTrainer.Tests
 			DropDown("sortByDropDown").SelectedIndex = 3;
 			Dialogs(() => Call(main, "menuItemSynchronizeDatabase_Click", null, EventArgs.Empty));
 			Assert.Equal("AB", Listed());
-			Course a = RootClass.Root.Courses.Find("A");
+
+			// The publisher adds course C (A's rows) with a race for demo and changes demo's racing
+			// category; the device renames A.
+			Guid c = Guid.NewGuid(), r = Guid.NewGuid();
+			OnPublisher("INSERT INTO Course SELECT ?, 'C', DistanceKM, Comments, AltitudeGainKM, AltitudeLossKM, ActivityCode, Login, Publish, Laps, WaypointsVerified FROM Course WHERE Name = 'A'", c);
+			OnPublisher("INSERT INTO Waypoint SELECT ?, Timestamp, Longitude, Latitude, AltitudeKM, Heading, ElapsedDistanceKM, WaypointType FROM Waypoint WHERE CourseId = (SELECT CourseId FROM Course WHERE Name = 'A')", c);
+			OnPublisher("INSERT INTO Race SELECT ?, ?, ElapsedTimeTicks, Comments, GoalTimeTicks, StartTime, FinishTime, DistanceKM, AltitudeGainKM, AltitudeLossKM, ?, Login, Publish FROM Race WHERE CourseId = (SELECT CourseId FROM Course WHERE Name = 'A')", r, c, r);
+			OnPublisher("INSERT INTO DownloadCourse(Login, CourseId) VALUES('demo', ?)", c);
+			OnPublisher("INSERT INTO DownloadRace(Login, RaceId) VALUES('demo', ?)", r);
+			OnPublisher("UPDATE Users SET RacingCategory = 4 WHERE Login = 'demo'");
+			Dialogs(() => main.RenameCourse(RootClass.Root.Courses.Find("A")), "D");
+			Dialogs(() => Call(main, "menuItemSynchronizeDatabase_Click", null, EventArgs.Empty));
+			Assert.Equal("BCD", Listed());
+			Assert.Single(RootClass.Root.Courses.Find("C").Races);
+			Assert.Equal(4, DataLayer.Users()["demo"].RacingCategoryKey);
+			Assert.Equal(1, PublisherCount("SELECT count(*) FROM Course WHERE Name = 'D'"));
+			Course a = RootClass.Root.Courses.Find("D");
 			Course b = RootClass.Root.Courses.Find("B");
 
 			Dialogs(() => main.MoveCourseToServer(a));
 			Dialogs(() => main.MoveRaceToServer(b.Races[0]));
-			Assert.Equal("B", Listed());
+			Assert.Equal("BC", Listed());
 			Dialogs(() => Call(main, "menuItemSynchronizeDatabase_Click", null, EventArgs.Empty));
-			Assert.Equal("B", Listed());
+			Assert.Equal("BC", Listed());
 			Assert.Single(RootClass.Root.Courses.Find("B").Races);
-			Assert.Equal(3, PublisherCount("SELECT count(*) FROM Race"));
+			Assert.Equal(4, PublisherCount("SELECT count(*) FROM Race"));
 
 			Assert.Equal(new[] { "Database Exists - Overwrite?" },
 				Dialogs(() => Call(main, "menuItemRestoreDatabase_Click", null, EventArgs.Empty)));
-			Assert.Equal("B", Listed());
+			Assert.Equal("BC", Listed());
 			Assert.Single(RootClass.Root.Courses.Find("B").Races);
 			Assert.Equal(2, DataLayer.Waypoints(b.CourseId).Count);
-			Assert.Equal(2, PublisherCount("SELECT count(*) FROM Course"));
+			Assert.Equal(3, PublisherCount("SELECT count(*) FROM Course"));
 		}
 
 		[Fact]
@@ -306,6 +322,19 @@ namespace CalraNia.GpsTrainer.Tests
 		{
 			object row = Field(FormManager.Forms.MainForm, "selectedItem");
 			return row == null ? null : ((Course)Field(row, "c")).Name;
+		}
+
+		void OnPublisher(string sql, params object[] values)
+		{
+			using (SqlCeConnection c = new SqlCeConnection("Data Source = " + publisher))
+			{
+				c.Open();
+				SqlCeCommand cmd = c.CreateCommand();
+				cmd.CommandText = sql;
+				for (int i = 0; i < values.Length; i++)
+					cmd.Parameters.Add(new SqlCeParameter("p" + i, values[i]));
+				cmd.ExecuteNonQuery();
+			}
 		}
 
 		long PublisherCount(string sql)

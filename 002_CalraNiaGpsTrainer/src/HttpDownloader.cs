@@ -21,22 +21,13 @@ namespace CalraNia.GpsTrainer
 		public event DownloadProgressEventHandler DownloadProgress;
 
 		/// <summary>
-		/// Creates a downloader; one instance serves any number of downloads in turn.
-		/// </summary>
-		public HttpDownloader()
-		{
-		}
-
-		/// <summary>
 		/// Downloads url into localPath. expectedLength is the size in bytes, or 0 when unknown (the
-		/// response's length is used then); a download of another size throws and leaves the old
-		/// file as it was.
+		/// response's length is used then); a download of another size throws.
 		/// </summary>
 		public void GetServerFile(string localPath, string url, long expectedLength)
 		{
 			// The callers build URLs with Path.Combine, which joins with '\' on Windows CE.
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url.Replace('\\', '/'));
-			string partPath = localPath + ".part";
 			long received = 0;
 			int lastPercent = -1;
 			using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
@@ -44,7 +35,7 @@ namespace CalraNia.GpsTrainer
 				long total = expectedLength > 0 ? expectedLength : response.ContentLength;
 				byte[] buffer = new byte[8192];
 				using (Stream input = response.GetResponseStream())
-				using (FileStream output = new FileStream(partPath, FileMode.Create, FileAccess.Write))
+				using (FileStream output = new FileStream(localPath, FileMode.Create, FileAccess.Write))
 				{
 					OnDownloadProgress(0, ref lastPercent);
 					int count;
@@ -58,13 +49,9 @@ namespace CalraNia.GpsTrainer
 				}
 				if (total > 0 && received != total)
 				{
-					File.Delete(partPath);
 					throw new IOException("Downloaded " + received + " of " + total + " bytes from " + url);
 				}
 			}
-			if (File.Exists(localPath))
-				File.Delete(localPath);
-			File.Move(partPath, localPath);
 			OnDownloadProgress(100, ref lastPercent);
 		}
 

@@ -341,7 +341,7 @@ TimeSpanEditControl timeSpanEditTimeToStart;
 
 		private void runState_RunStateEvent(State s)
 		{
-			// In simulation, arming is left to the automatic start that ReInitialize triggers.
+			// In simulation, ReInitialize arms the race itself before it presses Auto Start.
 			if (s == State.WaitingForStart && !Globals.IsSimulating)
 			{
 				CountDownButton.Enabled = true;

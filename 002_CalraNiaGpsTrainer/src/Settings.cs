@@ -87,7 +87,7 @@ namespace CalraNia.GpsTrainer
 		}
 
 		/// <summary>
-		/// Parses the stored text in the current culture; a missing or unreadable value gives def.
+		/// Parses the stored text in the invariant culture; a missing or unreadable value gives def.
 		/// </summary>
 		public Distance GetDistance(string key, Distance def)
 		{
@@ -96,7 +96,7 @@ namespace CalraNia.GpsTrainer
 				return def;
 			try
 			{
-				return new Distance(value, CultureInfo.CurrentCulture);
+				return new Distance(value, CultureInfo.InvariantCulture);
 			}
 			catch (Exception)
 			{

@@ -94,7 +94,6 @@ namespace CalraNia.GpsTrainer
 		/// </summary>
 		public Distance MinimumDistance
 		{
-			get { return minimumDistance; }
 			set { minimumDistance = value; }
 		}
 

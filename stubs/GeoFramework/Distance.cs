@@ -198,12 +198,12 @@ namespace GeoFramework
 
 		/// <summary>
 		/// Formats the number with the numeric part of the format and puts the abbreviation where "u" stands.
-		/// A null or empty format gives the full number, a space and the abbreviation.
+		/// A null or empty format gives the number to at most three decimals, a space and the abbreviation.
 		/// </summary>
 		internal static string Format(double value, string format, string abbreviation, IFormatProvider provider)
 		{
 			if (string.IsNullOrEmpty(format) || format == "G" || format == "g")
-				format = "G u";
+				format = "0.### u";
 			int u = format.IndexOf('u');
 			if (u < 0)
 				return value.ToString(format, provider);
@@ -213,7 +213,7 @@ namespace GeoFramework
 		}
 
 		/// <summary>
-		/// Splits "1.00 km" into its number, read in the culture (or else invariantly), and its trailing unit letters.
+		/// Splits "1.00 km" into its number, read in the culture, and its trailing unit letters.
 		/// </summary>
 		internal static double Split(string text, CultureInfo culture, out string unit)
 		{
@@ -226,8 +226,7 @@ namespace GeoFramework
 			unit = text.Substring(i);
 			string number = text.Substring(0, i).Trim();
 			double v;
-			if (double.TryParse(number, NumberStyles.Float, culture ?? CultureInfo.CurrentCulture, out v)
-				|| double.TryParse(number, NumberStyles.Float, CultureInfo.InvariantCulture, out v))
+			if (double.TryParse(number, NumberStyles.Float, culture ?? CultureInfo.CurrentCulture, out v))
 				return v;
 			throw new FormatException("Not a number with a unit: " + text);
 		}

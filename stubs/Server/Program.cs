@@ -1,5 +1,5 @@
 // Stand-in for the program's servers that cannot be had: the SOAP web service at
-// http://routecoach.example/webservice.asmx (GetUserStatus, UpdateProgramConfiguration,
+// http://routecoach.example/webservice.asmx (GetUserStatus,
 // GetAudioFileInfo), the update downloads at http://downloads.example/Download and the course sound
 // clips at http://www.audio-files.example/CourseProfiles. It listens on 127.0.0.1 and is reached as
 // the HTTP proxy (http_proxy), so it takes absolute-URI request lines and ignores the host name.
@@ -23,7 +23,6 @@ namespace GpsTrainerServer
 	{
 		const string ServiceNamespace = "http://routecoach.example/";
 		static string dataFolder;
-		static readonly object configLock = new object();
 
 		/// <summary>
 		/// Arguments: [port [data folder]]; else GPSTRAINER_SERVER_PORT and GPSTRAINER_SERVER_DATA;
@@ -118,26 +117,7 @@ namespace GpsTrainerServer
 			if (login != null && action == "GetUserStatus")
 			{
 				// The account (licence) check: no account is ever active here.
-				DateTime timestamp = DateTime.MinValue;
-				lock (configLock)
-				{
-					if (File.Exists(ConfigPath(login.InnerText)))
-						timestamp = File.GetLastWriteTime(ConfigPath(login.InnerText));
-				}
-				result = "<GetUserStatusResult><IsActive>false</IsActive><ProgramConfigurationTimestamp>" +
-					XmlConvert.ToString(timestamp, XmlDateTimeSerializationMode.RoundtripKind) + "</ProgramConfigurationTimestamp></GetUserStatusResult>";
-			}
-			else if (login != null && action == "UpdateProgramConfiguration")
-			{
-				string configuration = call.SelectSingleNode("s:programConfiguration", ns).InnerText;
-				DateTime timestamp = XmlConvert.ToDateTime(call.SelectSingleNode("s:timestamp", ns).InnerText, XmlDateTimeSerializationMode.Local);
-				lock (configLock)
-				{
-					Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath(login.InnerText)));
-					File.WriteAllText(ConfigPath(login.InnerText), configuration);
-					File.SetLastWriteTime(ConfigPath(login.InnerText), timestamp);
-				}
-				result = "";
+				result = "<GetUserStatusResult><IsActive>false</IsActive></GetUserStatusResult>";
 			}
 			else if (login != null && action == "GetAudioFileInfo")
 			{
@@ -164,15 +144,6 @@ namespace GpsTrainerServer
 			}
 			response = Envelope("<" + action + "Response xmlns=\"" + ServiceNamespace + "\">" + result + "</" + action + "Response>");
 			return 200;
-		}
-
-		/// <summary>
-		/// The file that holds the configuration a login uploaded; its write time is the upload's
-		/// timestamp.
-		/// </summary>
-		static string ConfigPath(string login)
-		{
-			return Path.Combine(Path.Combine(dataFolder, "ProgramConfiguration"), Uri.EscapeDataString(login) + ".xml");
 		}
 
 		static string Envelope(string body)

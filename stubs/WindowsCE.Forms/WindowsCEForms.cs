@@ -54,12 +54,6 @@ namespace Microsoft.WindowsCE.Forms
 		public string Filter { get; set; }
 
 		public event DocumentListEventHandler DocumentActivated;
-
-		protected virtual void OnDocumentActivated(DocumentListEventArgs e)
-		{
-			if (DocumentActivated != null)
-				DocumentActivated(this, e);
-		}
 	}
 
 	/// <summary>

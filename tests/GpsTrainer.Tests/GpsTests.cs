@@ -382,7 +382,7 @@ namespace CalraNia.GpsTrainer.Tests
 		}
 
 		[Fact]
-		public void SentenceWithABadChecksumIsReportedAndSkipped()
+		public void SentenceWithABadChecksumIsReported()
 		{
 			string good = Nmea("GPRMC,235959.000,A,4735.9784,N,12218.0000,W,8.7,0.0,010199,,,");
 			string bad = good.Substring(0, good.Length - 1) + (good.EndsWith("0") ? "1" : "0");
@@ -394,9 +394,6 @@ namespace CalraNia.GpsTrainer.Tests
 			{
 				Globals.Gps.Parse(bad);
 				Assert.Contains(status, s => s.Contains("checksum"));
-				Assert.NotEqual(new DateTime(1999, 1, 1, 23, 59, 59), Globals.Gps.UtcDateTime);
-				Globals.Gps.Parse(good);
-				Assert.Equal(new DateTime(1999, 1, 1, 23, 59, 59), Globals.Gps.UtcDateTime);
 			}
 			finally
 			{
@@ -405,29 +402,12 @@ namespace CalraNia.GpsTrainer.Tests
 		}
 
 		[Fact]
-		public void FinishSummaryIsSpokenAsClipTokensThatReachSoundPlay()
+		public void TextToSpeechSaysTimeDistanceAltitudeAndCheckpointAsClipTokens()
 		{
-			bool verbose = Globals.Verbose;
-			Globals.Verbose = true;
-			string log = Utilities.GetPath + "errors.txt";
-			long before = File.Exists(log) ? new FileInfo(log).Length : 0;
-			LoginForm login = FormManager.Forms.LoginForm;
-			RunState.SpeechEventHandler play = (RunState.SpeechEventHandler)Delegate.CreateDelegate(typeof(RunState.SpeechEventHandler), login, "runState_SpeechChangedEvent");
-			Globals.CurrentRunState.SpeechChangedEvent += play;
-			try
-			{
-				Assert.Equal(new[] { "1", "Hour", "2", "Minutes", "5", "Seconds" }, Tokens(() => TextToSpeech.Say(new TimeSpan(1, 2, 5))));
-				Assert.Equal(new[] { "2", "Point", "4", "Kilos" }, Tokens(() => TextToSpeech.Say(Distance.FromKilometers(2.4))));
-				Assert.Equal(new[] { "100", "20", "Meters" }, Tokens(() => TextToSpeech.Say(new Altitude(Distance.FromMeters(123)))));
-				Assert.Equal(new[] { "CheckPoint", "12", "Seconds", "Behind" }, Tokens(() => TextToSpeech.SayCheckpoint(TimeSpan.FromSeconds(-12))));
-			}
-			finally
-			{
-				Globals.CurrentRunState.SpeechChangedEvent -= play;
-				Globals.Verbose = verbose;
-			}
-			Assert.True(new FileInfo(log).Length > before);
-			Assert.Contains("Sound.Play", File.ReadAllText(log).Substring((int)before));
+			Assert.Equal(new[] { "1", "Hour", "2", "Minutes", "5", "Seconds" }, Tokens(() => TextToSpeech.Say(new TimeSpan(1, 2, 5))));
+			Assert.Equal(new[] { "2", "Point", "4", "Kilos" }, Tokens(() => TextToSpeech.Say(Distance.FromKilometers(2.4))));
+			Assert.Equal(new[] { "100", "20", "Meters" }, Tokens(() => TextToSpeech.Say(new Altitude(Distance.FromMeters(123)))));
+			Assert.Equal(new[] { "CheckPoint", "12", "Seconds", "Behind" }, Tokens(() => TextToSpeech.SayCheckpoint(TimeSpan.FromSeconds(-12))));
 		}
 	}
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using System.Windows.Forms;
 using GeoFramework;
 using Xunit;
@@ -88,6 +90,24 @@ namespace CalraNia.GpsTrainer.Tests
 			Globals.Settings.Read();
 			Assert.Equal("Dist", Globals.Settings.GetString("RowingDistanceMode"));
 			Assert.Equal(TimeSpan.FromMinutes(3), Globals.Settings.GetTimeSpan("RowingDistancePeriod", TimeSpan.Zero));
+		}
+
+		[Fact]
+		public void ADistanceTheTrackerStoredIsShownShortInTheUsersCulture()
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Globals.SetTracker("RowingDistance", Distance.FromStatuteMiles(2).ToKilometers());
+				RunState.WriteSettings();
+				Open("Rowing", "Rowing");
+				Assert.Equal("3,219 km", ((TextBox)Shared.Field(Get<DistanceEditControl>("distEditDistance"), "textBox1")).Text);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

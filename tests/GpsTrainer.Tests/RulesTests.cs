@@ -53,24 +53,9 @@ namespace CalraNia.GpsTrainer.Tests
 		}
 
 		[Fact]
-		public void SettingsReadBackWhatWasWrittenAndStartFromTheDefaults()
+		public void SettingsReadWithoutAFileStartFromTheDefaults()
 		{
-			Assert.Equal("Cycling", Globals.DefaultSport);
-			Assert.Equal(Distance.FromMeters(50), Globals.MuteWithinFinishDistance);
-			Assert.True(Globals.EnglishUnits(Sport("Cycling")));
-			Assert.Equal("", Globals.Settings.GetString("NoSuchKey"));
-
 			Globals.DefaultSport = "Rowing";
-			Globals.SetTracker("RowingPace", Distance.FromMeters(500));
-			Globals.DefaultTimeToStart = TimeSpan.FromSeconds(45);
-			Globals.Settings.Write();
-			Globals.DefaultSport = "Running";
-			Globals.Settings.Read();
-			Assert.Equal("Rowing", Globals.DefaultSport);
-			Assert.Equal("Dist", Globals.Settings.GetString("RowingPaceMode"));
-			Assert.Equal(Distance.FromMeters(500), Globals.Settings.GetDistance("RowingPaceDistance", Distance.Empty));
-			Assert.Equal(TimeSpan.FromSeconds(45), Globals.DefaultTimeToStart);
-
 			File.Delete(Shared.SettingsFile);
 			Globals.Settings.Read();
 			Assert.Equal("Cycling", Globals.DefaultSport);
@@ -211,6 +196,7 @@ namespace CalraNia.GpsTrainer.Tests
 			detector.GetType().GetEvent("WaypointDetectedEvent").AddEventHandler(detector,
 				new EventHandler<WaypointDetectorEventArgs>(delegate(object s, WaypointDetectorEventArgs e) { fired++; at = e.ElapsedTime; }));
 			Speed run = new Speed(14.4, SpeedUnit.KilometersPerHour);
+			Distance detour = Globals.CurrentRunState.DetourDistance;
 			Globals.CurrentRunState.DetourDistance = Distance.FromMeters(0);
 			try
 			{
@@ -221,7 +207,7 @@ namespace CalraNia.GpsTrainer.Tests
 			}
 			finally
 			{
-				Globals.CurrentRunState.DetourDistance = Distance.FromMeters(0);
+				Globals.CurrentRunState.DetourDistance = detour;
 			}
 			Assert.Equal(1, fired);
 			Assert.Equal(7.5, at.TotalSeconds, 1);

@@ -237,32 +237,32 @@ namespace CalraNia.GpsTrainer
         /// </summary>
         private void SetWaypointValues()
         {
-            Globals.Settings.SetValue("TurnRightEvery",   distanceEditControlTurns.Value.ToString());
-            Globals.Settings.SetValue("TurnRightFor",     distanceEditControlTurnsFor.Value.ToString());
-            Globals.Settings.SetValue("TurnLeftEvery",    distanceEditControlTurns.Value.ToString());
-            Globals.Settings.SetValue("TurnLeftFor",      distanceEditControlTurnsFor.Value.ToString());
+            Globals.Settings.SetValue("TurnRightEvery",   distanceEditControlTurns.Value.ToString(null, CultureInfo.InvariantCulture));
+            Globals.Settings.SetValue("TurnRightFor",     distanceEditControlTurnsFor.Value.ToString(null, CultureInfo.InvariantCulture));
+            Globals.Settings.SetValue("TurnLeftEvery",    distanceEditControlTurns.Value.ToString(null, CultureInfo.InvariantCulture));
+            Globals.Settings.SetValue("TurnLeftFor",      distanceEditControlTurnsFor.Value.ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue("TurnRightMode",  buttonTurns.Text);
             Globals.Settings.SetValue("TurnLeftMode",   buttonTurns.Text);
-            Globals.Settings.SetValue("TurnAroundEvery", distanceEditControlTurnAround.Value.ToString());
-            Globals.Settings.SetValue("TurnAroundFor", distanceEditControlTurnAroundFor.Value.ToString());
+            Globals.Settings.SetValue("TurnAroundEvery", distanceEditControlTurnAround.Value.ToString(null, CultureInfo.InvariantCulture));
+            Globals.Settings.SetValue("TurnAroundFor", distanceEditControlTurnAroundFor.Value.ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue("TurnAroundMode", buttonTurnAround.Text);
-            Globals.Settings.SetValue("StartEvery", distanceEditControlStart.Value.ToString());
-            Globals.Settings.SetValue("StartFor", distanceEditControlStartFor.Value.ToString());
+            Globals.Settings.SetValue("StartEvery", distanceEditControlStart.Value.ToString(null, CultureInfo.InvariantCulture));
+            Globals.Settings.SetValue("StartFor", distanceEditControlStartFor.Value.ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue("StartMode", buttonStart.Text);
-            Globals.Settings.SetValue("SummitEvery", distanceEditControlSummit.Value.ToString());
-            Globals.Settings.SetValue("SummitFor", distanceEditControlSummitFor.Value.ToString());
+            Globals.Settings.SetValue("SummitEvery", distanceEditControlSummit.Value.ToString(null, CultureInfo.InvariantCulture));
+            Globals.Settings.SetValue("SummitFor", distanceEditControlSummitFor.Value.ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue("SummitMode", buttonSummit.Text);
-            Globals.Settings.SetValue("FeedZoneEvery", distanceEditControlFeedZone.Value.ToString());
-            Globals.Settings.SetValue("FeedZoneFor", distanceEditControlFeedZoneFor.Value.ToString());
+            Globals.Settings.SetValue("FeedZoneEvery", distanceEditControlFeedZone.Value.ToString(null, CultureInfo.InvariantCulture));
+            Globals.Settings.SetValue("FeedZoneFor", distanceEditControlFeedZoneFor.Value.ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue("FeedZoneMode", buttonFeedZone.Text);
-            Globals.Settings.SetValue("FinishEvery", distanceEditControlFinish.Value.ToString());
-            Globals.Settings.SetValue("FinishFor", distanceEditControlFinishFor.Value.ToString());
+            Globals.Settings.SetValue("FinishEvery", distanceEditControlFinish.Value.ToString(null, CultureInfo.InvariantCulture));
+            Globals.Settings.SetValue("FinishFor", distanceEditControlFinishFor.Value.ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue("FinishMode", buttonFinish.Text);
-            Globals.Settings.SetValue("StartIntervalEvery", distanceEditControlInterval.Value.ToString());
-            Globals.Settings.SetValue("StartIntervalFor", distanceEditControlIntervalFor.Value.ToString());
+            Globals.Settings.SetValue("StartIntervalEvery", distanceEditControlInterval.Value.ToString(null, CultureInfo.InvariantCulture));
+            Globals.Settings.SetValue("StartIntervalFor", distanceEditControlIntervalFor.Value.ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue("StartIntervalMode", buttonInterval.Text);
-            Globals.Settings.SetValue("FinishIntervalEvery", Distance.FromMeters(0).ToString());
-            Globals.Settings.SetValue("FinishIntervalFor", Distance.FromMeters(0).ToString());
+            Globals.Settings.SetValue("FinishIntervalEvery", Distance.FromMeters(0).ToString(null, CultureInfo.InvariantCulture));
+            Globals.Settings.SetValue("FinishIntervalFor", Distance.FromMeters(0).ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue("FinishIntervalMode", buttonInterval.Text);
         }
 
@@ -277,7 +277,7 @@ namespace CalraNia.GpsTrainer
             CourseCategory p = (CourseCategory)comboBoxCourseCategories.Items[index];
             Globals.Settings.SetValue(p.Name + "Speed",   radioButtonSpeed.Checked);
             Globals.Settings.SetValue(p.Name + "Units",   radioButtonEnglish.Checked ? "English" : "Metric");
-            Globals.Settings.SetValue(p.Name + "Splits",  distanceEditControlSplits.Value.ToString());
+            Globals.Settings.SetValue(p.Name + "Splits",  distanceEditControlSplits.Value.ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue(p.Name + "Laps",  radioButtonLaps.Checked);
         }
 
@@ -291,22 +291,22 @@ namespace CalraNia.GpsTrainer
             String p = comboBoxSpeechProfiles.Items[index].ToString();
             Globals.Settings.SetValue(p + "AltGainMode",       buttonAltGain.Text);
             Globals.Settings.SetValue(p + "AltGainPeriod",     timeSpanEditAltGain.Time.ToString());
-            Globals.Settings.SetValue(p + "AltGainDistance",   distEditAltGain.Value.ToString());
+            Globals.Settings.SetValue(p + "AltGainDistance",   distEditAltGain.Value.ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue(p + "AvgPaceMode",       buttonAvgPace.Text);
             Globals.Settings.SetValue(p + "AvgPacePeriod",     timeSpanEditAvgPace.Time.ToString());
-            Globals.Settings.SetValue(p + "AvgPaceDistance",   distEditAvgPace.Value.ToString());
+            Globals.Settings.SetValue(p + "AvgPaceDistance",   distEditAvgPace.Value.ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue(p + "CheckPointMode",    buttonCheckpoint.Text);
             Globals.Settings.SetValue(p + "CheckPointPeriod",  timeSpanEditCheckpoint.Time.ToString());
-            Globals.Settings.SetValue(p + "CheckPointDistance",distEditCheckpoint.Value.ToString());
+            Globals.Settings.SetValue(p + "CheckPointDistance",distEditCheckpoint.Value.ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue(p + "DistanceMode",      buttonDistance.Text);
             Globals.Settings.SetValue(p + "DistancePeriod",    timeSpanEditDistance.Time.ToString());
-            Globals.Settings.SetValue(p + "DistanceDistance",  distEditDistance.Value.ToString());
+            Globals.Settings.SetValue(p + "DistanceDistance",  distEditDistance.Value.ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue(p + "PaceMode",          buttonPace.Text);
             Globals.Settings.SetValue(p + "PacePeriod",        timeSpanEditPace.Time.ToString());
-            Globals.Settings.SetValue(p + "PaceDistance",      distEditPace.Value.ToString());
+            Globals.Settings.SetValue(p + "PaceDistance",      distEditPace.Value.ToString(null, CultureInfo.InvariantCulture));
             Globals.Settings.SetValue(p + "TimeMode",          buttonTime.Text);
             Globals.Settings.SetValue(p + "TimePeriod",        timeSpanEditTime.Time.ToString());
-            Globals.Settings.SetValue(p + "TimeDistance",      distEditTime.Value.ToString());
+            Globals.Settings.SetValue(p + "TimeDistance",      distEditTime.Value.ToString(null, CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -443,7 +443,7 @@ namespace CalraNia.GpsTrainer
             String m = comboBoxCourseCategories.SelectedItem.ToString();
             Globals.Settings.SetValue(m + "AltGainMode",        buttonAltGain.Text);
             Globals.Settings.SetValue(m + "AltGainPeriod",      timeSpanEditAltGain.Time.ToString());
-            Globals.Settings.SetValue(m + "AltGainDistance",    distEditAltGain.Value.ToString());
+            Globals.Settings.SetValue(m + "AltGainDistance",    distEditAltGain.Value.ToString(null, CultureInfo.InvariantCulture));
         }
 
         /// <summary>

@@ -93,7 +93,7 @@ namespace CalraNia.GpsTrainer.Tests
 		}
 
 		[Fact]
-		public void ADistanceTheTrackerStoredIsShownShortInTheUsersCulture()
+		public void ADistanceIsShownShortInTheUsersCultureAndStoredInvariantly()
 		{
 			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
 			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
@@ -103,6 +103,9 @@ namespace CalraNia.GpsTrainer.Tests
 				RunState.WriteSettings();
 				Open("Rowing", "Rowing");
 				Assert.Equal("3,219 km", ((TextBox)Shared.Field(Get<DistanceEditControl>("distEditDistance"), "textBox1")).Text);
+				form.Close();
+				Globals.Settings.Read();
+				Assert.Equal(3.219, Globals.Settings.GetDistance("RowingDistanceDistance", Distance.Empty).ToKilometers().Value, 3);
 			}
 			finally
 			{

@@ -166,16 +166,16 @@ namespace System.Data.SqlServerCe
 					// the last synchronization; a row the publisher changed meanwhile keeps the publisher's.
 					string[,] upload =
 					{
-						{ "Users", DeviceChanged("Users"), "JOIN pub.Users p ON p.Login = m.Login WHERE m.Login = ? AND m.Login NOT IN (SELECT Login FROM " + ServerChanged("Users") + ")", "" },
-						{ "Course", DeviceChanged("Course"), "WHERE m.CourseId NOT IN (SELECT CourseId FROM " + ServerChanged("Course") + ")", "" },
-						{ "Race", DeviceChanged("Race"), "WHERE m.RaceId NOT IN (SELECT RaceId FROM " + ServerChanged("Race") + ")", "" },
-						{ "Waypoint", "main.Waypoint", "WHERE m.CourseId IN (SELECT CourseId FROM " + DeviceChanged("Waypoint") + ")",
-							"DELETE FROM pub.Waypoint WHERE CourseId IN (SELECT CourseId FROM " + DeviceChanged("Waypoint") + ")" },
-						{ "Position", "main.Position", "WHERE m.RaceID IN (SELECT RaceID FROM " + DeviceChanged("Position") + ")",
-							"DELETE FROM pub.Position WHERE RaceID IN (SELECT RaceID FROM " + DeviceChanged("Position") + ")" },
-						{ "DownloadCourse", DeviceChanged("DownloadCourse"), "WHERE m.Login = ?",
+						{ "Users", Changed("main", "Users"), "JOIN pub.Users p ON p.Login = m.Login WHERE m.Login = ? AND m.Login NOT IN (SELECT Login FROM " + Changed("pub", "Users") + ")", "" },
+						{ "Course", Changed("main", "Course"), "WHERE m.CourseId NOT IN (SELECT CourseId FROM " + Changed("pub", "Course") + ")", "" },
+						{ "Race", Changed("main", "Race"), "WHERE m.RaceId NOT IN (SELECT RaceId FROM " + Changed("pub", "Race") + ")", "" },
+						{ "Waypoint", "main.Waypoint", "WHERE m.CourseId IN (SELECT CourseId FROM " + Changed("main", "Waypoint") + ")",
+							"DELETE FROM pub.Waypoint WHERE CourseId IN (SELECT CourseId FROM " + Changed("main", "Waypoint") + ")" },
+						{ "Position", "main.Position", "WHERE m.RaceID IN (SELECT RaceID FROM " + Changed("main", "Position") + ")",
+							"DELETE FROM pub.Position WHERE RaceID IN (SELECT RaceID FROM " + Changed("main", "Position") + ")" },
+						{ "DownloadCourse", Changed("main", "DownloadCourse"), "WHERE m.Login = ?",
 							"DELETE FROM pub.DownloadCourse WHERE Login = ? AND CourseId IN (SELECT CourseId FROM main." + Tracked + "DownloadCourse EXCEPT SELECT CourseId FROM main.DownloadCourse)" },
-						{ "DownloadRace", DeviceChanged("DownloadRace"), "WHERE m.Login = ?",
+						{ "DownloadRace", Changed("main", "DownloadRace"), "WHERE m.Login = ?",
 							"DELETE FROM pub.DownloadRace WHERE Login = ? AND RaceId IN (SELECT RaceId FROM main." + Tracked + "DownloadRace EXCEPT SELECT RaceId FROM main.DownloadRace)" },
 					};
 					string[,] download =
@@ -221,20 +221,12 @@ namespace System.Data.SqlServerCe
 		}
 
 		/// <summary>
-		/// The device's rows of the table that were added or changed since the last synchronization.
+		/// The rows of the table in the device's ("main") or the publisher's ("pub") database that were
+		/// added or changed since the device's last synchronization.
 		/// </summary>
-		private static string DeviceChanged(string table)
+		private static string Changed(string database, string table)
 		{
-			return "(SELECT * FROM main." + table + " EXCEPT SELECT * FROM main." + Tracked + table + ")";
-		}
-
-		/// <summary>
-		/// The publisher's rows of the table that were added or changed since the device's last
-		/// synchronization.
-		/// </summary>
-		private static string ServerChanged(string table)
-		{
-			return "(SELECT * FROM pub." + table + " EXCEPT SELECT * FROM main." + Tracked + table + ")";
+			return "(SELECT * FROM " + database + "." + table + " EXCEPT SELECT * FROM main." + Tracked + table + ")";
 		}
 
 		/// <summary>

@@ -324,7 +324,11 @@ namespace CalraNia.GpsTrainer.Tests
 			return row == null ? null : ((Course)Field(row, "c")).Name;
 		}
 
-		void OnPublisher(string sql, params object[] values)
+		/// <summary>
+		/// Runs the SQL on the publisher with the values as its parameters; returns the first column
+		/// of the first row, or null for none.
+		/// </summary>
+		object OnPublisher(string sql, params object[] values)
 		{
 			using (SqlCeConnection c = new SqlCeConnection("Data Source = " + publisher))
 			{
@@ -333,23 +337,16 @@ namespace CalraNia.GpsTrainer.Tests
 				cmd.CommandText = sql;
 				for (int i = 0; i < values.Length; i++)
 					cmd.Parameters.Add(new SqlCeParameter("p" + i, values[i]));
-				cmd.ExecuteNonQuery();
+				SqlCeDataReader r = cmd.ExecuteReader();
+				object first = r.Read() ? r[0] : null;
+				r.Close();
+				return first;
 			}
 		}
 
 		long PublisherCount(string sql)
 		{
-			using (SqlCeConnection c = new SqlCeConnection("Data Source = " + publisher))
-			{
-				c.Open();
-				SqlCeCommand cmd = c.CreateCommand();
-				cmd.CommandText = sql;
-				SqlCeDataReader r = cmd.ExecuteReader();
-				r.Read();
-				long n = Convert.ToInt64(r[0]);
-				r.Close();
-				return n;
-			}
+			return Convert.ToInt64(OnPublisher(sql));
 		}
 	}
 }

@@ -97,14 +97,14 @@ namespace CalraNia.GpsTrainer
 			if (object.ReferenceEquals(c1,c2)) return true;
 			if (object.ReferenceEquals(c1,null) && object.ReferenceEquals(c2,null)) return true;
 			if (object.ReferenceEquals(c1,null) || object.ReferenceEquals(c2,null)) return false;
-			// Distances are compared through their difference against 0.1 cm instead of exact
-			// equality. Each side is read through its getter, so it comes back in the unit of its
-			// own course's category.
+			// Distances are compared through the size of their difference against 0.1 cm instead
+			// of exact equality. Each side is read through its getter, so it comes back in the unit
+			// of its own course's category.
 			if (c1.Name == c2.Name &&
 				c1.CourseId == c2.CourseId &&
-				((c1.ElapsedDistance-c2.ElapsedDistance).IsLessThan(GeoFramework.Distance.FromCentimeters(0.1))) &&
-				((c1.AltitudeGain-c2.AltitudeGain).IsLessThan(GeoFramework.Distance.FromCentimeters(0.1))) &&
-				((c1.AltitudeLoss-c2.AltitudeLoss).IsLessThan(GeoFramework.Distance.FromCentimeters(0.1))) &&
+				(Math.Abs((c1.ElapsedDistance-c2.ElapsedDistance).ToCentimeters().Value) < 0.1) &&
+				(Math.Abs((c1.AltitudeGain-c2.AltitudeGain).ToCentimeters().Value) < 0.1) &&
+				(Math.Abs((c1.AltitudeLoss-c2.AltitudeLoss).ToCentimeters().Value) < 0.1) &&
 				c1.Comments == c2.Comments &&
 				c1.Description == c2.Description &&
 				c1.CourseCategoryKey == c2.CourseCategoryKey &&

@@ -80,10 +80,10 @@ namespace CalraNia.GpsTrainer
 			
 				if (finish == DateTime.MinValue)
 					break;
-				low = finish;
+				low = finish.Add(TimeSpan.FromSeconds(10.0));
 				index++;
 				laps.Add(new Lap(index, finish.Subtract(lastTime)));
-				lastTime = finish.Add(TimeSpan.FromSeconds(10.0));
+				lastTime = finish;
 			}
 			laps.Add(new Lap(index + 1,r.FinishTime.Subtract(lastTime)));
 			return laps;
@@ -329,6 +329,7 @@ namespace CalraNia.GpsTrainer
 			{
 				MessageBox.Show("Course not found");
 				sqlConn = current;
+				conn.Dispose();
 			}
 			else
 			{
@@ -345,6 +346,7 @@ namespace CalraNia.GpsTrainer
 				}
 				// at this point, the complete course is copied into memory
 				sqlConn = current;
+				conn.Dispose();
 			
 				InsertCourse(c);
 				foreach (Waypoint w in c.Waypoints)
@@ -391,7 +393,7 @@ namespace CalraNia.GpsTrainer
 			{
 				Open();
 				int n;
-				lock (sqlConn)
+				lock (sqlConnLock)
 				{
 					SqlCeCommand cmd = sqlConn.CreateCommand();
 					cmd.CommandText = "DELETE FROM Course where CourseID = ? AND Publish=0";
@@ -857,12 +859,12 @@ namespace CalraNia.GpsTrainer
 		
 		public static bool Validate(Collection<Waypoint> waypoints)
 		{
+			if (waypoints.Count < 2)
+				throw new InvalidOperationException("A start and finish waypoint must be specified");
+
 			Distance isDistanceGreaterThanThis = waypoints[waypoints.Count-1].ElapsedDistance;
 			if (isDistanceGreaterThanThis.IsLessThan(RunState.MinCourseDistance))
 				throw new InvalidOperationException("Course is too short");
-			
-			if (waypoints.Count < 2)
-				throw new InvalidOperationException("A start and finish waypoint must be specified");
 
 			if (waypoints[0].WaypointType != WaypointType.Start)
 				throw new InvalidOperationException("First waypoint must be start");
@@ -936,7 +938,8 @@ namespace CalraNia.GpsTrainer
 				}
 				finally
 				{
-					rdr.Close();
+					if (rdr != null)
+						rdr.Close();
 				}
 			}
 		}
@@ -1109,6 +1112,7 @@ namespace CalraNia.GpsTrainer
 		
 		public static void RemoveWaypointDuplicates(Guid courseId)
 		{
+			string login = RootClass.Root.CurrentUser.Login;
 			try
 			{			
 				ArrayList list = new ArrayList();
@@ -1118,7 +1122,9 @@ namespace CalraNia.GpsTrainer
 				lock (sqlConnLock)
 				{
 					SqlCeCommand cmd = sqlConn.CreateCommand();
-					cmd.CommandText = "select distinct Longitude,Latitude,Heading,CourseId,WaypointType,AltitudeKM,Timestamp,ElapsedDistanceKM from Waypoint order by Timestamp";
+					cmd.CommandText = "select distinct Longitude,Latitude,Heading,CourseId,WaypointType,AltitudeKM,Timestamp,ElapsedDistanceKM from Waypoint where CourseId = ? order by Timestamp";
+					cmd.Parameters.Add(new SqlCeParameter("CourseId", System.Data.SqlDbType.UniqueIdentifier));
+					cmd.Parameters["CourseId"].Value = courseId;
 					SqlCeDataReader rdr = cmd.ExecuteReader();
 					double prevKM = -1;
 					while (rdr.Read())
@@ -1162,6 +1168,11 @@ namespace CalraNia.GpsTrainer
 			catch (SqlCeException e)
 			{
 				ShowErrors(e);
+			}
+			finally
+			{
+				Close();
+				RootClass.Root.CurrentUser.Login = login;
 			}
 		}
 
@@ -1841,6 +1852,10 @@ namespace CalraNia.GpsTrainer
 			{
 				ShowErrors(e);
 			}
+			finally
+			{
+				repl.Dispose();
+			}
 		}
 
 		static string TempDatabasePath()
@@ -2386,7 +2401,7 @@ namespace CalraNia.GpsTrainer
 			try
 			{           
                     Open();
-                    lock (sqlConn)
+                    lock (sqlConnLock)
                     {
                         SqlCeCommand cmd = sqlConn.CreateCommand();
                         cmd.CommandText = "Select Latitude, Longitude, Timestamp FROM Position where RaceId =? AND Timestamp BETWEEN ? and ? ORDER BY Timestamp";
@@ -2429,7 +2444,7 @@ namespace CalraNia.GpsTrainer
                                         Position split = prev.TranslateTo(prev.BearingTo(p), d.Subtract(toFill));
                                         
                                         Distance distanceIntoLap = d.Subtract(toFill);
-                                        double percentIntoLap = distanceIntoLap.Divide(d).Value;
+                                        double percentIntoLap = distanceIntoLap.Divide(dist).Value;
                                         TimeSpan aLap = prevPassTime.Subtract(prevTime);
                                         DateTime tAtSplit = prevTime.AddTicks((long)(aLap.Ticks * percentIntoLap));
                                         runningTotal = runningTotal.Add(d);
@@ -2475,7 +2490,8 @@ namespace CalraNia.GpsTrainer
 		{
 			List<string> list = new List<string>(val);
 			list.Add(target);
-			Registry.LocalMachine.OpenSubKey(@"Loader\", true).SetValue("SystemPath", list.ToArray());
+			using (RegistryKey loader = Registry.LocalMachine.OpenSubKey(@"Loader\", true))
+				loader.SetValue("SystemPath", list.ToArray());
 		}
 		private static bool Found(string target, string[] strings)
 		{
@@ -2495,12 +2511,15 @@ namespace CalraNia.GpsTrainer
 			if (path.IndexOf(card) >= 0)
 			{
 				// if the database is on the card, ensure the SQL Mobile dlls are on the search path
-				string[] val = (string[])Registry.LocalMachine.OpenSubKey(@"Loader\").GetValue("SystemPath");
+				string[] val;
+				using (RegistryKey loader = Registry.LocalMachine.OpenSubKey(@"Loader\"))
+					val = (string[])loader.GetValue("SystemPath");
 				string target = card + Path.DirectorySeparatorChar + @"Microsoft SQL Mobile 2005" + Path.DirectorySeparatorChar;
 				if (!Found(target, val))
 					AppendKey(target, val);
 				
-				val = (string[])Registry.LocalMachine.OpenSubKey(@"Loader\").GetValue("SystemPath");
+				using (RegistryKey loader = Registry.LocalMachine.OpenSubKey(@"Loader\"))
+					val = (string[])loader.GetValue("SystemPath");
 				target = card + Path.DirectorySeparatorChar + @"Microsoft SQL Mobile 2005 Replication" + Path.DirectorySeparatorChar;
 				if (!Found(target, val))
 					AppendKey(target, val);

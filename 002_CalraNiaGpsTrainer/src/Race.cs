@@ -37,6 +37,7 @@ namespace CalraNia.GpsTrainer
 		public Race()
 		{
 			positions = new List<PositionNode>();
+			splits = new Collection<Split>();
 		}
 		#endregion
 
@@ -86,10 +87,10 @@ namespace CalraNia.GpsTrainer
 				race1.RaceId == race2.RaceId &&
 				race1.TargetRaceId == race2.TargetRaceId &&
 				race1.Comments == race2.Comments &&
-				race1.ElapsedDistance.Subtract(race2.ElapsedDistance)
-				.IsLessThan(Distance.FromCentimeters(1)) &&
-				race1.AltitudeGain.Subtract(race2.AltitudeGain)
-				.IsLessThan(Distance.FromCentimeters(1)) &&
+				Math.Abs(race1.ElapsedDistance.Subtract(race2.ElapsedDistance)
+				.ToCentimeters().Value) < 1 &&
+				Math.Abs(race1.AltitudeGain.Subtract(race2.AltitudeGain)
+				.ToCentimeters().Value) < 1 &&
 				race1.Login == race2.Login;
         }
         public static bool operator !=(Race race1, Race race2)
@@ -256,6 +257,7 @@ namespace CalraNia.GpsTrainer
 		{
 			course = c;
 			splits = new Collection<Split> ();
+			positions = new List<PositionNode> ();
 			ElapsedDistance = c == null ? Distance.Minimum : c.ElapsedDistance;
 			RaceId = System.Guid.NewGuid ();
 			targetRaceId = System.Guid.Empty;

@@ -34,6 +34,7 @@ namespace CalraNia.GpsTrainer
             BirthDate = birthDate ;
             IsMale = isMale ;
             RacingCategoryKey = racingCategoryKey ;
+            races = new RaceList();
         }
 
 		/// <summary>
@@ -65,7 +66,7 @@ namespace CalraNia.GpsTrainer
                 Password == u.Password && 
                 (Math.Abs(BirthDate.Subtract(u.BirthDate).Ticks) < 100000) &&
                 IsMale == u.IsMale &&
-                RacingCategory == RacingCategory &&
+                RacingCategory == u.RacingCategory &&
                 RacingCategoryKey == u.RacingCategoryKey)
             {
                     return true;

@@ -54,7 +54,8 @@ namespace CalraNia.GpsTrainer
 		/// <returns> A 32-bit signed integer hash code.</returns>
 		public override int GetHashCode()
 		{
-			return timestamp.GetHashCode();
+			// Hashes on CourseId, which == requires to match exactly; timestamps need only be close.
+			return courseId.GetHashCode();
 		}
 		public override bool Equals(object obj)
 		{

@@ -348,5 +348,89 @@ namespace CalraNia.GpsTrainer.Tests
 		{
 			return Convert.ToInt64(OnPublisher(sql));
 		}
+
+		[Fact]
+		public void LapAndSplitTimesOfARaceThatCrossesTheFinishFourTimes()
+		{
+			DataLayer.CreateDatabase("demo", "demo");
+			Course c = Record("Laps", 3, 1, 0, TimeSpan.FromMinutes(5));
+			Position finish = c.FinishPosition;
+			Race r = new Race(c);
+			r.StartTime = new DateTime(2008, 1, 2, 12, 0, 0);
+			r.FinishTime = r.StartTime.AddSeconds(200);
+			// Back and forth across the finish at 20 m/s, a fix every 5 s; it is passed at 26, 74, 126 and 174 s.
+			for (int t = 0; t <= 200; t += 5)
+			{
+				double x = (t / 50) % 2 == 0 ? -520 + 20 * (t % 50) : 480 - 20 * (t % 50);
+				DataLayer.InsertPosition(finish.TranslateTo(new Azimuth(x < 0 ? 270 : 90), Distance.FromMeters(Math.Abs(x))), r.StartTime.AddSeconds(t), r);
+			}
+
+			Assert.Equal(new[] { 26.0, 48, 52, 48, 26 }, DataLayer.FindLapTimes(r).Select(l => Math.Round(l.Time.TotalSeconds)));
+			DataLayer.FindSplitTimes(r, Distance.FromKilometers(0.4));
+			Assert.Equal(Enumerable.Repeat(20.0, 10), r.Splits.Select(s => Math.Round(s.TimeSpan.TotalSeconds, 1)));
+		}
+
+		[Fact]
+		public void ACourseImportedFromAnotherDatabaseBringsItsRaceAndPositions()
+		{
+			try
+			{
+				UseDatabase("sampleuser");
+				Record("A", 3, 5, 50, TimeSpan.FromMinutes(30));
+				UseDatabase("demo");
+				// Open, as after sign-in.
+				DataLayer.Open();
+				DataLayer.ImportCourse("A", "sampleuser");
+
+				Course c = DataLayer.FindCourseDefinition("A");
+				Assert.Equal(2, DataLayer.Waypoints(c.CourseId).Count);
+				Assert.Equal(2, DataLayer.Positions(Assert.Single(DataLayer.Races(c))).Count);
+			}
+			finally
+			{
+				DropDatabases("sampleuser");
+			}
+		}
+
+		[Fact]
+		public void RemovingWaypointDuplicatesRewritesOnlyThatCoursesWaypoints()
+		{
+			try
+			{
+				UseDatabase("sampleuser");
+				Course a = Record("A", 3, 5, 50, TimeSpan.FromMinutes(30), 2);
+				Record("B", 3, 8, 50, TimeSpan.FromMinutes(30));
+				UseDatabase("adminuser");
+				DataLayer.RemoveWaypointDuplicates(a.CourseId);
+
+				Assert.Equal(4, DataLayer.Waypoints(a.CourseId).Count);
+			}
+			finally
+			{
+				DropDatabases("sampleuser", "adminuser");
+			}
+		}
+
+		/// <summary>
+		/// Makes the login's database current, first creating it from demo's publication if needed.
+		/// </summary>
+		static void UseDatabase(string login)
+		{
+			DataLayer.Close();
+			RootClass.Root.CurrentUser.Login = login;
+			if (!DataLayer.DatabaseExits())
+				Assert.True(DataLayer.CreateDatabase("demo", "demo"));
+		}
+
+		static void DropDatabases(params string[] logins)
+		{
+			foreach (string login in logins)
+			{
+				RootClass.Root.CurrentUser.Login = login;
+				if (DataLayer.DatabaseExits())
+					DataLayer.DeleteDatabase();
+			}
+			RootClass.Root.CurrentUser.Login = "demo";
+		}
 	}
 }

@@ -212,5 +212,26 @@ namespace CalraNia.GpsTrainer.Tests
 			Assert.Equal(1, fired);
 			Assert.Equal(7.5, at.TotalSeconds, 1);
 		}
+
+		[Fact]
+		public void CoursesAndRunsFurtherOrHigherThanTheFirstCompareUnequal()
+		{
+			Course loop = NewCourse("Rowing", 5);
+			Course longer = new Course(loop.Name, loop.CourseId, Distance.FromKilometers(10), Distance.FromKilometers(1.5),
+				Distance.FromKilometers(0.5), loop.CourseCategoryKey, "", "demo", 0, false);
+			Course higher = new Course(loop.Name, loop.CourseId, Distance.FromKilometers(5), Distance.FromKilometers(2),
+				Distance.FromKilometers(0.5), loop.CourseCategoryKey, "", "demo", 0, false);
+			Assert.False(loop.Equals(longer));
+			Assert.False(loop.Equals(higher));
+
+			Race run = new Race(loop);
+			Race marathon = new Race(loop);
+			marathon.RaceId = run.RaceId;
+			marathon.StartTime = run.StartTime;
+			marathon.FinishTime = run.FinishTime;
+			marathon.ElapsedDistance = Distance.FromKilometers(42);
+			Assert.False(run.Equals(marathon));
+			Assert.True(run.Equals(new Race(loop) { RaceId = run.RaceId, StartTime = run.StartTime, FinishTime = run.FinishTime }));
+		}
 	}
 }

@@ -130,9 +130,9 @@ namespace CalraNia.GpsTrainer
 		{
 			InitializeComponent();
 
-			// Prefills the receiver box with the first address the local host resolves to; the
+			// Prefills the receiver box with the first address this device's name resolves to; the
 			// user may replace it before listening.
-			IPAddress ipAddr = Dns.GetHostEntry("localhost").AddressList[0];
+			IPAddress ipAddr = Dns.GetHostEntry(Dns.GetHostName()).AddressList[0];
 			textBoxRcvrIp.Text = ipAddr.ToString();
 
 		}
@@ -172,26 +172,23 @@ namespace CalraNia.GpsTrainer
 				Invoke(new UpdateStatusDelegate(this.UpdateStatus), new object[]{"Listening on " + myList.LocalEndpoint});
 				sock = myList.AcceptSocket();
 				Invoke(new UpdateStatusDelegate(this.UpdateStatus), new object[] { "Connection accepted from " + sock.RemoteEndPoint });
-				ns = new NetworkStream(sock);
+				ns = new NetworkStream(sock, true);
 				sr = new System.IO.StreamReader(ns);
 				while(true)
 				{
 					// Cleared each pass so a read that throws cannot reuse the previous line.
 					theString = null;
-					// Shares lockObject with buttonStop_Click, so Stop cannot close the reader in
-					// the middle of a ReadLine.
-					lock(lockObject)
+					// Read without lockObject, so that Stop can close the reader in the middle of a
+					// ReadLine.
+					try
 					{
-						try
-						{
-							theString = sr.ReadLine();
-						}
-						catch(IOException)
-						{
-							// A dropped connection or a reader closed by Stop is treated as the
-							// end-of-stream marker, so the loop exits and the form resets.
-							theString = "EOS";
-						}
+						theString = sr.ReadLine();
+					}
+					catch(IOException)
+					{
+						// A dropped connection or a reader closed by Stop is treated as the
+						// end-of-stream marker, so the loop exits and the form resets.
+						theString = "EOS";
 					}
 					Invoke(new UpdateStatusDelegate(this.UpdateStatus), new object[] { theString });
 					if(theString == "EOS") break;
@@ -267,14 +264,14 @@ namespace CalraNia.GpsTrainer
 			}
 			catch(Exception ex)
 			{
+				Globals.CurrentRunState.SpeechChangedEvent -= new RunState.SpeechEventHandler(CurrentRunState_SpeechChangedEvent);
 				statusBar1.Text = "Error..... " + ex.Message;
 				buttonReceiver.Visible = true;
 				textBoxTxmtIP.Enabled = true;
 				textBoxRcvrIp.Visible = true;
+				// Re-enabled only after a failure; once connected, Stop resets the form.
+				buttonTransmitter.Enabled = true;
 			}
-			// Re-enabled even after a successful connect, so pressing again subscribes a second
-			// handler and opens a new client.
-			buttonTransmitter.Enabled = true;
 		}
 
 		private void CurrentRunState_SpeechChangedEvent(string myString)
@@ -312,9 +309,9 @@ namespace CalraNia.GpsTrainer
 				}
 				try
 				{
-					// Waits for the listener thread to finish, which can block the UI until Start
-					// returns.
-					if(listenThread != null) listenThread.Join();
+					// Waits for the listener thread to finish, handling its Invoke calls meanwhile so
+					// that neither thread waits on the other.
+					if(listenThread != null) while(!listenThread.Join(100)) Application.DoEvents();
 				}
 				catch(ThreadStateException)
 				{

@@ -109,13 +109,12 @@ namespace CalraNia.GpsTrainer
 						{
 							if ( File.Exists(manifestPath) )
 								File.Delete(manifestPath);
-
-							throw new ApplicationException("Could not update application", e);
 						}
 						catch ( UnauthorizedAccessException ex )
 						{
 							Logging.LogErrors.Log(ex);
 						}
+						throw new ApplicationException("Could not update application", e);
 					}
 
 					foreach ( string s in manifest.FilesToDelete )

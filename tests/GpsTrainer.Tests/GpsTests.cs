@@ -410,5 +410,42 @@ namespace CalraNia.GpsTrainer.Tests
 			Assert.Equal(new[] { "100", "20", "Meters" }, Tokens(() => TextToSpeech.Say(new Altitude(Distance.FromMeters(123)))));
 			Assert.Equal(new[] { "CheckPoint", "12", "Seconds", "Behind" }, Tokens(() => TextToSpeech.SayCheckpoint(TimeSpan.FromSeconds(-12))));
 		}
+
+		/// <summary>
+		/// Receiver: Stop ends the listener and gives the form back, both while it waits for a
+		/// sender and while a connected sender is idle.
+		/// </summary>
+		[Fact]
+		public void RemoteDisplayReceiverStopsWhileWaitingToAcceptOrRead()
+		{
+			RemoteDisplay form = null;
+			OnUi(() => form = FormManager.Forms.RemoteDisplayForm);
+			Func<string, bool> shows = s => { string t = null; OnUi(() => t = ((StatusBar)Field(form, "statusBar1")).Text); return t.StartsWith(s); };
+			foreach (bool connect in new[] { false, true })
+			{
+				using (TcpClient sender = new TcpClient())
+				{
+					OnUi(() =>
+					{
+						form.Show((Form)null);
+						((TextBox)Field(form, "textBoxRcvrIp")).Text = "127.0.0.1";
+						Call(form, "buttonReceiver_Click", null, EventArgs.Empty);
+					});
+					WaitFor(() => shows("Listening"), "listening");
+					if (connect)
+					{
+						sender.Connect(IPAddress.Loopback, 8001);
+						WaitFor(() => shows("Connection"), "connected");
+					}
+					IAsyncResult stop = ui.BeginInvoke((Action)(() => Call(form, "buttonStop_Click", null, EventArgs.Empty)));
+					bool stopped = stop.AsyncWaitHandle.WaitOne(10000);
+					if (!stopped)
+						((Thread)Field(form, "listenThread")).Abort();
+					Assert.True(stopped, "Stop froze the form (connected: " + connect + ")");
+					Assert.True(((Button)Field(form, "buttonReceiver")).Enabled);
+				}
+			}
+			OnUi(() => form.Hide());
+		}
 	}
 }

@@ -51,6 +51,8 @@ namespace CalraNia.GpsTrainer
             // Setting the window to null makes a second Dispose do nothing.
             if (msgWindow != null)
             {
+                for (int key = (int)HardwareKeys.KeyFirstHardwareKey; key <= (int)HardwareKeys.KeyLastHardwareKey; ++key)
+                    NativeMethods.UnregisterHotKey(msgWindow.Hwnd, key);
                 msgWindow.Dispose();
                 msgWindow = null;
             }

@@ -106,6 +106,10 @@ namespace CalraNia.GpsTrainer
 		[DllImport("coredll.dll")]
 		public static extern bool RegisterHotKey(IntPtr hWnd, int id, uint modifiers, uint virtualKey);
 
+		/// <summary>Takes a hardware key that RegisterHotKey gave a window back from it.</summary>
+		[DllImport("coredll.dll")]
+		public static extern bool UnregisterHotKey(IntPtr hWnd, int id);
+
 		/// <summary>A key's state; bit 0x8000 is set while it is down.</summary>
 		[DllImport("coredll.dll")]
 		public static extern short GetAsyncKeyState(int virtualKey);

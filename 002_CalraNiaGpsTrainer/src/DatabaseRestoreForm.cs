@@ -143,10 +143,10 @@ namespace CalraNia.GpsTrainer
                 // Creation runs off the UI thread, so Load returns and the form can show progress.
                 BackgroundThread.Start(new System.Threading.ThreadStart(Start), "Create Database"); 
             }
-            catch (Exception )
+            catch (Exception ex)
             {
-                // Any failure in the check, delete or launch lets the form close. No message is
-                // shown.
+                // Any failure in the check, delete or launch is shown and lets the form close.
+                RunStateExceptionEvent(ex);
                 finished = true;         
                 return;
             }

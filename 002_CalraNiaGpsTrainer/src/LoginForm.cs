@@ -322,8 +322,9 @@ namespace CalraNia.GpsTrainer
 				currentUser = DataLayer.SignIn(textBoxSignIn.Text, textBoxPassword.Text);
 				mainForm = FormManager.Forms.MainForm;
 			}
-			catch ( System.IO.FileNotFoundException )
+			catch ( System.IO.FileNotFoundException fnf )
 			{
+				MessageBox.Show(fnf.Message);
 			}
 		}
 

@@ -128,8 +128,18 @@ namespace CalraNia.GpsTrainer
 			int saveSortByIndex = sortByDropDown.ListBox.SelectedIndex;
 			int saveShowIndex = pocketPCDropDownShow.ListBox.SelectedIndex;
 
+			// The old controls and menus are disposed once the event that led here has returned,
+			// since it may have come from one of them.
+			Control[] oldControls = new Control[Controls.Count];
+			Controls.CopyTo(oldControls, 0);
+			Menu[] oldMenus = { mainMenu1, contextMenuCourse, contextMenuTimes };
 			this.Controls.Clear();
 			InitializeComponent();
+			BeginInvoke(new EventHandler(delegate
+			{
+				foreach (Control c in oldControls) c.Dispose();
+				foreach (Menu m in oldMenus) m.Dispose();
+			}), new object[] { this, EventArgs.Empty });
 			panel2.Width = Utilities.ScreenWidth();
 			EnableGpsMenuItems();
 			AddImportMenu();
@@ -727,16 +737,17 @@ namespace CalraNia.GpsTrainer
         {
             if (pocketPCDropDownShow.ListBox.SelectedItem == null)
 				return;
-            // The handler is taken off while ReInitialize rebuilds and re-selects this drop-down,
-            // so the rebuild cannot fire the handler again.
-            pocketPCDropDownShow.SelectedValueChanged -= new System.EventHandler(pocketPCDropDownShow_SelectedValueChanged_1);
+            // The handler is taken off this drop-down while ReInitialize replaces it with a new one,
+            // which InitializeComponent has already given the handler, and is put back on this one.
+            PocketPCDropDown.PocketPCDropDown show = pocketPCDropDownShow;
+            show.SelectedValueChanged -= new System.EventHandler(pocketPCDropDownShow_SelectedValueChanged_1);
             CourseCategory c = (CourseCategory)pocketPCDropDownShow.ListBox.SelectedItem;
             if (c.Name == "All")
                 courseCategory = null;
             else
                 courseCategory = c;
             this.ReInitialize();
-            pocketPCDropDownShow.SelectedValueChanged += new System.EventHandler(pocketPCDropDownShow_SelectedValueChanged_1);
+            show.SelectedValueChanged += new System.EventHandler(pocketPCDropDownShow_SelectedValueChanged_1);
 
         }
 
@@ -894,9 +905,9 @@ namespace CalraNia.GpsTrainer
 			foreach(MenuItem item in m.MenuItems)
 			{
 				// Every item, separators included, depends on whether the drop-down under the menu
-				// has a race selected. When the drop-down has no selection, the GPS-gated Race
-				// item is enabled as well.
-				item.Enabled = (FindListBox(m.MenuItems[0]).SelectedItem == null ? false : true);
+				// has a race selected; the GPS-gated Race item also needs the GPS menus enabled.
+				item.Enabled = (FindListBox(m.MenuItems[0]).SelectedItem == null ? false : true)
+					&& (item != menuItemRace || Globals.CurrentRunState.EnableGpsMenus);
 			}
 		}
         private void menuItemGpsInfo_Click(object sender, System.EventArgs e)
@@ -945,7 +956,10 @@ namespace CalraNia.GpsTrainer
 				RootClass.FillRoot();
 				ReInitialize();
 			}
-			catch (Exception) {}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message);
+			}
 			Cursor.Current = Cursors.Default;
 		}
 
@@ -1285,7 +1299,6 @@ namespace CalraNia.GpsTrainer
 
 		private void MainForm_KeyPress(object sender, KeyPressEventArgs e)
 		{
-			MessageBox.Show("Key Press" + e.KeyChar);
 		}
 
 		private static Font FONT = new Font("Tahoma", 9, FontStyle.Regular);

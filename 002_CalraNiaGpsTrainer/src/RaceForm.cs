@@ -369,7 +369,10 @@ TimeSpanEditControl timeSpanEditTimeToStart;
 			labelDistToStartOrFinish.Text = "";
 			if (trainingMode == RunningMode.Racing)
 			{
+				// The spinner's handler is taken off, so resetting the effort keeps the race's goal time.
+				numericUpDown1.ValueChanged -= new EventHandler(numericUpDown1_ValueChanged);
 				numericUpDown1.Value = 100;
+				numericUpDown1.ValueChanged += new EventHandler(numericUpDown1_ValueChanged);
 				labelPace.Text = learnRace.GoalPaceString;
 				timeSpanEditGoalTime.Time = Utilities.Round(learnRace.GoalTime);
 			}

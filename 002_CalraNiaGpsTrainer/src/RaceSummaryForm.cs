@@ -311,15 +311,16 @@ namespace CalraNia.GpsTrainer
                         if (r.Splits.Count == 0 || r.SplitDistance != Globals.SplitDistance(r.Course.CourseCategoryName)) DataLayer.FindSplitTimes(r, Globals.SplitDistance(r.Course.CourseCategoryName));
                         Globals.StartForm.Invoke(new ProgressHandler(Update), new object[] { r.Splits });
                     }
+                    // Refocusing the combo box re-enters comboBox1_GotFocus, but the list no longer
+                    // holds only the placeholder, so no second thread starts. A failed calculation
+                    // skips this and keeps the placeholder until the user picks the box again.
+                    this.Invoke(new Noargs(comboBox1.Focus), null);
                 }
                 catch (Exception ex) { Logging.LogErrors.Log(ex); }
                 Cursor.Current = Cursors.Default;
                 // Cleared after the catch as well, so a failed calculation still lets Closing stop
                 // waiting.
                 finished = true;
-                // Refocusing the combo box re-enters comboBox1_GotFocus, but the list no longer
-                // holds only the placeholder, so no second thread starts.
-                this.Invoke(new Noargs(comboBox1.Focus), null);
             }
         }
 
@@ -434,6 +435,12 @@ namespace CalraNia.GpsTrainer
             if (FormManager.Forms.RaceForm.Visible)
             {
                 inputPanel1.EnabledChanged -= new EventHandler(inputPanel1_EnabledChanged);
+                // The form is hidden without Closing, so the comments are saved here.
+                if (textBoxComments.Text != r.Comments)
+                {
+                    r.Comments = textBoxComments.Text;
+                    DataLayer.UpdateRace(r);
+                }
                 this.Hide();
             }
         }
@@ -455,11 +462,13 @@ namespace CalraNia.GpsTrainer
         {
             // Only the placeholder item means splits or laps have not been loaded for this race
             // yet.
-            if (comboBox1.Items.Count == 1 && comboBox1.Items[0].ToString() == SPLIT)
+            // A calculation still running keeps the placeholder, so none starts until it finishes.
+            if (finished && comboBox1.Items.Count == 1 && comboBox1.Items[0].ToString() == SPLIT)
             {
                 // Focus moves away first so the combo box cannot open on the placeholder while the
-                // thread works.
+                // thread works; finished is cleared before it starts, so Closing waits for it.
                 textBox1.Focus();
+                finished = false;
                 BackgroundThread.Start(new ThreadStart(Start), "Race Summary", ThreadPriority.BelowNormal);
             }
         }

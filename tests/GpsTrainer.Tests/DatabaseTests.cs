@@ -348,5 +348,43 @@ namespace CalraNia.GpsTrainer.Tests
 		{
 			return Convert.ToInt64(OnPublisher(sql));
 		}
+
+		[Fact]
+		public void TheTimesMenuOnASelectedRaceKeepsRaceOffUntilTheGpsIsReady()
+		{
+			SignIn("demo", "demo");
+			Record("A", 3, 5, 50, TimeSpan.FromMinutes(30));
+			Relist();
+			MainForm main = FormManager.Forms.MainForm;
+			Hashtable rows = (Hashtable)Field(main, "courseTable");
+			PocketPCDropDown.PocketPCDropDown times = (PocketPCDropDown.PocketPCDropDown)Field(rows.Values.Cast<object>().Single(), "ppcDropDown");
+			times.ListBox.SelectedIndex = 0;
+			FormManager.Forms.RaceSummaryForm.Close();
+
+			ContextMenu menu = times.ContextMenu;
+			main.BeginInvoke((MethodInvoker)(() => Call(menu, "Hide")));
+			menu.Show(times, new System.Drawing.Point(0, 0));
+			Assert.False(Globals.CurrentRunState.EnableGpsMenus);
+			Assert.Equal(new[] { false, true, true, true, true, true }, menu.MenuItems.Cast<MenuItem>().Select(m => m.Enabled));
+		}
+
+		[Fact]
+		public void ChangingTheSortDisposesTheRowsAndMenusItReplaces()
+		{
+			SignIn("demo", "demo");
+			Record("A", 3, 5, 50, TimeSpan.FromMinutes(30));
+			Relist();
+			MainForm main = FormManager.Forms.MainForm;
+			Control panel = (Control)Field(main, "panel2");
+			Control row = (Control)Field(((Hashtable)Field(main, "courseTable")).Values.Cast<object>().Single(), "courseLabel");
+			Menu[] menus = { main.Menu, (Menu)Field(main, "contextMenuCourse"), (Menu)Field(main, "contextMenuTimes") };
+
+			DropDown("sortByDropDown").SelectedIndex = 3;
+			Application.DoEvents();
+			Assert.Equal("A", Listed());
+			Assert.True(panel.IsDisposed);
+			Assert.True(row.IsDisposed);
+			Assert.All(menus, m => Assert.Empty(m.MenuItems));
+		}
 	}
 }

@@ -93,5 +93,12 @@ namespace CalraNia.GpsTrainer.Tests
 				item = (item == null ? f.Menu.MenuItems : item.MenuItems).Cast<MenuItem>().Single(m => m.Text == text);
 			return item;
 		}
+
+		[Fact]
+		public void TypingOnTheMainFormOpensNoMessage()
+		{
+			MainForm main = FormManager.Forms.MainForm;
+			Assert.Empty(Shared.Dialogs(() => Shared.Call(main, "OnKeyPress", new KeyPressEventArgs('a'))));
+		}
 	}
 }

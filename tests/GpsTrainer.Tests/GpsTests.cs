@@ -410,5 +410,62 @@ namespace CalraNia.GpsTrainer.Tests
 			Assert.Equal(new[] { "100", "20", "Meters" }, Tokens(() => TextToSpeech.Say(new Altitude(Distance.FromMeters(123)))));
 			Assert.Equal(new[] { "CheckPoint", "12", "Seconds", "Behind" }, Tokens(() => TextToSpeech.SayCheckpoint(TimeSpan.FromSeconds(-12))));
 		}
+
+		[Fact]
+		public void RacingAgainAfterTheGoalWasChangedShowsTheTargetsTimeAsTheGoal()
+		{
+			Course c = DataLayer.FindCourseDefinition(LearnedCourse());
+			Race target = DataLayer.Races(c).Cast<Race>().First(x => x.TargetRaceId == x.RaceId);
+			target.FinishTime = target.StartTime.AddSeconds(95.6);
+			TimeSpan goal = TimeSpan.Zero, shown = TimeSpan.Zero;
+			OnUi(() =>
+			{
+				RaceForm form = FormManager.Forms.RaceForm;
+				TimeSpanEditControl edit = (TimeSpanEditControl)Field(form, "timeSpanEditGoalTime");
+				// The first race's goal is typed in (the effort follows it), then the race is aborted.
+				Shared.Dialogs(() => FormManager.Forms.MainForm.StartRace(target));
+				edit.Time = TimeSpan.FromSeconds(80);
+				Call(edit, "textBoxChanged", null, EventArgs.Empty);
+				Application.DoEvents();
+				Assert.Equal(120m, ((NumericUpDown)Field(form, "numericUpDown1")).Value);
+				form.Close();
+				Shared.Dialogs(() => FormManager.Forms.MainForm.StartRace(target));
+				goal = Globals.CurrentRunState.LearnRace.GoalTime;
+				shown = edit.Time;
+				form.Close();
+			});
+			Assert.Equal(TimeSpan.FromSeconds(95.6), goal);
+			Assert.Equal(TimeSpan.FromSeconds(96), shown);
+		}
+
+		[Fact]
+		public void ARaceSummaryWhoseSplitsCannotBeFoundCalculatesOncePerTap()
+		{
+			Race r = DataLayer.Races(DataLayer.FindCourseDefinition(LearnedCourse())).Cast<Race>().First();
+			string errors = Utilities.GetPath.Replace('\\', Path.DirectorySeparatorChar) + "errors.txt";
+			Func<int> calculations = () => File.Exists(errors) ? File.ReadAllText(errors).Split(new[] { "RaceSummaryForm.Start" }, StringSplitOptions.None).Length - 1 : 0;
+			int before = calculations();
+			RaceSummaryForm summary = null;
+			OnUi(() =>
+			{
+				summary = FormManager.Forms.RaceSummaryForm;
+				summary.Show(FormManager.Forms.MainForm, r);
+			});
+			// The database can no longer be opened, so the split calculation throws.
+			DataLayer.Close();
+			RootClass.Root.CurrentUser.Login = "gone";
+			try
+			{
+				OnUi(() => Call(summary, "comboBox1_GotFocus", Field(summary, "comboBox1"), EventArgs.Empty));
+				WaitFor(() => calculations() > before, "the calculation");
+				Thread.Sleep(2000);
+				Assert.Equal(before + 1, calculations());
+			}
+			finally
+			{
+				RootClass.Root.CurrentUser.Login = "demo";
+				OnUi(() => summary.Close());
+			}
+		}
 	}
 }

@@ -65,6 +65,7 @@ namespace CalraNia.GpsTrainer
 				// so later steps stay at 100 meters even after moving back beyond 500.
 				dEvery = Distance.FromMeters( 100 );
 				distanceToStartCountingDown      .Reset( Distance.FromMeters( 100 ) );
+				distanceToStartCountingUp        .Reset( Distance.FromMeters( 100 ) );
 			}
 
 			// Both trackers are fed the distance in dEvery's units, so step comparisons are made

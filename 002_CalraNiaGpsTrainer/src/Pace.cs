@@ -41,9 +41,9 @@ namespace CalraNia.GpsTrainer {
         }
 
         public TimeSpan ToTimeSpan() {
-            if (s.Value == 0) return MAX_PACE;
-            // Minutes are capped at 59 so a very slow pace still builds a valid TimeSpan. Rounding
-            // the seconds can give 60, which carries into the next minute.
+            if (s.Value == 0 || Value >= 60) return MAX_PACE;
+            // A pace of an hour or more gives the 59:59 cap. Rounding the seconds can give 60,
+            // which carries into the next minute.
             int min = Math.Min((int)Value, 59);
             int sec = (int)Math.Round((Value - (int)Value) * 60);
             return new TimeSpan(0, min, sec);

@@ -1909,10 +1909,10 @@ namespace CalraNia.GpsTrainer
 					TimeSpan cp = ElapsedTime.Subtract(goalTimeSoFar);
 
 					// A checkpoint that moved by more than twice the time since the last hit,
-					// scaled by the same ratio, counts as a miss and the anchors stay. Example:
-					// with a ratio of 1 and 40 s since the last hit, a change over 80 s is
-					// rejected.
-					if (Math.Abs(prevCheckpoint.Subtract(cp).Ticks) > 2 * elapsedSinceLastCheckpoint.Ticks * ((double)LearnRace.GoalTime.Ticks / (double)TargetRace.ElapsedTime.Ticks))
+					// scaled by the same ratio (1 with no goal time), counts as a miss and the
+					// anchors stay. Example: with a ratio of 1 and 40 s since the last hit, a
+					// change over 80 s is rejected.
+					if (Math.Abs(prevCheckpoint.Subtract(cp).Ticks) > 2 * elapsedSinceLastCheckpoint.Ticks * (LearnRace.GoalTime != TimeSpan.MinValue ? (double)LearnRace.GoalTime.Ticks / (double)TargetRace.ElapsedTime.Ticks : 1))
 					{
 						Logging.LogErrors.LogWarning("Improbable checkpoint found\r\nLatitude: "
 																		+ currentPosition.Latitude.DecimalDegrees
@@ -2538,7 +2538,8 @@ namespace CalraNia.GpsTrainer
 
 			if (TargetRace != null && TargetRace != LearnRace)
 			{
-				TimeSpan cp = LearnRace.ElapsedTime.Subtract(LearnRace.GoalTime);
+				// With no goal time set, the finish is compared with the target's time.
+				TimeSpan cp = LearnRace.ElapsedTime.Subtract(LearnRace.GoalTime != TimeSpan.MinValue ? LearnRace.GoalTime : TargetRace.ElapsedTime);
 				if (cp != TimeSpan.MinValue)
 				{
 					OnCheckpointChangedEvent(cp);

@@ -31,7 +31,7 @@ namespace CalraNia.GpsTrainer
 
         /// <summary>
         /// Handles PositionChanged. A crossing test needs two fixes, so while waiting for the start
-        /// the first fix only seeds prev.
+        /// the first fix only seeds prev; prev and prevTime then advance on every fix.
         /// </summary>
         void DetectStartStop(object sender, PositionEventArgs e)
         {
@@ -48,11 +48,8 @@ namespace CalraNia.GpsTrainer
                         Globals.CurrentRunState.StartCourse(courseName, comment, CourseCategory.Default, laps, startTime);
                     }
                 }
-                else
-                {
-                    prev = p;
-                    prevTime = e.PositionTimeStamp;
-                }
+                prev = p;
+                prevTime = e.PositionTimeStamp;
             }
 
             else if (Globals.CurrentRunState.CurrentState == State.Learning)
@@ -154,6 +151,9 @@ namespace CalraNia.GpsTrainer
 			comment		= pComment;
             laps        = pLaps;
             numFinishPasses = pNumFinishPasses; 
+            prev = null;
+            prevTime = DateTime.MinValue;
+            prevFinishTime = DateTime.MinValue;
             /// Check if course already exists
             if (DataLayer.FindCourseDefinition(courseName) != null)
                 return null;
@@ -181,11 +181,11 @@ namespace CalraNia.GpsTrainer
 
             finally
             {
-                // Playback is disposed even when the wait loop throws.
+                // The handler is removed and playback disposed even when the wait loop throws.
+                Globals.Gps.PositionChanged -= new PositionEventHandler(DetectStartStop);
                 Globals.Simulate.Dispose();
             }
             Globals.StopGps();
-            Globals.Gps.PositionChanged -= new PositionEventHandler(DetectStartStop);
             /// Find race just completed
             Course course = DataLayer.FindCourseDefinition(courseName);
             RaceList races = DataLayer.Races(course);

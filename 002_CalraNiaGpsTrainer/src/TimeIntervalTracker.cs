@@ -11,6 +11,7 @@ namespace CalraNia.GpsTrainer
 		public void Reset(TimeSpan anInterval)
 		{
 			interval = anInterval;
+			initialTime = DateTime.MinValue;
 		}
 
 		/// <summary>

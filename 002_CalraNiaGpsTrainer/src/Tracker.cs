@@ -52,8 +52,8 @@ namespace CalraNia.GpsTrainer
         {
             get
             {
-                // Distances in miles give miles per hour; all others (kilometres) give km/h. A
-                // zero speed is given in knots. Example: a Value of 0.5 over 15 minutes gives 2.
+                // Distances in miles give miles per hour; all others are taken in kilometres and
+                // give km/h. A zero speed is given in knots. Example: 0.5 km over 15 minutes gives 2.
                 if (currentDistance.Units == DistanceUnit.StatuteMiles)      // AMERICA !!!!
                 {
                     if (ElapsedTime == TimeSpan.MinValue)
@@ -66,7 +66,7 @@ namespace CalraNia.GpsTrainer
                     if (ElapsedTime == TimeSpan.MinValue)
                         return new Speed(0, SpeedUnit.Knots);
                     else
-                        return new Speed(ElapsedDistance.Value / ElapsedTime.TotalHours, SpeedUnit.KilometersPerHour);
+                        return new Speed(ElapsedDistance.ToKilometers().Value / ElapsedTime.TotalHours, SpeedUnit.KilometersPerHour);
                 }
             }
         }

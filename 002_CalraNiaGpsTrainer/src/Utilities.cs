@@ -274,13 +274,13 @@ namespace CalraNia.GpsTrainer {
 					if (distPrevCur == 0)
 						ratio = 1;
 					else
-						// ratio of portion of line segment from new prev to cur is the same as the old prev to cur, measured from new
-						ratio = prevPosition.DistanceTo(intersection, true).ToMeters().Value/newPrevPosition.DistanceTo(curPosition, true).ToMeters().Value;
+						// the projection lies behind prev, so the ratio of its distance to prev over prev to cur is negative
+						ratio = -prevPosition.DistanceTo(intersection, true).ToMeters().Value/distPrevCur;
 
 					TimeSpan timeSpan = curTime.Subtract(prevTime);
 
-					// Ticks are scaled by the ratio, so 0.25 of a 4 s interval adds 1 s to
-					// prevTime.
+					// Ticks are scaled by the ratio, so -0.25 of a 4 s interval puts the crossing
+					// 1 s before prevTime.
 					DateTime result = prevTime.Add(new TimeSpan((long)Math.Round(timeSpan.Ticks*ratio)));
 
 					if (result > curTime)		// sanity check for negative times

@@ -98,8 +98,8 @@ namespace CalraNia.GpsTrainer {
                 lock (this) {
                    if (currentSpeed != Speed.AtRest) timeToArrival -= POLLING_INTERVAL;
           
-                    // Exits once the estimate runs out or another path has already triggered; the
-                    // arrival call below is then a no-op if triggered.
+                    // Exits once the estimate runs out or another path has already triggered; after
+                    // another path's arrival the detour is left as that path set it.
                     if (timeToArrival.Ticks <= 0 || triggered) break;
 
                     if (timeToArrival <= countDown) {
@@ -113,6 +113,7 @@ namespace CalraNia.GpsTrainer {
             }
 
             lock (this) {
+                if (triggered) return;
                 Globals.CurrentRunState.ResyncElapsedDistance();
 
                 // A growing distance means the runner is moving away, so the leftover distance is

@@ -410,5 +410,44 @@ namespace CalraNia.GpsTrainer.Tests
 			Assert.Equal(new[] { "100", "20", "Meters" }, Tokens(() => TextToSpeech.Say(new Altitude(Distance.FromMeters(123)))));
 			Assert.Equal(new[] { "CheckPoint", "12", "Seconds", "Behind" }, Tokens(() => TextToSpeech.SayCheckpoint(TimeSpan.FromSeconds(-12))));
 		}
+
+		[Fact]
+		public void RaceWithNoGoalTimeKeepsItsCheckpointsAndFinishes()
+		{
+			Course c = DataLayer.FindCourseDefinition(LearnedCourse());
+			Race target = DataLayer.Races(c).Cast<Race>().First(x => x.TargetRaceId == x.RaceId);
+			// Checkpoints are looked up only beyond the mute distance of the next waypoint, which on
+			// this short route is always nearer than the default 50 m.
+			string mute = Globals.Settings.GetString("MuteWithinFinishDistance");
+			Globals.Settings.SetValue("MuteWithinFinishDistance", "0m");
+			Globals.CurrentRunState.StartRace(target).GoalTime = TimeSpan.MinValue;
+			Globals.CurrentRunState.SetReadyToRace();
+			Globals.Simulate = new Simulate(Globals.Gps, Globals.CurrentRunState, Route);
+			try
+			{
+				Globals.Simulate.Start();
+				WaitFor(() => Globals.CurrentRunState.RaceCompleted || !Globals.Simulate.IsRunning, "the race ended");
+			}
+			finally
+			{
+				Globals.StopGps();
+				Globals.Settings.SetValue("MuteWithinFinishDistance", mute);
+			}
+			Assert.True(Globals.CurrentRunState.RaceCompleted);
+			Assert.True(Globals.CurrentRunState.CheckPointHits > 0);
+		}
+
+		[Fact]
+		public void CourseStartIsFoundWhereTheRouteCrossesIt()
+		{
+			// Started on the route's second leg, 40 m east of the first, where chords from the
+			// first fix would pass within 30 m of it well before; finished where the learned
+			// course finishes.
+			Position second = new Position(new Latitude(47.600521667), new Longitude(-122.2994875));
+			Course c = new SimTest().SimulateCourse("demo", "demo", NewName(), "second leg", Route, second, Finish);
+			Assert.NotNull(c);
+			Race r = DataLayer.Races(c).Cast<Race>().Single();
+			Assert.Equal(new DateTime(2008, 6, 15, 14, 0, 47, DateTimeKind.Utc).ToLocalTime(), r.StartTime, TimeSpan.FromSeconds(1));
+		}
 	}
 }

@@ -125,6 +125,12 @@ namespace CalraNia.GpsTrainer.Tests
 			Assert.False(mile.Update(State.Racing, Distance.FromStatuteMiles(0), T0));
 			Assert.True(mile.Update(State.Racing, Distance.FromStatuteMiles(1), T0.AddMinutes(8)));
 			Assert.Equal("08:00 mpm", new Pace(mile.AvgSpeed).ToString(CultureInfo.InvariantCulture));
+
+			Globals.SetTracker("RulesFeet", Distance.FromFeet(5280));
+			Tracker feet = new Tracker("RulesFeet");
+			Assert.False(feet.Update(State.Racing, Distance.FromFeet(0), T0));
+			Assert.True(feet.Update(State.Racing, Distance.FromFeet(5280), T0.AddMinutes(8)));
+			Assert.Equal(7.5, feet.AvgSpeed.ToStatuteMilesPerHour().Value, 2);
 		}
 
 		[Fact]
@@ -204,6 +210,8 @@ namespace CalraNia.GpsTrainer.Tests
 				Assert.False((bool)Call(detector, "Approach", target.TranslateTo(new Azimuth(180), Distance.FromMeters(10)), new Azimuth(0), run, T0.AddSeconds(5), T0, Distance.FromMeters(190)));
 				Assert.True((bool)Call(detector, "Approach", target.TranslateTo(new Azimuth(0), Distance.FromMeters(10)), new Azimuth(0), run, T0.AddSeconds(10), T0, Distance.FromMeters(210)));
 				Assert.True((bool)Call(detector, "Approach", target.TranslateTo(new Azimuth(0), Distance.FromMeters(30)), new Azimuth(0), run, T0.AddSeconds(15), T0, Distance.FromMeters(230)));
+				// The crossing's detour stays once the countdown thread, joined above, has ended.
+				Assert.Equal(0, Globals.CurrentRunState.DetourDistance.ToMeters().Value, 1);
 			}
 			finally
 			{
@@ -211,6 +219,18 @@ namespace CalraNia.GpsTrainer.Tests
 			}
 			Assert.Equal(1, fired);
 			Assert.Equal(7.5, at.TotalSeconds, 1);
+		}
+
+		[Fact]
+		public void TrackerResetRestartsThePeriodAtTheGivenStartTime()
+		{
+			Globals.SetTracker("RulesReset", TimeSpan.FromMinutes(1));
+			Tracker t = new Tracker("RulesReset");
+			Distance d = Distance.FromKilometers(1);
+			Assert.False(t.Update(State.Learning, d, T0));
+			t.Reset("RulesReset", T0.AddSeconds(100));
+			Assert.False(t.Update(State.Learning, d, T0.AddSeconds(130)));
+			Assert.True(t.Update(State.Learning, d, T0.AddSeconds(160)));
 		}
 	}
 }

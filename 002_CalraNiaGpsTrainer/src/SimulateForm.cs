@@ -84,14 +84,13 @@ namespace CalraNia.GpsTrainer
 		
 
 		/// <summary>
-		/// The chosen name is copied even when the dialog is cancelled, which leaves the previous
-		/// or empty FileName in the box.
+		/// The chosen name is copied only when the dialog is answered OK; a cancel keeps the box.
 		/// </summary>
 		private void buttonSimFile_Click(object sender, System.EventArgs e)
 		{
 			try{
-				openFileDialog1.ShowDialog();
-				textBoxSimFile.Text = openFileDialog1.FileName;
+				if (openFileDialog1.ShowDialog() == DialogResult.OK)
+					textBoxSimFile.Text = openFileDialog1.FileName;
 			}catch(System.Threading.ThreadStateException){
 				MessageBox.Show("File Dialog doesn't work in Debug Mode");
 			}

@@ -89,7 +89,7 @@ namespace CalraNia.GpsTrainer
 
             catch (System.IO.FileNotFoundException )
             {
-                MessageBox.Show("Unable to open data file" + documentList1.Name);
+                MessageBox.Show("Unable to open data file " + docevent.Path);
             }
             
             catch (System.IO.DirectoryNotFoundException )

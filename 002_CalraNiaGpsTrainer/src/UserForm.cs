@@ -43,7 +43,7 @@ namespace CalraNia.GpsTrainer
             /// Required to compile for CF rather than SP 
             /// There is no designer for the inputpanel and it must be created as a pointer to complete initialization. 
             this.inputPanel1 = new InputPanel();
-            // This is detached in UserForm_Closing.
+            // This is detached in Dispose.
             this.inputPanel1.EnabledChanged += new EventHandler(inputPanel1_EnabledChanged);
         }
 
@@ -76,10 +76,10 @@ namespace CalraNia.GpsTrainer
        
         private User ReInitialize(User theUser)
         {
+            // newUser decides whether closing inserts or updates.
+            newUser = theUser == null;
             if (theUser == null)
             {
-                // newUser decides whether closing inserts or updates.
-                newUser = true;
                 theUser = new User();
             }
             u = theUser;                      
@@ -141,7 +141,6 @@ namespace CalraNia.GpsTrainer
         
         private void UserForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            inputPanel1.EnabledChanged -= new EventHandler(inputPanel1_EnabledChanged);
             // Without a category the form beeps and stays open, and nothing is saved.
             if (comboBoxRacingCategory.SelectedItem == null)
             {
@@ -324,6 +323,7 @@ namespace CalraNia.GpsTrainer
         
         protected override void Dispose(bool disposing)
         {
+            inputPanel1.EnabledChanged -= new EventHandler(inputPanel1_EnabledChanged);
             base.Dispose(disposing);
         }
     }

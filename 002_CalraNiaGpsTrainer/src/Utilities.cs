@@ -480,7 +480,9 @@ namespace CalraNia.GpsTrainer {
 			if (HardwareKeyboardPresent()) {
 				foreach (Control tc in p.Controls) {
 					if (tc.Focused) {
-						p.AutoScrollPosition = tc.Location;
+						// Location is shifted by the current scroll, which AutoScrollPosition
+						// gives negated.
+						p.AutoScrollPosition = new System.Drawing.Point(tc.Left - p.AutoScrollPosition.X, tc.Top - p.AutoScrollPosition.Y);
 						break;
 					}
 				}
@@ -495,10 +497,10 @@ namespace CalraNia.GpsTrainer {
 				return;
 
 			if (HardwareKeyboardPresent()) {
-				Form f;
-				// The scroll target is the parent form, and only controls two levels down are
-				// examined. The inner break leaves only the inner loop.
-				f = tc.Parent as Form;
+				ScrollableControl f;
+				// The scroll target is the parent form or panel, and only controls two levels down
+				// are examined. The inner break leaves only the inner loop.
+				f = tc.Parent as ScrollableControl;
 				foreach (Control c in tc.Controls) {
 					foreach (Control tmp in c.Controls) {
 						if (tmp.Focused) {
@@ -533,6 +535,7 @@ namespace CalraNia.GpsTrainer {
 				if (subKey == null)
 					return false;
 				object val = subKey.GetValue("HasKeyboard");
+				subKey.Close();
 				if (val == null)
 					return false;
 				// This assumes the registry value is stored as a DWORD, because the unboxing cast

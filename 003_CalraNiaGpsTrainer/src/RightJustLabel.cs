@@ -7,7 +7,7 @@ namespace CalraNia.GpsTrainer {
       private HorizontalAlignment textAlign;
       public HorizontalAlignment TextAlign {
          get { return textAlign; }
-         set { textAlign = value; }
+         set { textAlign = value; Invalidate(); }
       }
 
       protected override void OnPaint( System.Windows.Forms.PaintEventArgs e ) {

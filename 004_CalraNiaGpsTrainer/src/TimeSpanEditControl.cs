@@ -442,6 +442,7 @@ namespace CalraNia.GpsTrainer
             // Refresh repaints the arrows at once in the new colour.
             downArrow1.Refresh();
             downArrow2.Refresh();
+            base.OnEnabledChanged(e);
         }
         private void textBoxChanged(object sender, EventArgs e)
         {

@@ -86,6 +86,26 @@ namespace CalraNia.GpsTrainer.Tests
 			Assert.True(login.IsDisposed);
 		}
 
+		[Fact]
+		public void TheUserFormReusedAfterANewUserUpdatesTheUserItEdits()
+		{
+			MainForm main = FormManager.Forms.MainForm;
+			UserForm f = FormManager.Forms.UserForm;
+			f.Show(main, null);
+			((TextBox)Shared.Field(f, "textBoxName")).Text = "newbie";
+			((TextBox)Shared.Field(f, "textBoxPassword")).Text = "newpass";
+			((ComboBox)Shared.Field(f, "comboBoxRacingCategory")).SelectedIndex = 0;
+			Assert.Empty(Shared.Dialogs(() => f.Close()));
+
+			Menu(main, "Edit", "User").PerformClick();
+			((TextBox)Shared.Field(f, "textBoxPassword")).Text = "secret";
+			Assert.Empty(Shared.Dialogs(() => f.Close()));
+
+			Assert.False(f.Visible);
+			Assert.NotNull(DataLayer.SignIn("demo", "secret"));
+			Assert.NotNull(DataLayer.SignIn("newbie", "newpass"));
+		}
+
 		static MenuItem Menu(Form f, params string[] path)
 		{
 			MenuItem item = null;

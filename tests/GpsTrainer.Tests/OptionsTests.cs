@@ -123,5 +123,19 @@ namespace CalraNia.GpsTrainer.Tests
 			Assert.True(form.Visible);
 			Assert.Equal("??", Get<TextBox>("textBoxCalConstant").Text);
 		}
+
+		[Fact]
+		public void DisablingATimeEditorTellsItsSubscribersAndItsFields()
+		{
+			Open("Cycling", "Cycling");
+			TimeSpanEditControl ec = Get<TimeSpanEditControl>("timeSpanEditPace");
+			int raised = 0;
+			ec.EnabledChanged += delegate { raised++; };
+			((TextBox)Shared.Field(ec, "textBoxHH")).EnabledChanged += delegate { raised++; };
+
+			ec.Enabled = false;
+
+			Assert.Equal(2, raised);
+		}
 	}
 }

@@ -106,19 +106,19 @@ namespace CalraNia.GpsTrainer.Tests
 			Assert.NotNull(DataLayer.SignIn("newbie", "newpass"));
 		}
 
+		[Fact]
+		public void TypingOnTheMainFormOpensNoMessage()
+		{
+			MainForm main = FormManager.Forms.MainForm;
+			Assert.Empty(Shared.Dialogs(() => Shared.Call(main, "OnKeyPress", new KeyPressEventArgs('a'))));
+		}
+
 		static MenuItem Menu(Form f, params string[] path)
 		{
 			MenuItem item = null;
 			foreach (string text in path)
 				item = (item == null ? f.Menu.MenuItems : item.MenuItems).Cast<MenuItem>().Single(m => m.Text == text);
 			return item;
-		}
-
-		[Fact]
-		public void TypingOnTheMainFormOpensNoMessage()
-		{
-			MainForm main = FormManager.Forms.MainForm;
-			Assert.Empty(Shared.Dialogs(() => Shared.Call(main, "OnKeyPress", new KeyPressEventArgs('a'))));
 		}
 	}
 }

@@ -164,9 +164,9 @@ namespace CalraNia.GpsTrainer
         private static Distance DefaultDistance()
         {
             if (RegionInfo.CurrentRegion.IsMetric)
-                return new Distance(1, DistanceUnit.KiloMeter);
+                return new Distance(1, DistanceUnit.Kilometers);
             else
-                return new Distance(1, DistanceUnit.StatuteMile);
+                return new Distance(1, DistanceUnit.StatuteMiles);
         }
 
         /// <summary>

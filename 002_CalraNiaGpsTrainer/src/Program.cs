@@ -2,7 +2,7 @@ using System;
 
 using System.Windows.Forms;
 using GeoFramework.IO;
-using GeoFramework.GPS;
+using GeoFramework.Gps;
 using GeoFramework.Licensing;
 
 namespace CalraNia.GpsTrainer

@@ -185,9 +185,9 @@ namespace CalraNia.GpsTrainer
 				// A new run has zero elapsed hours, so this double division gives infinity, or NaN
 				// when the distance is also zero. For example, 10 km over 0.5 h gives 20 km/h.
 				if (Globals.EnglishUnits (this.CourseCategory))
-					return new Speed (this.elapsedDistance.ToStatuteMiles ().Value / this.ElapsedTime.TotalHours, SpeedUnit.milesPerHour);
+					return new Speed (this.elapsedDistance.ToStatuteMiles ().Value / this.ElapsedTime.TotalHours, SpeedUnit.StatuteMilesPerHour);
 				else
-					return new Speed (this.elapsedDistance.ToKilometers ().Value / this.ElapsedTime.TotalHours, SpeedUnit.kilometersPerHour);
+					return new Speed (this.elapsedDistance.ToKilometers ().Value / this.ElapsedTime.TotalHours, SpeedUnit.KilometersPerHour);
 			}
 		}
 		public Speed GoalSpeed
@@ -196,9 +196,9 @@ namespace CalraNia.GpsTrainer
 			{ 
 				// With the default zero goal time this divides by zero, giving infinity or NaN.
 				if (Globals.EnglishUnits (this.CourseCategory))
-					return new Speed (this.elapsedDistance.ToStatuteMiles ().Value / this.goalTime.TotalHours, SpeedUnit.milesPerHour); 
+					return new Speed (this.elapsedDistance.ToStatuteMiles ().Value / this.goalTime.TotalHours, SpeedUnit.StatuteMilesPerHour); 
 				else
-					return new Speed (this.elapsedDistance.ToKilometers ().Value / this.goalTime.TotalHours, SpeedUnit.kilometersPerHour);
+					return new Speed (this.elapsedDistance.ToKilometers ().Value / this.goalTime.TotalHours, SpeedUnit.KilometersPerHour);
 			}
 		}
 		public Pace GoalPace

@@ -192,7 +192,7 @@ namespace CalraNia.GpsTrainer
 		{
 			lock(syncRoot)
 			{
-				if (s.Units == SpeedUnit.Mph)
+				if (s.Units == SpeedUnit.StatuteMilesPerHour)
 				{
 					double milesPerHour = Math.Round(s.ToStatuteMilesPerHour().Value,1);
 					// Tenths digit after rounding to one place: 12.34 gives 12.3, spoken "12 Point
@@ -321,7 +321,7 @@ namespace CalraNia.GpsTrainer
                 {
                     if (a.Distance.Units == DistanceUnit.Feet)
                         Say("Feet");
-                    else if (a.Distance.Units == DistanceUnit.Meter)
+                    else if (a.Distance.Units == DistanceUnit.Meters)
                         Say("Meters");
                     else
                         Say("Beep");
@@ -354,7 +354,7 @@ namespace CalraNia.GpsTrainer
 		{
 			lock(syncRoot)
 			{
-				if(d.Units == DistanceUnit.Mile)
+				if(d.Units == DistanceUnit.StatuteMiles)
 				{
 					double miles = Math.Round(d.ToStatuteMiles().Value,2);
 					// Snaps miles to the nearest 0.05: 2.37 gives 2.35, spoken "2 Point 3 5".
@@ -408,7 +408,7 @@ namespace CalraNia.GpsTrainer
 						}
 					}
 				}
-				else if(d.Units == DistanceUnit.Kilometer)
+				else if(d.Units == DistanceUnit.Kilometers)
 				{
 					double kilos = Math.Round(d.ToKilometers().Value,1);
 					int lastDigit = (int) Math.Round((kilos - Math.Floor(kilos)) * 10);
@@ -475,7 +475,7 @@ namespace CalraNia.GpsTrainer
 						Say("Feet");
 
 				}
-				else if(d.Units == DistanceUnit.Meter)
+				else if(d.Units == DistanceUnit.Meters)
 				{
 					int meters = (int) d.Value;
 					if(meters == 0)

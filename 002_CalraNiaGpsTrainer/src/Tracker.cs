@@ -57,9 +57,9 @@ namespace CalraNia.GpsTrainer
                 if (currentDistance.Units == DistanceUnit.StatuteMiles)      // AMERICA !!!!
                 {
                     if (ElapsedTime == TimeSpan.MinValue)
-                        return new Speed(0, SpeedUnit.MilesPerHour);
+                        return new Speed(0, SpeedUnit.StatuteMilesPerHour);
                     else
-                        return new Speed(ElapsedDistance.Value / ElapsedTime.TotalHours, SpeedUnit.MilesPerHour);
+                        return new Speed(ElapsedDistance.Value / ElapsedTime.TotalHours, SpeedUnit.StatuteMilesPerHour);
                 }
                 else
                 {
@@ -78,7 +78,7 @@ namespace CalraNia.GpsTrainer
             lock (Globals.Settings)
             lock (this)
             {
-                this.dt.Reset(Globals.Settings.GetDistance((aName + "Distance"), new Distance(1, DistanceUnit.Miles)));
+                this.dt.Reset(Globals.Settings.GetDistance((aName + "Distance"), new Distance(1, DistanceUnit.StatuteMiles)));
                 this.tit.Reset(Globals.Settings.GetTimeSpan((aName + "Period"), new TimeSpan(0, 1, 0)));
                 // The period starts from startTime, not from the first update.
                 this.tit.Update(startTime);
@@ -94,7 +94,7 @@ namespace CalraNia.GpsTrainer
         {
             lock (Globals.Settings)
             {
-                dt = new DistanceTracker(Globals.Settings.GetDistance(name + "Distance", new Distance(1, DistanceUnit.Miles)), countingUp);
+                dt = new DistanceTracker(Globals.Settings.GetDistance(name + "Distance", new Distance(1, DistanceUnit.StatuteMiles)), countingUp);
                 tit = new TimeIntervalTracker(Globals.Settings.GetTimeSpan(name + "Period", new TimeSpan(0, 1, 0)));
                 mode = Globals.Settings.GetString(name + "Mode");
             }

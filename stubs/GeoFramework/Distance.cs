@@ -5,19 +5,13 @@ using System.Globalization;
 namespace GeoFramework
 {
 	/// <summary>
-	/// Units of a Distance. Aliases share one value, so either spelling compares equal.
+	/// Units of a Distance.
 	/// </summary>
 	public enum DistanceUnit
 	{
 		Meters = 0,
-		Meter = 0,
 		Kilometers = 1,
-		Kilometer = 1,
-		KiloMeter = 1,
 		StatuteMiles = 2,
-		StatuteMile = 2,
-		Miles = 2,
-		Mile = 2,
 		Feet = 3,
 		Centimeters = 4
 	}

@@ -125,11 +125,3 @@ namespace GeoFramework.Gps.PocketPC
 	{
 	}
 }
-
-namespace GeoFramework.GPS
-{
-	/// <summary>Placeholder: Program.cs imports this namespace but uses none of its types.</summary>
-	internal static class GPSNamespace
-	{
-	}
-}

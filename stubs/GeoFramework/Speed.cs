@@ -5,16 +5,12 @@ using System.Globalization;
 namespace GeoFramework
 {
 	/// <summary>
-	/// Units of a Speed. Aliases share one value.
+	/// Units of a Speed.
 	/// </summary>
 	public enum SpeedUnit
 	{
 		KilometersPerHour = 0,
-		kilometersPerHour = 0,
 		StatuteMilesPerHour = 1,
-		MilesPerHour = 1,
-		milesPerHour = 1,
-		Mph = 1,
 		Knots = 2,
 		FeetPerSecond = 3,
 		KilometersPerSecond = 4

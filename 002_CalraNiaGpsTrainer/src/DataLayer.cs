@@ -2072,12 +2072,12 @@ namespace CalraNia.GpsTrainer
 			return info.Length;
 		}
 
-		public static bool DatabaseExits()
+		public static bool DatabaseExists()
 		{
 			return File.Exists(DatabasePath());
 		}
 
-		public static bool TempDatabaseExits()
+		public static bool TempDatabaseExists()
 		{
 			return File.Exists(TempDatabasePath());
 		}

@@ -125,7 +125,7 @@ namespace CalraNia.GpsTrainer
             {
                 // The default button is No, so the existing database is kept unless Yes is chosen.
                 // Yes deletes it before it is recreated.
-                if (DataLayer.DatabaseExits())
+                if (DataLayer.DatabaseExists())
                 {
                     DialogResult result = MessageBox.Show("Database Exists - Overwrite?", "Overwrite", 
                         MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);

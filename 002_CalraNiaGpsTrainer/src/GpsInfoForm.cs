@@ -145,7 +145,7 @@ namespace CalraNia.GpsTrainer
         /// <summary>
         /// True only while shown modally; it decides whether closing really closes or only hides.
         /// </summary>
-        private bool showingDiaglog = false;
+        private bool showingDialog = false;
 
         /// <summary>
         /// Private, so instances come only from inside the class.
@@ -186,7 +186,7 @@ namespace CalraNia.GpsTrainer
 
         public new void ShowDialog()
         {
-            showingDiaglog = true;
+            showingDialog = true;
 
             ReInitialize();
             base.ShowDialog();
@@ -246,8 +246,8 @@ namespace CalraNia.GpsTrainer
 
             // A modal dialog closes for real; a form opened by Show is hidden instead and the
             // previous form comes back, so the instance is reused.
-            if (showingDiaglog)
-                showingDiaglog = false;
+            if (showingDialog)
+                showingDialog = false;
             else
             {
                 // Cancelling keeps the form alive, but the handlers were already removed above and

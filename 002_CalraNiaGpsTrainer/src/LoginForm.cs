@@ -240,7 +240,7 @@ namespace CalraNia.GpsTrainer
 			RootClass.Root.CurrentUser.Login = this.textBoxSignIn.Text;
 			RootClass.Root.CurrentUser.Password = this.textBoxPassword.Text;
 
-			if ( DataLayer.DatabaseExits() )
+			if ( DataLayer.DatabaseExists() )
 			{
 				Cursor.Current = Cursors.WaitCursor;
 				try

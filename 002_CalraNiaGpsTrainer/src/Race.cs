@@ -135,7 +135,7 @@ namespace CalraNia.GpsTrainer
 			}
 			set { altitudeGain = value; }
 		}
-		public String AlitudeLossString
+		public String AltitudeLossString
 		{
 			get { return this.AltitudeLoss.ToString("#0.0 u", CultureInfo.CurrentCulture); }
 		}
@@ -150,7 +150,7 @@ namespace CalraNia.GpsTrainer
 			}
 			set { altitudeLoss = value; }
 		}
-		public String AlitudeGainString
+		public String AltitudeGainString
 		{
 			get { return this.AltitudeGain.ToString("#0.0 u", CultureInfo.CurrentCulture); }
 		}

@@ -21,7 +21,7 @@ namespace CalraNia.GpsTrainer
         private MainMenu mainMenu1;
         private Race r;
         private System.Windows.Forms.Label labelName;
-        private System.Windows.Forms.Label labelElapsedTimeLabell;
+        private System.Windows.Forms.Label labelElapsedTimeLabel;
         private System.Windows.Forms.Label labelTime;
         private System.Windows.Forms.Label labelDist;
         private System.Windows.Forms.Label label3;
@@ -87,7 +87,7 @@ namespace CalraNia.GpsTrainer
             this.menuItem3 = new System.Windows.Forms.MenuItem();
             this.menuItem4 = new System.Windows.Forms.MenuItem();
             this.labelName = new System.Windows.Forms.Label();
-            this.labelElapsedTimeLabell = new System.Windows.Forms.Label();
+            this.labelElapsedTimeLabel = new System.Windows.Forms.Label();
             this.labelTime = new System.Windows.Forms.Label();
             this.labelDist = new System.Windows.Forms.Label();
             this.label3 = new System.Windows.Forms.Label();
@@ -139,12 +139,12 @@ namespace CalraNia.GpsTrainer
             this.labelName.Size = new System.Drawing.Size(211, 20);
             this.labelName.Text = "CourseName";
             // 
-            // labelElapsedTimeLabell
+            // labelElapsedTimeLabel
             // 
-            this.labelElapsedTimeLabell.Location = new System.Drawing.Point(12, 107);
-            this.labelElapsedTimeLabell.Name = "labelElapsedTimeLabell";
-            this.labelElapsedTimeLabell.Size = new System.Drawing.Size(33, 20);
-            this.labelElapsedTimeLabell.Text = "Time";
+            this.labelElapsedTimeLabel.Location = new System.Drawing.Point(12, 107);
+            this.labelElapsedTimeLabel.Name = "labelElapsedTimeLabel";
+            this.labelElapsedTimeLabel.Size = new System.Drawing.Size(33, 20);
+            this.labelElapsedTimeLabel.Text = "Time";
             // 
             // labelTime
             // 
@@ -246,7 +246,7 @@ namespace CalraNia.GpsTrainer
             this.panel1.AutoScroll = true;
             this.panel1.Controls.Add(this.textBox1);
             this.panel1.Controls.Add(this.labelName);
-            this.panel1.Controls.Add(this.labelElapsedTimeLabell);
+            this.panel1.Controls.Add(this.labelElapsedTimeLabel);
             this.panel1.Controls.Add(this.labelTime);
             this.panel1.Controls.Add(this.label3);
             this.panel1.Controls.Add(this.labelDist);
@@ -413,7 +413,7 @@ namespace CalraNia.GpsTrainer
         {
             inputPanel1.EnabledChanged += new EventHandler(inputPanel1_EnabledChanged);
             r = race;
-            labelAltGain.Text = race.AlitudeGainString;
+            labelAltGain.Text = race.AltitudeGainString;
             labelPace.Text = race.PaceString;
             labelGoal.Text = race.GoalTimeString;
             labelTime.Text = race.ElapsedTimeString;

@@ -120,7 +120,7 @@ namespace CalraNia.GpsTrainer
 		private TimeSpan intervalOffset;
 		private Split interval;
 		private DistanceTracker definingIntervalTracker;
-		private Position prevInsertedPositon = null;
+		private Position prevInsertedPosition = null;
 		private int checkPointHits;
 		private int checkPointMisses;
 		private int badGpsTimeCounter;
@@ -204,7 +204,7 @@ namespace CalraNia.GpsTrainer
 			intervalOffset = TimeSpan.FromSeconds(0);
 			interval = null;
 			definingIntervalTracker = null;
-			prevInsertedPositon = null;
+			prevInsertedPosition = null;
 			checkPointHits = 0;
 			checkPointMisses = 0;
 
@@ -1658,10 +1658,10 @@ namespace CalraNia.GpsTrainer
 		{
  			// Track points are stored only after moving more than 5 ft from the last stored one;
  			// the first is always stored.
- 			if (prevInsertedPositon == null || prevInsertedPositon.DistanceTo(p, true) > TIME_DIFF_DIST_THRESHOLD)
+ 			if (prevInsertedPosition == null || prevInsertedPosition.DistanceTo(p, true) > TIME_DIFF_DIST_THRESHOLD)
 			{
 				DataLayer.InsertPosition(p, dt, r);
-				prevInsertedPositon = p;
+				prevInsertedPosition = p;
 			}
 		}
 

@@ -26,7 +26,7 @@ namespace CalraNia.GpsTrainer
         private System.Windows.Forms.RadioButton radioButtonMale;
         private System.Windows.Forms.DateTimePicker dateTimePicker1;
         private System.Windows.Forms.ComboBox comboBoxRacingCategory;
-        private System.Windows.Forms.Label labelSingIn;
+        private System.Windows.Forms.Label labelSignIn;
         private System.Windows.Forms.Label labelPassword;
         private System.Windows.Forms.TextBox textBoxPassword;
         private System.Windows.Forms.Panel panelBackground;
@@ -191,7 +191,7 @@ namespace CalraNia.GpsTrainer
             this.dateTimePicker1 = new System.Windows.Forms.DateTimePicker();
             this.comboBoxRacingCategory = new System.Windows.Forms.ComboBox();
             this.labelRacingCategory = new System.Windows.Forms.Label();
-            this.labelSingIn = new System.Windows.Forms.Label();
+            this.labelSignIn = new System.Windows.Forms.Label();
             this.labelPassword = new System.Windows.Forms.Label();
             this.textBoxPassword = new System.Windows.Forms.TextBox();
             this.panelBackground = new System.Windows.Forms.Panel();
@@ -265,12 +265,12 @@ namespace CalraNia.GpsTrainer
             this.labelRacingCategory.Size = new System.Drawing.Size(100, 20);
             this.labelRacingCategory.Text = "Racing Category";
             // 
-            // labelSingIn
+            // labelSignIn
             // 
-            this.labelSingIn.Location = new System.Drawing.Point(13, 8);
-            this.labelSingIn.Name = "labelSingIn";
-            this.labelSingIn.Size = new System.Drawing.Size(100, 16);
-            this.labelSingIn.Text = "Sign In Name:";
+            this.labelSignIn.Location = new System.Drawing.Point(13, 8);
+            this.labelSignIn.Name = "labelSignIn";
+            this.labelSignIn.Size = new System.Drawing.Size(100, 16);
+            this.labelSignIn.Text = "Sign In Name:";
             // 
             // labelPassword
             // 
@@ -297,7 +297,7 @@ namespace CalraNia.GpsTrainer
             this.panelBackground.Controls.Add(this.dateTimePicker1);
             this.panelBackground.Controls.Add(this.comboBoxRacingCategory);
             this.panelBackground.Controls.Add(this.labelRacingCategory);
-            this.panelBackground.Controls.Add(this.labelSingIn);
+            this.panelBackground.Controls.Add(this.labelSignIn);
             this.panelBackground.Controls.Add(this.textBoxPassword);
             this.panelBackground.Controls.Add(this.labelPassword);
             this.panelBackground.Location = new System.Drawing.Point(0, 0);

@@ -27,7 +27,7 @@ namespace CalraNia.GpsTrainer.Tests
 			Directory.CreateDirectory(Folder);
 			Environment.SetEnvironmentVariable("GPSTRAINER_PUBLISHER", publisher);
 			RootClass.Root.CurrentUser = new User { Login = "demo", Password = "demo" };
-			if (DataLayer.DatabaseExits())
+			if (DataLayer.DatabaseExists())
 				DataLayer.DeleteDatabase();
 		}
 
@@ -42,7 +42,7 @@ namespace CalraNia.GpsTrainer.Tests
 		{
 			Assert.Equal(new[] { "Attempting to create gpsTrainer database. Please enable your internet connection - ie. ActiveSync" },
 				SignIn("demo", "demo"));
-			Assert.True(DataLayer.DatabaseExits());
+			Assert.True(DataLayer.DatabaseExists());
 			Assert.Equal("demo", RootClass.Root.CurrentUser.Login);
 			Assert.True(FormManager.Forms.MainForm.Visible);
 
@@ -62,7 +62,7 @@ namespace CalraNia.GpsTrainer.Tests
 			Assert.Equal(new[] { "Sign In failed" }, SignIn("demo", "wrong"));
 
 			Assert.Equal("Sign In failed", SignIn("nobody", "nobody").Last());
-			Assert.False(DataLayer.DatabaseExits());
+			Assert.False(DataLayer.DatabaseExists());
 		}
 
 		[Fact]
@@ -418,7 +418,7 @@ namespace CalraNia.GpsTrainer.Tests
 		{
 			DataLayer.Close();
 			RootClass.Root.CurrentUser.Login = login;
-			if (!DataLayer.DatabaseExits())
+			if (!DataLayer.DatabaseExists())
 				Assert.True(DataLayer.CreateDatabase("demo", "demo"));
 		}
 
@@ -427,7 +427,7 @@ namespace CalraNia.GpsTrainer.Tests
 			foreach (string login in logins)
 			{
 				RootClass.Root.CurrentUser.Login = login;
-				if (DataLayer.DatabaseExits())
+				if (DataLayer.DatabaseExists())
 					DataLayer.DeleteDatabase();
 			}
 			RootClass.Root.CurrentUser.Login = "demo";

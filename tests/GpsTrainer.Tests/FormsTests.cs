@@ -19,7 +19,7 @@ namespace CalraNia.GpsTrainer.Tests
 			Shared.DropForms();
 			Environment.SetEnvironmentVariable("GPSTRAINER_PUBLISHER", publisher);
 			RootClass.Root.CurrentUser = new User { Login = "demo", Password = "demo" };
-			if (DataLayer.DatabaseExits())
+			if (DataLayer.DatabaseExists())
 				DataLayer.DeleteDatabase();
 			DataLayer.CreateDatabase("demo", "demo");
 			DatabaseTests.SignIn("demo", "demo");

@@ -52,7 +52,7 @@ namespace CalraNia.GpsTrainer.Tests
 				ready.WaitOne();
 				DataLayer.Close();
 				RootClass.Root.CurrentUser = new User { Login = "demo", Password = "demo" };
-				if (DataLayer.DatabaseExits())
+				if (DataLayer.DatabaseExists())
 					DataLayer.DeleteDatabase();
 				Assert.True(DataLayer.CreateDatabase("demo", "demo"));
 				RootClass.FillRoot();

@@ -715,8 +715,8 @@ namespace CalraNia.GpsTrainer
 					double a2 = Altitude.UnknownAltitude.ToKilometers().Value;
 					DateTime t1 = DateTime.MinValue;
 					DateTime t2 = DateTime.MinValue;
-					double totalCourseY=0;
-					double totalCourseX=0;
+					double elapsedKm1=0;
+					double elapsedKm2=0;
 
 					while (rdr.Read())
 					{
@@ -725,14 +725,14 @@ namespace CalraNia.GpsTrainer
 							p1 =  new Position(new Longitude((double)rdr["Longitude"]),new Latitude((double)rdr["Latitude"]));
 							a1 = (double)rdr["AltitudeKM"];
 							t1 = (DateTime)rdr["Timestamp"];
-							totalCourseY = courseLen.ToKilometers().Value;
+							elapsedKm1 = courseLen.ToKilometers().Value;
 						}
 				
 						p2 = new Position(new Longitude((double)rdr["Longitude"]),new Latitude((double)rdr["Latitude"]));
 						a2 = (double)rdr["AltitudeKM"];
 						t2 = (DateTime)rdr["Timestamp"];
-						totalCourseX = (double)rdr["ElapsedDistanceKM"];
-						cumulative = Distance.FromKilometers(totalCourseY - totalCourseX);
+						elapsedKm2 = (double)rdr["ElapsedDistanceKM"];
+						cumulative = Distance.FromKilometers(elapsedKm1 - elapsedKm2);
 
 						if ( cumulative.IsGreaterThanOrEqualTo(d))
 						{
@@ -743,7 +743,7 @@ namespace CalraNia.GpsTrainer
 							result.Timestamp = t1.Add(TimeSpan.FromSeconds(t2.Subtract(t1).TotalSeconds * ratio));
 							result.Altitude = new Altitude(new Distance(a1 + ((a2-a1) *ratio),DistanceUnit.Kilometers));
 							result.Heading = p.BearingTo(p1);
-							result.ElapsedDistance = Distance.FromKilometers(totalCourseY + (totalCourseX - totalCourseY) * ratio);
+							result.ElapsedDistance = Distance.FromKilometers(elapsedKm1 + (elapsedKm2 - elapsedKm1) * ratio);
 							result.WaypointType = waypointType;
 							result.Latitude = p.Latitude;
 							result.Longitude = p.Longitude;
@@ -756,7 +756,7 @@ namespace CalraNia.GpsTrainer
 							p1 = p2;
 							a1 = a2;
 							t1 = t2;
-							totalCourseY = totalCourseX;
+							elapsedKm1 = elapsedKm2;
 						}
 					
 					}
@@ -792,8 +792,8 @@ namespace CalraNia.GpsTrainer
 					double a2 = Altitude.UnknownAltitude.ToKilometers().Value;
 					DateTime t1 = DateTime.MinValue;
 					DateTime t2 = DateTime.MinValue;
-					double totalCourseY=0;
-					double totalCourseX=0;
+					double elapsedKm1=0;
+					double elapsedKm2=0;
 
 					int i = 0;
 					while (rdr.Read())
@@ -803,27 +803,27 @@ namespace CalraNia.GpsTrainer
 							p1 =  new Position(new Longitude((double)rdr["Longitude"]),new Latitude((double)rdr["Latitude"]));
 							a1 = (double)rdr["AltitudeKM"];
 							t1 = (DateTime)rdr["Timestamp"];
-							totalCourseY = (double)rdr["ElapsedDistanceKM"];
+							elapsedKm1 = (double)rdr["ElapsedDistanceKM"];
 						}
 						p2 = new Position(new Longitude((double)rdr["Longitude"]),new Latitude((double)rdr["Latitude"]));
 						a2 = (double)rdr["AltitudeKM"];
 						t2 = (DateTime)rdr["Timestamp"];
-						totalCourseX = (double)rdr["ElapsedDistanceKM"];
-						while ((totalCourseY <= waypoints[i].ElapsedDistance.ToKilometers().Value) &&
-						       (totalCourseX >= waypoints[i].ElapsedDistance.ToKilometers().Value))
+						elapsedKm2 = (double)rdr["ElapsedDistanceKM"];
+						while ((elapsedKm1 <= waypoints[i].ElapsedDistance.ToKilometers().Value) &&
+						       (elapsedKm2 >= waypoints[i].ElapsedDistance.ToKilometers().Value))
 						{
 							Waypoint wp = waypoints[i];
-							Distance d = wp.ElapsedDistance.Subtract(Distance.FromKilometers(totalCourseY));
+							Distance d = wp.ElapsedDistance.Subtract(Distance.FromKilometers(elapsedKm1));
 							Position p = p1.TranslateTo(p1.BearingTo(p2),d);
-							if (totalCourseX - totalCourseY != 0)
+							if (elapsedKm2 - elapsedKm1 != 0)
 							{
-								double ratio = d.ToKilometers().Value / (totalCourseX -totalCourseY);
+								double ratio = d.ToKilometers().Value / (elapsedKm2 -elapsedKm1);
 								wp.Timestamp = t1.Add(TimeSpan.FromSeconds(t2.Subtract(t1).TotalSeconds * ratio));
 								wp.Altitude = new Altitude(new Distance(a1 + ((a2-a1) *ratio),DistanceUnit.Kilometers));
 								wp.Heading = p.BearingTo(p2);
 								wp.Latitude = p.Latitude;
 								wp.Longitude = p.Longitude;
-								wp.ElapsedDistance = Distance.FromKilometers(totalCourseX - wp.Position.DistanceTo(p2).ToKilometers().Value);
+								wp.ElapsedDistance = Distance.FromKilometers(elapsedKm2 - wp.Position.DistanceTo(p2).ToKilometers().Value);
 							}
 							i++;
 							if (i > waypoints.Count - 1)
@@ -834,7 +834,7 @@ namespace CalraNia.GpsTrainer
 						p1 = p2;
 						a1 = a2;
 						t1 = t2;
-						totalCourseY = totalCourseX;
+						elapsedKm1 = elapsedKm2;
 					}
 					rdr.Close();
 				}
@@ -846,12 +846,12 @@ namespace CalraNia.GpsTrainer
 			}
 		}
 		
-		static private Collection<Waypoint> FindWaypointType(Collection<Waypoint> waypoints,WaypointType da)
+		static private Collection<Waypoint> FindWaypointType(Collection<Waypoint> waypoints,WaypointType waypointType)
 		{
 			Collection<Waypoint> result = new Collection<Waypoint>();
 			foreach (Waypoint w in waypoints)
 			{
-				if (w.WaypointType == da)
+				if (w.WaypointType == waypointType)
 					result.Add(w);
 			}
 			return result;
@@ -1686,11 +1686,11 @@ namespace CalraNia.GpsTrainer
         public static Position Find(Race race, DateTime target)
         {
             
-            Position target2 = new Position(new Longitude(), new Latitude());
+            Position position = new Position(new Longitude(), new Latitude());
             
             if (race == null)
             {
-                return target2;
+                return position;
             }
             try
             {
@@ -1711,7 +1711,7 @@ namespace CalraNia.GpsTrainer
                        
                         Latitude l = new Latitude((double)rdr["Latitude"]);
                         Longitude lo = new Longitude((double)rdr["Longitude"]);
-                        target2 = new Position(l, lo);
+                        position = new Position(l, lo);
                         break;
                     }
                     rdr.Close();
@@ -1722,7 +1722,7 @@ namespace CalraNia.GpsTrainer
                 ShowErrors(e);
             }
 
-            return target2;
+            return position;
         }
 
         static private bool IsRelativeSoundName(string name)
@@ -2128,12 +2128,12 @@ namespace CalraNia.GpsTrainer
 				repl.Subscriber = "gpsTrainer";
 				repl.Validate = ValidateType.RowCountOnly;
 				repl.AddSubscription(option);
-				IAsyncResult result2 = repl.BeginSynchronize(new AsyncCallback(SyncCompleted), new OnStartTableUpload(StartTableUpload), new OnStartTableDownload(StartTableDownload), new OnSynchronization(Sync), repl);
+				IAsyncResult asyncResult = repl.BeginSynchronize(new AsyncCallback(SyncCompleted), new OnStartTableUpload(StartTableUpload), new OnStartTableDownload(StartTableDownload), new OnSynchronization(Sync), repl);
 				do
 				{
 					Application.DoEvents();
-				}while (!result2.IsCompleted);
-				repl.EndSynchronize(result2);
+				}while (!asyncResult.IsCompleted);
+				repl.EndSynchronize(asyncResult);
 				result = true;
 			}
 			catch (SqlCeException e)
@@ -2345,7 +2345,7 @@ namespace CalraNia.GpsTrainer
 			}
 		}
 
-		public static void	ExportRace2(Race r)
+		public static void	ExportRaceCsv(Race r)
 		{
 			if (r == null)
 				return;

@@ -281,7 +281,7 @@ namespace CalraNia.GpsTrainer
 
 		public static string ProgramName { get { return DefaultLogin; } }
 
-		public static void IsTrackerSpeed(string name, bool value)
+		public static void SetTrackerSpeed(string name, bool value)
 		{
 			Settings.SetValue(name + "Speed", value);
 		}

@@ -149,25 +149,25 @@ namespace CalraNia.GpsTrainer.Src
             if (laps <= 1)
             {
                 // Seconds left to the target at the current speed, less the calibration constant,
-                // and never negative. At 12 s to go and a constant of 1.5, dis is 10.5.
-                double dis = Math.Max(curPosition.TimeTo(targetPosition, s).TotalSeconds - Globals.CalConstant, 0.0);
+                // and never negative. At 12 s to go and a constant of 1.5, secondsToGo is 10.5.
+                double secondsToGo = Math.Max(curPosition.TimeTo(targetPosition, s).TotalSeconds - Globals.CalConstant, 0.0);
                 lock (this)
                 {
-                    seconds = dis;
+                    seconds = secondsToGo;
                 }
-                // Each spoken count fires once, the first time dis lands in its one-second band. A
+                // Each spoken count fires once, the first time secondsToGo lands in its one-second band. A
                 // fix that jumps past a band skips that count.
-                if (dis <= 4.0 && dis > 3.0 && three == false)
+                if (secondsToGo <= 4.0 && secondsToGo > 3.0 && three == false)
                 {
                     three = true;
                     Globals.CurrentRunState.OnSpeechChangedEvent("Start54321");
                 }
-                else if (dis <= 3.0 && dis > 2.0 && two == false)
+                else if (secondsToGo <= 3.0 && secondsToGo > 2.0 && two == false)
                 {
                     two = true;
                     Globals.CurrentRunState.OnSpeechChangedEvent("Start54321");
                 }
-                else if (dis <= 2.0 && dis > 1.0 && one == false)
+                else if (secondsToGo <= 2.0 && secondsToGo > 1.0 && one == false)
                 {
                     one = true;
                     Globals.CurrentRunState.OnSpeechChangedEvent("Start54321");
@@ -178,7 +178,7 @@ namespace CalraNia.GpsTrainer.Src
                         thread = BackgroundThread.Start(new ThreadStart(Countdown), "Countdown");
                     }
                 }
-                else if (dis <= 1.0 && thread == null)
+                else if (secondsToGo <= 1.0 && thread == null)
                 {
                     BackgroundThread.Start(new ThreadStart(Countdown), "Countdown");
                 }

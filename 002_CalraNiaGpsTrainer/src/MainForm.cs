@@ -484,7 +484,7 @@ namespace CalraNia.GpsTrainer
             this.sortByDropDown.SelectedIndex = -1;
             this.sortByDropDown.Size = new System.Drawing.Size(88, 16);
             this.sortByDropDown.TabIndex = 1;
-            this.sortByDropDown.SelectedValueChanged += new System.EventHandler(this.pocketPCDropDown1_SelectedValueChanged);
+            this.sortByDropDown.SelectedValueChanged += new System.EventHandler(this.sortByDropDown_SelectedValueChanged);
             // 
             // MainForm
             // 
@@ -498,11 +498,11 @@ namespace CalraNia.GpsTrainer
             this.Menu = this.mainMenu1;
             this.MinimizeBox = false;
             this.Name = "MainForm";
-            this.Closing += new System.ComponentModel.CancelEventHandler(this.CourseForm_Closing);
+            this.Closing += new System.ComponentModel.CancelEventHandler(this.MainForm_Closing);
             this.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.MainForm_KeyPress);
-            this.HelpRequested += new System.Windows.Forms.HelpEventHandler(this.CourseForm_HelpRequested);
+            this.HelpRequested += new System.Windows.Forms.HelpEventHandler(this.MainForm_HelpRequested);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.MainForm_KeyDown);
-            this.Load += new System.EventHandler(this.CourseForm_Load);
+            this.Load += new System.EventHandler(this.MainForm_Load);
             this.ResumeLayout(false);
 
 		}
@@ -662,7 +662,7 @@ namespace CalraNia.GpsTrainer
 		}
       
 
-		private void CourseForm_Load(object sender, System.EventArgs e)
+		private void MainForm_Load(object sender, System.EventArgs e)
 		{
 			// Removing the handlers first keeps them from being added twice if Load runs again.
 			UnhookEvents();
@@ -674,7 +674,7 @@ namespace CalraNia.GpsTrainer
 			timer1.Enabled = true;
 		}
 
-		private void CourseForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+		private void MainForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			// Closing is always cancelled and the form is only hidden. Real shutdown happens only
 			// when FormManager.Closed is set, and then goes through the login form. That form may
@@ -726,7 +726,7 @@ namespace CalraNia.GpsTrainer
 			else if (sortByDropDown.Text.StartsWith("Best Time")) return c.Races.BestTime.ToString();
 			else return "";
 		}
-		private void pocketPCDropDown1_SelectedValueChanged(object sender, System.EventArgs e)
+		private void sortByDropDown_SelectedValueChanged(object sender, System.EventArgs e)
 		{
 			lock(syncObject)
 			{
@@ -1128,7 +1128,7 @@ namespace CalraNia.GpsTrainer
 				MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
 			if (result == DialogResult.No) return;
 
-			menuItemDeleteCoursesAndRaces_Click(c);
+			DeleteCourseAndRaces(c);
 		}
 
 		private void menuItemDeleteCourseAndRaces_Click(object sender, System.EventArgs e)
@@ -1137,7 +1137,7 @@ namespace CalraNia.GpsTrainer
 			DeleteCourse(c);
 		}
 
-		private void menuItemDeleteCoursesAndRaces_Click(Course c)
+		private void DeleteCourseAndRaces(Course c)
 		{
 			Cursor.Current = Cursors.WaitCursor;
 			DataLayer.DeleteCourse(c);
@@ -1198,7 +1198,7 @@ namespace CalraNia.GpsTrainer
 				RefreshSortColumn(RootClass.Root);
         }
 
-		private void CourseForm_HelpRequested(object sender, HelpEventArgs hlpevent)
+		private void MainForm_HelpRequested(object sender, HelpEventArgs hlpevent)
 		{
             hlpevent.Handled = true;
 			Help.ShowHelp((Control)this, @"file:\Windows\GpsTrainer.htm");
@@ -1309,12 +1309,12 @@ namespace CalraNia.GpsTrainer
 			public RightJustLabel courseLabel;
 			public PocketPCDropDown.PocketPCDropDown ppcDropDown;
 			public RightJustLabel sortByLabel;
-			public TableEntry(Course c, RightJustLabel c1, PocketPCDropDown.PocketPCDropDown c2, RightJustLabel c3)
+			public TableEntry(Course c, RightJustLabel courseLabel, PocketPCDropDown.PocketPCDropDown ppcDropDown, RightJustLabel sortByLabel)
 			{
 				this.c = c;
-				this.courseLabel = c1;
-				this.ppcDropDown = c2;
-				this.sortByLabel = c3;
+				this.courseLabel = courseLabel;
+				this.ppcDropDown = ppcDropDown;
+				this.sortByLabel = sortByLabel;
 			}
 		}
 	}

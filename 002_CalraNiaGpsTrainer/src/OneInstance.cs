@@ -12,13 +12,13 @@ namespace CalraNia.GpsTrainer
 		/// <summary>
 		/// Stays null except on Windows CE, where Dispose then does nothing.
 		/// </summary>
-		private Object o=null;
+		private Object wceInstance=null;
 		public OneInstance(Form mainForm)
 		{
 
       if (Environment.OSVersion.Platform == System.PlatformID.WinCE)
       {
-        o=new OneInstanceWce(mainForm);
+        wceInstance=new OneInstanceWce(mainForm);
       }
 		  
 		  
@@ -32,11 +32,11 @@ namespace CalraNia.GpsTrainer
     
     private void Dispose(bool disposing)
     {
-    	if (o!=null)
+    	if (wceInstance!=null)
     	{
-    		((OneInstanceWce)o).Dispose();
+    		((OneInstanceWce)wceInstance).Dispose();
     		// Cleared so repeated Dispose calls do nothing.
-    		o=null;
+    		wceInstance=null;
     	}
     }    
   	}

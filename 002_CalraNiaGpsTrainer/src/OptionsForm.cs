@@ -395,15 +395,15 @@ namespace CalraNia.GpsTrainer
             if (comboBoxSpeechProfiles.SelectedItem == null)
                 return;
             String m = comboBoxSpeechProfiles.SelectedItem.ToString();
-            string         speed   = Globals.Settings.GetString(m + "AltGainMode");
+            string         mode    = Globals.Settings.GetString(m + "AltGainMode");
             TimeSpan       ts      = Globals.Settings.GetTimeSpan(m + "AltGainPeriod", new TimeSpan(0,5,0));
             Distance       dist    = Globals.Settings.GetDistance(m + "AltGainDistance", DefaultDistance());
-            Set(buttonAltGain, distEditAltGain, timeSpanEditAltGain, speed, ts, dist);
-            speed   = Globals.Settings.GetString(m + "AvgPaceMode");
+            Set(buttonAltGain, distEditAltGain, timeSpanEditAltGain, mode, ts, dist);
+            mode    = Globals.Settings.GetString(m + "AvgPaceMode");
             ts      = Globals.Settings.GetTimeSpan(m + "AvgPacePeriod", new TimeSpan(0,1,0));
             dist    = Globals.Settings.GetDistance(m + "AvgPaceDistance", DefaultDistance());
-            Set(buttonAvgPace, distEditAvgPace, timeSpanEditAvgPace, speed, ts, dist);
-            speed   = Globals.Settings.GetString(m + "CheckPointMode");
+            Set(buttonAvgPace, distEditAvgPace, timeSpanEditAvgPace, mode, ts, dist);
+            mode    = Globals.Settings.GetString(m + "CheckPointMode");
             ts      = Globals.Settings.GetTimeSpan(m + "CheckPointPeriod", new TimeSpan(0,1,0));
             dist    = Globals.Settings.GetDistance(m + "CheckPointDistance", DefaultDistance());
             // Checkpoint announcements are only offered for race profiles. For plain profiles they
@@ -411,7 +411,7 @@ namespace CalraNia.GpsTrainer
             // still load into the hidden editors.
             if (comboBoxSpeechProfiles.SelectedIndex >= RootClass.Root.CourseCategories.Count)
             {
-                Set(buttonCheckpoint, distEditCheckpoint, timeSpanEditCheckpoint, speed, ts, dist);
+                Set(buttonCheckpoint, distEditCheckpoint, timeSpanEditCheckpoint, mode, ts, dist);
                 buttonCheckpoint.Enabled = true;
                 labelCheckpoint.Enabled = true;
                 labelCheckpoint.Text = "Checkpoint";
@@ -422,18 +422,18 @@ namespace CalraNia.GpsTrainer
                 buttonCheckpoint.Enabled = false;
                 labelCheckpoint.Enabled = false;
             }
-            speed   = Globals.Settings.GetString(m + "DistanceMode");
+            mode    = Globals.Settings.GetString(m + "DistanceMode");
             ts      = Globals.Settings.GetTimeSpan(m + "DistancePeriod", new TimeSpan(0,1,0));
             dist    = Globals.Settings.GetDistance(m + "DistanceDistance", DefaultDistance());
-            Set(buttonDistance, distEditDistance, timeSpanEditDistance, speed, ts, dist);
-            speed   = Globals.Settings.GetString(m + "PaceMode");
+            Set(buttonDistance, distEditDistance, timeSpanEditDistance, mode, ts, dist);
+            mode    = Globals.Settings.GetString(m + "PaceMode");
             ts      = Globals.Settings.GetTimeSpan(m + "PacePeriod", new TimeSpan(0,1,0));
             dist    = Globals.Settings.GetDistance(m + "PaceDistance", DefaultDistance());
-            Set(buttonPace, distEditPace, timeSpanEditPace, speed, ts, dist);
-            speed   = Globals.Settings.GetString(m + "TimeMode");
+            Set(buttonPace, distEditPace, timeSpanEditPace, mode, ts, dist);
+            mode    = Globals.Settings.GetString(m + "TimeMode");
             ts      = Globals.Settings.GetTimeSpan(m + "TimePeriod", new TimeSpan(0,1,0));
             dist    = Globals.Settings.GetDistance(m + "TimeDistance", DefaultDistance());
-            Set(buttonTime, distEditTime, timeSpanEditTime, speed, ts, dist);
+            Set(buttonTime, distEditTime, timeSpanEditTime, mode, ts, dist);
         }
 
         private void SetMiscValues()

@@ -47,8 +47,8 @@ namespace CalraNia.GpsTrainer
         /// </summary>
         private bool finished = true;
         private delegate bool Noargs();
-        private delegate void UpdateLapHandler(List<Lap> al);
-        private delegate void ProgressHandler(Collection<Split> al);
+        private delegate void UpdateLapHandler(List<Lap> laps);
+        private delegate void UpdateSplitHandler(Collection<Split> splits);
         private Form prevForm = null;
 
         #region ctor
@@ -299,17 +299,17 @@ namespace CalraNia.GpsTrainer
 
                     if (Globals.Laps(r.Course.CourseCategory))
                     {
-                        List<Lap> al = DataLayer.FindLapTimes(r);
+                        List<Lap> laps = DataLayer.FindLapTimes(r);
                         // Start runs on a background thread, so the combo box must be filled on
                         // the UI thread through Invoke.
-                        Globals.StartForm.Invoke(new UpdateLapHandler(Update), new object[] { al });
+                        Globals.StartForm.Invoke(new UpdateLapHandler(Update), new object[] { laps });
                     }
                     else
                     {
                         // Splits are recalculated only when none exist yet or when they were
                         // computed for a different split distance than the category now uses.
                         if (r.Splits.Count == 0 || r.SplitDistance != Globals.SplitDistance(r.Course.CourseCategoryName)) DataLayer.FindSplitTimes(r, Globals.SplitDistance(r.Course.CourseCategoryName));
-                        Globals.StartForm.Invoke(new ProgressHandler(Update), new object[] { r.Splits });
+                        Globals.StartForm.Invoke(new UpdateSplitHandler(Update), new object[] { r.Splits });
                     }
                     // Refocusing the combo box re-enters comboBox1_GotFocus, but the list no longer
                     // holds only the placeholder, so no second thread starts. A failed calculation
@@ -325,10 +325,10 @@ namespace CalraNia.GpsTrainer
         }
 
         #region Update
-        private void Update(List<Lap> al)
+        private void Update(List<Lap> laps)
         {
             comboBox1.Items.Clear();
-            foreach (Lap l in al)
+            foreach (Lap l in laps)
             {
                 comboBox1.Items.Add(
                     "Lap " + l.LapNumber.ToString(CultureInfo.CurrentCulture) +
@@ -337,10 +337,10 @@ namespace CalraNia.GpsTrainer
             if (comboBox1.Items.Count >= 1) comboBox1.SelectedIndex = 0;
         }
 
-        private void Update(Collection<Split> al)
+        private void Update(Collection<Split> splits)
         {
             comboBox1.Items.Clear();
-            foreach (Split s in al)
+            foreach (Split s in splits)
             {
                 // Mile splits are whole numbers, for example "3 mi"; other units keep one decimal,
                 // for example "2.5 km".

@@ -121,7 +121,7 @@ namespace CalraNia.GpsTrainer
 		StreamWriter sw = null;
 		TcpClient tcpclnt = null;
 		StreamReader sr = null;
-		TcpListener myList = null;
+		TcpListener listener = null;
 		Thread listenThread = null;
 		IPAddress ipAddress = null;
 		object lockObject = new object();
@@ -166,11 +166,11 @@ namespace CalraNia.GpsTrainer
 
 			try
 			{
-				myList = new TcpListener(ipAddress,
+				listener = new TcpListener(ipAddress,
 					8001);
-				myList.Start();
-				Invoke(new UpdateStatusDelegate(this.UpdateStatus), new object[]{"Listening on " + myList.LocalEndpoint});
-				sock = myList.AcceptSocket();
+				listener.Start();
+				Invoke(new UpdateStatusDelegate(this.UpdateStatus), new object[]{"Listening on " + listener.LocalEndpoint});
+				sock = listener.AcceptSocket();
 				Invoke(new UpdateStatusDelegate(this.UpdateStatus), new object[] { "Connection accepted from " + sock.RemoteEndPoint });
 				ns = new NetworkStream(sock, true);
 				sr = new System.IO.StreamReader(ns);
@@ -211,7 +211,7 @@ namespace CalraNia.GpsTrainer
 				if(ns != null) ns.Close();
 				if(sr != null)	sr.Close();
 				// Stopping the listener frees port 8001 for the next Receiver press.
-				if(myList != null) myList.Stop();
+				if(listener != null) listener.Stop();
 			}
 
 		}
@@ -302,7 +302,7 @@ namespace CalraNia.GpsTrainer
 				if(sr != null) sr.Close();
 				try
 				{
-					if(myList != null) myList.Stop();
+					if(listener != null) listener.Stop();
 				}
 				catch(SocketException)
 				{

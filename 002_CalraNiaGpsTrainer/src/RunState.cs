@@ -103,7 +103,7 @@ namespace CalraNia.GpsTrainer
 		private readonly Distance TIME_DIFF_DIST_THRESHOLD = new Distance(5.0, DistanceUnit.Feet);
 		private object finishCourseNowLock = new object();
 		private TimeSpan delayedStart = TimeSpan.MinValue;
-		private Timer timer1 = null;
+		private Timer timerDelayedStart = null;
 		private DateTime prevHeartbeatTime;
 		private DateTime prevPositionTime;
 		private Timer timerHeartbeat = null;
@@ -181,11 +181,11 @@ namespace CalraNia.GpsTrainer
 			minCourseTime = MinCourseTime;
 			// Timers are recreated disabled. The countdown timer is enabled by a delayed start,
 			// the heartbeat timer by EnableHeartbeatTimer.
-			if(timer1 != null)
-				timer1.Dispose();
-			timer1 = new Timer();
-			timer1.Tick += new EventHandler(timer1_Tick);
-			timer1.Interval = 1000;
+			if(timerDelayedStart != null)
+				timerDelayedStart.Dispose();
+			timerDelayedStart = new Timer();
+			timerDelayedStart.Tick += new EventHandler(TimerDelayedStartTick);
+			timerDelayedStart.Interval = 1000;
 			if(timerHeartbeat != null)
 				timerHeartbeat.Dispose();
 			timerHeartbeat = new Timer();
@@ -262,10 +262,10 @@ namespace CalraNia.GpsTrainer
 				
 			}
 			// Dispose of unmanaged here.
-			if(timer1 != null)
+			if(timerDelayedStart != null)
 			{
-				timer1.Dispose();
-				timer1 = null;
+				timerDelayedStart.Dispose();
+				timerDelayedStart = null;
 			}
 
 			if(timerHeartbeat != null)
@@ -1099,7 +1099,7 @@ namespace CalraNia.GpsTrainer
 
 		public void AbortCourse()
 		{
-			timer1.Enabled = false;
+			timerDelayedStart.Enabled = false;
 			Globals.StopGps();
 			lock (this)
 			{
@@ -1138,7 +1138,7 @@ namespace CalraNia.GpsTrainer
 				// race instead.
 				lock(this)
 				{
-					timer1.Enabled = true;
+					timerDelayedStart.Enabled = true;
 					delayedStart = value;
 					delayStartTracker = new TimeIntervalTracker(value);
 					delayedRaceStart = true;
@@ -1155,7 +1155,7 @@ namespace CalraNia.GpsTrainer
 					delayedStart = value;
 					delayStartTracker = new TimeIntervalTracker(value);
 					delayedRaceStart = false;
-					timer1.Enabled = true;
+					timerDelayedStart.Enabled = true;
 				}
 			}
 		}
@@ -1209,7 +1209,7 @@ namespace CalraNia.GpsTrainer
 		/// <summary>
 		/// Runs every second while a delayed start counts down.
 		/// </summary>
-		private void timer1_Tick(object sender, EventArgs e)
+		private void TimerDelayedStartTick(object sender, EventArgs e)
 		{
 			DateTime now = DateTime.Now;
 			if (delayStartTracker != null&& state == State.WaitingForStart)
@@ -1237,7 +1237,7 @@ namespace CalraNia.GpsTrainer
 						// gps_PositionChanged.
 						startCourseNow = true;
 					}
-					timer1.Enabled = false;
+					timerDelayedStart.Enabled = false;
 					TextToSpeech.Say("StartBeep");
 				}
 				else
@@ -1996,18 +1996,18 @@ namespace CalraNia.GpsTrainer
 			{
 				Position currPosition = standingStartPositions[i].Position; // prev.Pos
 				DateTime currTime = standingStartPositions[i].PositionTimeStamp; // prev.Time
-				Distance startEveryDistance = prevPosition.DistanceTo(currPosition, true);  // last.Pos - prev.Pos
-				totalDist = totalDist.Add(startEveryDistance);
+				Distance stepDistance = prevPosition.DistanceTo(currPosition, true);  // last.Pos - prev.Pos
+				totalDist = totalDist.Add(stepDistance);
 				// Two readings at the same position with different times stop the walk there,
 				// without an interpolated point.
-				if (startEveryDistance == Distance.Empty && prevTime.Subtract(currTime) != TimeSpan.FromSeconds(0))
+				if (stepDistance == Distance.Empty && prevTime.Subtract(currTime) != TimeSpan.FromSeconds(0))
 				{ pruneTarget = i + 1; break; } // skip over positions with a bogus timestamp
 				if (totalDist.IsGreaterThanOrEqualTo(td))
 				{ // last.Pos - prev.Pos
 					pruneTarget = i + 1;
 					newPosition = prevPosition.TranslateTo(prevPosition.BearingTo(currPosition),
-						startEveryDistance.Subtract(totalDist.Subtract(td)));
-					double proportionOfTime = startEveryDistance.Subtract(totalDist.Subtract(td)).ToMeters().Value / startEveryDistance.ToMeters().Value;
+						stepDistance.Subtract(totalDist.Subtract(td)));
+					double proportionOfTime = stepDistance.Subtract(totalDist.Subtract(td)).ToMeters().Value / stepDistance.ToMeters().Value;
 					// The ratio is capped at 1 so the new time never falls before the earlier
 					// reading.
 					if (proportionOfTime > 1)
@@ -2061,11 +2061,11 @@ namespace CalraNia.GpsTrainer
 		{
 			Distance d = Distance.Empty;
 			Position prevPosition = Position.Empty;
-			foreach (PositionEventArgs NMEAGpsPosition in standingStartPositions)
+			foreach (PositionEventArgs reading in standingStartPositions)
 			{
 				if(prevPosition != Position.Empty)
-					d = d.Add(prevPosition.DistanceTo(NMEAGpsPosition.Position, true));
-				prevPosition = NMEAGpsPosition.Position;
+					d = d.Add(prevPosition.DistanceTo(reading.Position, true));
+				prevPosition = reading.Position;
 			}
 			return d;
 		}
@@ -2079,21 +2079,21 @@ namespace CalraNia.GpsTrainer
 			DateTime prevTime = DateTime.MinValue;
 			List<Speed> list = new List<Speed>();
 
-			foreach (PositionEventArgs NMEAGpsPosition in standingStartPositions)
+			foreach (PositionEventArgs reading in standingStartPositions)
 			{
 				if (prevPosition != Position.Empty)
 				{
-					TimeSpan diffTime = NMEAGpsPosition.PositionTimeStamp.Subtract(prevTime);
+					TimeSpan diffTime = reading.PositionTimeStamp.Subtract(prevTime);
 					if (diffTime.Ticks > 0)
 					{
-						Distance d = prevPosition.DistanceTo(NMEAGpsPosition.Position, true);
+						Distance d = prevPosition.DistanceTo(reading.Position, true);
 						d = d.ToMeters();
 						Speed speed = Speed.FromMetersPerSecond(d.Value / diffTime.TotalSeconds);
 						list.Add(speed.ToStatuteMilesPerHour());
 					}
 				}
-				prevPosition = NMEAGpsPosition.Position;
-				prevTime = NMEAGpsPosition.PositionTimeStamp;
+				prevPosition = reading.Position;
+				prevTime = reading.PositionTimeStamp;
 			}
 			return list;
 		}
@@ -2104,18 +2104,18 @@ namespace CalraNia.GpsTrainer
 			DateTime prevTime = DateTime.MinValue;
 			List<Distance> distanceList = new List<Distance>();
 
-			foreach (PositionEventArgs NMEAGpsPosition in standingStartPositions)
+			foreach (PositionEventArgs reading in standingStartPositions)
 			{
 				if (prevPosition != Position.Empty)
 				{
-					TimeSpan diffTime = NMEAGpsPosition.PositionTimeStamp.Subtract(prevTime);
+					TimeSpan diffTime = reading.PositionTimeStamp.Subtract(prevTime);
 					if (diffTime.Ticks > 0)
 					{
-						distanceList.Add(prevPosition.DistanceTo(NMEAGpsPosition.Position, true).ToMeters());
+						distanceList.Add(prevPosition.DistanceTo(reading.Position, true).ToMeters());
 					}
 				}
-				prevPosition = NMEAGpsPosition.Position;
-				prevTime = NMEAGpsPosition.PositionTimeStamp;
+				prevPosition = reading.Position;
+				prevTime = reading.PositionTimeStamp;
 			}
 			return distanceList;
 		}
@@ -2125,18 +2125,18 @@ namespace CalraNia.GpsTrainer
 			DateTime prevTime = DateTime.MinValue;
 			List<double> timeDiffList = new List<double>();
 
-			foreach (PositionEventArgs NMEAGpsPosition in standingStartPositions)
+			foreach (PositionEventArgs reading in standingStartPositions)
 			{
 				if (prevPosition != Position.Empty)
 				{
-					TimeSpan diffTime = NMEAGpsPosition.PositionTimeStamp.Subtract(prevTime);
+					TimeSpan diffTime = reading.PositionTimeStamp.Subtract(prevTime);
 					if (diffTime.Ticks > 0)
 					{
 						timeDiffList.Add(diffTime.TotalSeconds);
 					}
 				}
-				prevPosition = NMEAGpsPosition.Position;
-				prevTime = NMEAGpsPosition.PositionTimeStamp;
+				prevPosition = reading.Position;
+				prevTime = reading.PositionTimeStamp;
 			}			
 
 			return timeDiffList;

@@ -449,10 +449,10 @@ namespace CalraNia.GpsTrainer
 						}
 						else
 						{
-							double meters = Math.Round(d.ToKilometers().Value,2);
+							double kilometers = Math.Round(d.ToKilometers().Value,2);
 							// Reached only when the value rounds to 0.0 km; hundredths become tens
 							// of metres, 0.03 km giving "30".
-							int lastTwoDigits = (int) Math.Round((meters - Math.Floor(meters)) * 100);
+							int lastTwoDigits = (int) Math.Round((kilometers - Math.Floor(kilometers)) * 100);
 
 							if(lastTwoDigits == 0)
 								Say("Zero");
@@ -578,7 +578,7 @@ namespace CalraNia.GpsTrainer
 
 		public static void Say(TimeSpan ts)
 		{
-			int milliSeconds;
+			int tenths;
 
 			lock(syncRoot)
 			{
@@ -588,9 +588,9 @@ namespace CalraNia.GpsTrainer
 					// Adds 50 ms so truncating to tenths rounds: 1.96 s becomes 2.01 s, spoken
 					// with tenth 0.
 					ts = ts.Add(TimeSpan.FromMilliseconds(50));
-					milliSeconds = (int) ((double) ts.Milliseconds/100);
+					tenths = (int) ((double) ts.Milliseconds/100);
 
-					if(ts.Hours == 0 && ts.Minutes == 0 && ts.Seconds == 0 && milliSeconds == 0)
+					if(ts.Hours == 0 && ts.Minutes == 0 && ts.Seconds == 0 && tenths == 0)
 					{
 						Say("Zero");
 						if(Globals.Verbose)
@@ -653,25 +653,25 @@ namespace CalraNia.GpsTrainer
 				
 				if(Globals.HighResolution)
 				{
-					milliSeconds =(int) ((double) ts.Milliseconds/100);
+					tenths =(int) ((double) ts.Milliseconds/100);
 					if(ts.Seconds >=1)
 						Say(ts.Seconds);
 				
 					else if(!Globals.Verbose && (ts.Hours >= 1 || ts.Minutes >= 1))
 						Say(0);
 
-					if(milliSeconds > 0)
+					if(tenths > 0)
 					{
 						Say("Point");
-						Say(milliSeconds);
+						Say(tenths);
 
 					}
 
 					if(Globals.Verbose)
 					{
-						if((ts.Seconds >=1 || milliSeconds > 0))
+						if((ts.Seconds >=1 || tenths > 0))
 						{
-							if(ts.Seconds == 1 && milliSeconds == 0)
+							if(ts.Seconds == 1 && tenths == 0)
 								Say("Second");
 							else
 							{

@@ -113,7 +113,7 @@ namespace CalraNia.GpsTrainer
         /// </summary>
         public bool Update(State s, Distance d, DateTime time, Distance toFinish)
         {
-            bool newMute;
+            bool intervalReached;
 
             lock (this)
             {
@@ -135,16 +135,16 @@ namespace CalraNia.GpsTrainer
                     if (time == DateTime.MinValue)
                         return false;
 
-                    newMute = this.tit.Update(time);
+                    intervalReached = this.tit.Update(time);
                     this.dt.Update(d);
                 }
                 else
                 {
                     this.tit.Update(time);
-                    newMute = this.dt.Update(d);
+                    intervalReached = this.dt.Update(d);
                 }
 
-                if (newMute)
+                if (intervalReached)
                 {
                     currentDistance = d;
                     currentTime = time;
@@ -153,13 +153,13 @@ namespace CalraNia.GpsTrainer
 
                 // Runs on the first counted update and after each report, so the next average
                 // covers only the interval since the last report.
-                if (initialTime == DateTime.MinValue || newMute)
+                if (initialTime == DateTime.MinValue || intervalReached)
                 {
                     initialDistance = d;
                     initialTime = time;
                 }
 
-                return newMute;
+                return intervalReached;
             }
         }
     }

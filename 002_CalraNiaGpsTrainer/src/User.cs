@@ -47,8 +47,8 @@ namespace CalraNia.GpsTrainer
 			else
 			{
                 // A non-User object becomes null here, and Equals(User) then returns false.
-                User sport = obj as User;
-                return Equals(sport);
+                User user = obj as User;
+                return Equals(user);
 			}
 		}
 

@@ -169,16 +169,15 @@ namespace CalraNia.GpsTrainer {
 			if (target == null)
 				return false;
 
-			double left, right, bottom, top;
+			double minLatitude, maxLatitude, minLongitude, maxLongitude;
 
-			// The names left/right hold latitude bounds and bottom/top hold longitude bounds. The
-			// test is a bounding box, not a check that target is on the line itself.
-			left = Math.Min(start.Latitude.DecimalDegrees, stop.Latitude.DecimalDegrees);
-			right = Math.Max(start.Latitude.DecimalDegrees, stop.Latitude.DecimalDegrees);
-			bottom = Math.Min(start.Longitude.DecimalDegrees, stop.Longitude.DecimalDegrees);
-			top = Math.Max(start.Longitude.DecimalDegrees, stop.Longitude.DecimalDegrees);
+			// The test is a bounding box, not a check that target is on the line itself.
+			minLatitude = Math.Min(start.Latitude.DecimalDegrees, stop.Latitude.DecimalDegrees);
+			maxLatitude = Math.Max(start.Latitude.DecimalDegrees, stop.Latitude.DecimalDegrees);
+			minLongitude = Math.Min(start.Longitude.DecimalDegrees, stop.Longitude.DecimalDegrees);
+			maxLongitude = Math.Max(start.Longitude.DecimalDegrees, stop.Longitude.DecimalDegrees);
 
-			return target.Latitude >= left && target.Latitude <= right && target.Longitude >= bottom && target.Longitude <= top;
+			return target.Latitude >= minLatitude && target.Latitude <= maxLatitude && target.Longitude >= minLongitude && target.Longitude <= maxLongitude;
 		} // end Intersects
 
 		/// <summary>
@@ -502,9 +501,9 @@ namespace CalraNia.GpsTrainer {
 				// are examined. The inner break leaves only the inner loop.
 				f = tc.Parent as ScrollableControl;
 				foreach (Control c in tc.Controls) {
-					foreach (Control tmp in c.Controls) {
-						if (tmp.Focused) {
-							f.AutoScrollPosition = tmp.Location;
+					foreach (Control grandchild in c.Controls) {
+						if (grandchild.Focused) {
+							f.AutoScrollPosition = grandchild.Location;
 							break;
 						}
 					}

@@ -194,8 +194,8 @@ namespace CalraNia.GpsTrainer {
                 // Uses the larger of straight-line distance and remaining course distance, so the
                 // estimate errs late. Example: 0.3 km at 0.003 km/s gives 100 s, minus timeLag,
                 // floored at zero.
-                double time = Math.Max(curToTarget.ToKilometers().Value, dtt.ToKilometers().Value);                
-                TimeSpan ToArrival = TimeSpan.FromSeconds(time / s.ToKilometersPerSecond().Value);
+                double kilometersToGo = Math.Max(curToTarget.ToKilometers().Value, dtt.ToKilometers().Value);                
+                TimeSpan ToArrival = TimeSpan.FromSeconds(kilometersToGo / s.ToKilometersPerSecond().Value);
                 TimeSpan speculativeToArrival = TimeSpan.FromSeconds(Math.Max(ToArrival.Subtract(timeLag).TotalSeconds, 0));
 
                 // If we are getting closer, start the time stuff
@@ -217,12 +217,12 @@ namespace CalraNia.GpsTrainer {
                     thread = BackgroundThread.Start(new ThreadStart(Countdown), "WaypointDetector", ThreadPriority.Normal);
                 }
 
-                Distance elapsedspecd = elapsedDistance.Subtract(Globals.CurrentRunState.DetourDistance);
+                Distance elapsedOnCourse = elapsedDistance.Subtract(Globals.CurrentRunState.DetourDistance);
 
                 // Sometimes we miss the waypoint, and it is deemed to have been missed because the distance
                 // to the waypoint is increasing.
 
-                if (elapsedspecd.IsGreaterThanOrEqualTo(targetWaypoint.ElapsedDistance.Add(Distance.FromMeters(500)))
+                if (elapsedOnCourse.IsGreaterThanOrEqualTo(targetWaypoint.ElapsedDistance.Add(Distance.FromMeters(500)))
                     && curToTarget.IsGreaterThan(prevToTarget)) {
                     Globals.CurrentRunState.ResyncElapsedDistance();
                     TriggerArrivalEvent("Past the waypoint" + curToTarget.ToMeters().ToString(), 

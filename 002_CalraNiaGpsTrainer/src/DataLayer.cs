@@ -519,10 +519,9 @@ namespace CalraNia.GpsTrainer
 		
 		static void UpdateCourse(SqlCeCommand cmd,string column,string courseID)
 		{
-			string col = "UPDATE Course SET " + column + " WHERE CourseID = ?";
 			cmd.Parameters.Add(new SqlCeParameter("CourseID", System.Data.SqlDbType.UniqueIdentifier));
 			cmd.Parameters["CourseID"].Value = new Guid(courseID);
-			cmd.CommandText = col;
+			cmd.CommandText = "UPDATE Course SET " + column + " WHERE CourseID = ?";
 			cmd.ExecuteNonQuery();
 		}
 		
@@ -862,8 +861,7 @@ namespace CalraNia.GpsTrainer
 			if (waypoints.Count < 2)
 				throw new InvalidOperationException("A start and finish waypoint must be specified");
 
-			Distance isDistanceGreaterThanThis = waypoints[waypoints.Count-1].ElapsedDistance;
-			if (isDistanceGreaterThanThis.IsLessThan(RunState.MinCourseDistance))
+			if (waypoints[waypoints.Count-1].ElapsedDistance.IsLessThan(RunState.MinCourseDistance))
 				throw new InvalidOperationException("Course is too short");
 
 			if (waypoints[0].WaypointType != WaypointType.Start)
@@ -952,7 +950,7 @@ namespace CalraNia.GpsTrainer
 		
 		public static Collection<Waypoint> RelevantWaypoints(Guid courseId)
 		{
-			return RelevantWaypoints(courseId, 15);
+			return RelevantWaypoints(courseId, (int)WaypointType.Continue);
 		}
 
 		public static Collection<Waypoint> RelevantWaypoints(Guid courseId,int filter)
@@ -1099,8 +1097,7 @@ namespace CalraNia.GpsTrainer
 					param.Value = r.RaceId;
 					cmd.Parameters.Add(param);
 		
-					string commandString = "INSERT INTO Position(Latitude, Longitude, Timestamp, RaceID) VALUES(?,?,?,?)";
-					cmd.CommandText = commandString;
+					cmd.CommandText = "INSERT INTO Position(Latitude, Longitude, Timestamp, RaceID) VALUES(?,?,?,?)";
 					cmd.ExecuteNonQuery();
 				}
 			}
@@ -1142,8 +1139,7 @@ namespace CalraNia.GpsTrainer
 					RootClass.Root.CurrentUser.Login="adminuser";
 					Open();
 					cmd = sqlConn.CreateCommand();
-					String command = "delete Waypoint where CourseId = ?";
-					cmd.CommandText = command;
+					cmd.CommandText = "delete Waypoint where CourseId = ?";
 					cmd.Parameters.Add(new SqlCeParameter("CourseId", System.Data.SqlDbType.UniqueIdentifier));
 					cmd.Parameters["CourseId"].Value = courseId;
 					cmd.ExecuteNonQuery();
@@ -1194,8 +1190,7 @@ namespace CalraNia.GpsTrainer
 						list.Add(values);
 					}
 					rdr.Close();
-					String command = "delete position";
-					cmd.CommandText = command;
+					cmd.CommandText = "delete position";
 					cmd.ExecuteNonQuery();
 
 					foreach (object[] values in list)
@@ -1229,7 +1224,7 @@ namespace CalraNia.GpsTrainer
 				{
 					SqlCeCommand cmd = sqlConn.CreateCommand();
 					cmd.CommandText = "INSERT INTO Users(Login, FirstName, LastName, Street, City, State, email, Password, Sex, BirthDate, RacingCategory, IsActive ) VALUES(?,?,?,?,?,?,?,?,?,?,?,1)";
-					cmd.Parameters.Add(new SqlCeParameter("Login", System.Data.SqlDbType.NVarChar,32));
+					cmd.Parameters.Add(new SqlCeParameter("Login", System.Data.SqlDbType.NVarChar,MaxLoginLength));
 					cmd.Parameters["Login"].Value = u.Login;
 					cmd.Parameters.Add(new SqlCeParameter("FirstName", System.Data.SqlDbType.NVarChar));
 					cmd.Parameters["FirstName"].Value = u.FirstName;
@@ -1413,8 +1408,7 @@ namespace CalraNia.GpsTrainer
 					SqlCeDataReader rdr = cmd.ExecuteReader();
 					while (rdr.Read())
 					{
-						CourseCategory rc = new CourseCategory((int)rdr["ActKey"],rdr["ActValue"].ToString().Trim());
-						list.Add(rc);
+						list.Add(new CourseCategory((int)rdr["ActKey"],rdr["ActValue"].ToString().Trim()));
 					}
 					rdr.Close();
 					return list;
@@ -1709,9 +1703,7 @@ namespace CalraNia.GpsTrainer
                     while (rdr.Read())
                     {
                        
-                        Latitude l = new Latitude((double)rdr["Latitude"]);
-                        Longitude lo = new Longitude((double)rdr["Longitude"]);
-                        position = new Position(l, lo);
+                        position = new Position(new Latitude((double)rdr["Latitude"]), new Longitude((double)rdr["Longitude"]));
                         break;
                     }
                     rdr.Close();

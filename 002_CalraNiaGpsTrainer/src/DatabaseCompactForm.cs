@@ -96,18 +96,15 @@ namespace CalraNia.GpsTrainer
             // elapsed of 2 s estimated would give 150.
             percent = Math.Min((int)(elapsed * 100 / totTime), 100);
  
-            ProgressHandler ph = new ProgressHandler(UpdateProgress);
             // Poll runs on a background thread, so the progress bar is only touched through
             // Invoke.
-            this.Invoke(ph, percent);
+            this.Invoke(new ProgressHandler(UpdateProgress), percent);
         }
 
         //Make sure we finish in 100%
-        ProgressHandler ph1 = new ProgressHandler(UpdateProgress);
-        this.Invoke(ph1, 100);
+        this.Invoke(new ProgressHandler(UpdateProgress), 100);
         //now show text
-        ProgressHandler ph2 = new ProgressHandler(Done);
-        this.Invoke(ph2, 100);
+        this.Invoke(new ProgressHandler(Done), 100);
 
         pollerFinished = true;
     }

@@ -179,9 +179,8 @@ namespace CalraNia.GpsTrainer
         protected void UpdateProgress(int percent)
         {
             /// Updates the forms progress with the current results of the synchronization 
-            InvokeProgress progress = new InvokeProgress(SetProgress);
             // Invoke runs SetProgress on the UI thread and blocks until it finishes.
-            this.Invoke(progress, new object[] { percent });
+            this.Invoke(new InvokeProgress(SetProgress), new object[] { percent });
         }
 
         private void SetProgress(int percent)
@@ -207,8 +206,7 @@ namespace CalraNia.GpsTrainer
         {
             set
             {
-                InvokeString progress = new InvokeString(SetMessage);
-                this.Invoke(progress, new object[] { value });
+                this.Invoke(new InvokeString(SetMessage), new object[] { value });
             }
         }
 
@@ -216,8 +214,7 @@ namespace CalraNia.GpsTrainer
         {
             set
             {
-                InvokeString progress = new InvokeString(SetStatus);
-                this.Invoke(progress, new object[] { value });
+                this.Invoke(new InvokeString(SetStatus), new object[] { value });
             }
         }
 

@@ -39,14 +39,11 @@ namespace CalraNia.GpsTrainer
 		{
 			get
 			{
-				Form f;
-
 				foreach (Form form in Forms.dictionary.Values)
 				{
-					f = form as Form;
 					try
 					{
-						if (f.Visible == true)
+						if (form.Visible == true)
 							return false;
 					}
 					catch (Exception) { }
@@ -87,12 +84,9 @@ namespace CalraNia.GpsTrainer
 		{
 			lock (Forms)
 			{
-				Form f;
-
 				foreach (Type type in Forms.dictionary.Keys)
 				{
-					f = Forms[type];
-					f.Dispose();
+					Forms[type].Dispose();
 				}
 
 				Forms.dictionary.Clear();

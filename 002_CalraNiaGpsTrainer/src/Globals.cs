@@ -394,23 +394,17 @@ namespace CalraNia.GpsTrainer
 		/// </summary>
 		public static bool Speed(CourseCategory cc)
 		{
-			string name;
-
 			lock (Settings)
 			{
-				name = cc == null ? "OtherSpeed" : cc.Speed;
-				return Settings.GetBool(name);
+				return Settings.GetBool(cc == null ? "OtherSpeed" : cc.Speed);
 			}
 		}
 
 		public static bool Laps(CourseCategory cc)
 		{
-			string name;
-
 			lock (Settings)
 			{
-				name = cc == null ? "OtherLaps" : cc.Laps;
-				return Settings.GetBool(name);
+				return Settings.GetBool(cc == null ? "OtherLaps" : cc.Laps);
 			}
 		}
 
@@ -444,12 +438,9 @@ namespace CalraNia.GpsTrainer
 		/// </summary>
 		public static bool EnglishUnits(CourseCategory cc)
 		{
-			string name;
-
 			lock (Settings)
 			{
-				name = cc == null ? "OtherUnits" : cc.Units;
-				return Settings.GetString(name) == "English";
+				return Settings.GetString(cc == null ? "OtherUnits" : cc.Units) == "English";
 			}
 		}
 	}

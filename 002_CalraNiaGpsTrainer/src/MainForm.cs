@@ -826,7 +826,7 @@ namespace CalraNia.GpsTrainer
 		{
 			// The row lookup needs r.Course to still be listed in courseTable under the current
 			// filter.
-			if (r == (Race)null) return;
+			if (r == null) return;
 			DialogResult result;
 			result = MessageBox.Show("Move Race '"  + r.Course.Name + "' " + r.ElapsedTimeString +" to Server?", "Move Race",
 				MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
@@ -846,7 +846,7 @@ namespace CalraNia.GpsTrainer
 
 		public void MoveCourseToServer(Course c)
 		{
-			if (c == (Course)null) return;
+			if (c == null) return;
 			DialogResult result;
 			result = MessageBox.Show("Are you sure that you want to move the course '"  + c.Name 
 				+ "' and all of the corresponding races to the server?", "Confirm Course Delete",
@@ -881,7 +881,7 @@ namespace CalraNia.GpsTrainer
 		}
 		public void RenameCourse(Course c)
 		{
-			if (c == (Course)null) return;
+			if (c == null) return;
 			ChangeCourseName frm = new ChangeCourseName(c);
 			DialogResult result = frm.ShowDialog();
 			if (result == DialogResult.OK)
@@ -1042,15 +1042,13 @@ namespace CalraNia.GpsTrainer
 			ListBox lb = FindListBox((MenuItem) sender);
 			if (lb.SelectedItem == null) return;
 			Race r = (Race) lb.SelectedItem;
-			if (r == (Race)null) return;
+			if (r == null) return;
 			StartRace(r);
 		}
 
 		public void StartRace(Race r)
 		{
-			if (r == (Race)null) return;
-			Guid rId;
-			rId = r.TargetRaceId;
+			if (r == null) return;
 			// A race with no target race id is a training session, so there is nothing to race
 			// against.
 			if (r.TargetRaceId == Guid.Empty)
@@ -1073,7 +1071,7 @@ namespace CalraNia.GpsTrainer
 
 		public void StartTraining(Course c)
 		{
-			if (c == (Course)null) return;
+			if (c == null) return;
 			if (c.VerifyWaypoints() == false)
 			{
 				MessageBox.Show("The waypoints of this course are not valid. Edit the course from the web site and save.");
@@ -1091,7 +1089,7 @@ namespace CalraNia.GpsTrainer
       
 		public void DeleteRace(Race r)
 		{
-			if (r == (Race)null) return;
+			if (r == null) return;
 			DialogResult result;
 
             result = MessageBox.Show("Delete Race '"  + r.Course.Name 
@@ -1120,7 +1118,7 @@ namespace CalraNia.GpsTrainer
 
 		public void DeleteCourse(Course c)
 		{
-			if (c == (Course)null) return;
+			if (c == null) return;
 			
 			DialogResult result;
             result = MessageBox.Show("Are you sure that you want to delete the course '"  + c.Name 
@@ -1172,7 +1170,7 @@ namespace CalraNia.GpsTrainer
 		}
 		private void runState_FinishCourseEvent(Course c)
 		{
-			if (c != (Course)null)
+			if (c != null)
 			{
 				RootClass.Root.Courses.Add(c);
 				RootClass.Root.Courses.SortByName();
@@ -1181,7 +1179,7 @@ namespace CalraNia.GpsTrainer
 		}
 		private void runState_FinishRaceEvent(Race r)
 		{
-			if (r == (Race)null) return;
+			if (r == null) return;
 
 			TableEntry te = (TableEntry) courseTable[r.Course.CourseId];
 			if (te != null) 
@@ -1201,7 +1199,7 @@ namespace CalraNia.GpsTrainer
 		private void MainForm_HelpRequested(object sender, HelpEventArgs hlpevent)
 		{
             hlpevent.Handled = true;
-			Help.ShowHelp((Control)this, @"file:\Windows\GpsTrainer.htm");
+			Help.ShowHelp(this, @"file:\Windows\GpsTrainer.htm");
 		}
 		private void CheckForGps(object sender, EventArgs args)
 		{

@@ -132,8 +132,7 @@ namespace CalraNia.GpsTrainer
 
 			// Prefills the receiver box with the first address this device's name resolves to; the
 			// user may replace it before listening.
-			IPAddress ipAddr = Dns.GetHostEntry(Dns.GetHostName()).AddressList[0];
-			textBoxRcvrIp.Text = ipAddr.ToString();
+			textBoxRcvrIp.Text = Dns.GetHostEntry(Dns.GetHostName()).AddressList[0].ToString();
 
 		}
 
@@ -254,8 +253,7 @@ namespace CalraNia.GpsTrainer
 			{
 				tcpclnt = new TcpClient();
 				statusBar1.Text = "Connecting.....";
-				IPAddress ipAddress = IPAddress.Parse(textBoxTxmtIP.Text);
-				tcpclnt.Connect(ipAddress, 8001);
+				tcpclnt.Connect(IPAddress.Parse(textBoxTxmtIP.Text), 8001);
 				statusBar1.Text = "Connected";
 				// NoDelay and AutoFlush send each cue at once instead of holding it in a buffer.
 				tcpclnt.NoDelay = true;

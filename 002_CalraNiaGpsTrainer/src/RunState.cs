@@ -743,8 +743,7 @@ namespace CalraNia.GpsTrainer
 					if (!paceTracker.AvgSpeed.IsEmpty)
 					{
 						OnSpeechChangedEvent("Pace");
-						Pace p = new Pace(paceTracker.AvgSpeed);
-						TextToSpeech.Say(p);
+						TextToSpeech.Say(new Pace(paceTracker.AvgSpeed));
 					}
 				}
 				if (avgPaceTracker.Update(CurrentState, ElapsedDistance, CurrentTime, waypointTracker.DistanceToNextWaypoint(currentPosition)))
@@ -861,8 +860,7 @@ namespace CalraNia.GpsTrainer
 					// The first accepted reading after a reset, or after a rejected jump, only
 					// seeds prevTime and prevPosition and is not used for the run. A reading more
 					// than one hour ahead of the system clock is refused unless simulating.
-					TimeSpan prevDeltaTime = eTime.Subtract(DateTime.Now);
-					if (prevDeltaTime.TotalHours > 1 && !Globals.IsSimulating)
+					if (eTime.Subtract(DateTime.Now).TotalHours > 1 && !Globals.IsSimulating)
 					{
 						++badGpsTimeCounter;
 						// The message is shown once, when the count reaches exactly 80.
@@ -1693,8 +1691,7 @@ namespace CalraNia.GpsTrainer
 				}
 				else
 				{
-					TimeSpan ts = finishTime.Subtract(startTime);
-					return ts;
+					return finishTime.Subtract(startTime);
 				}
 			}
 		}
@@ -1738,8 +1735,7 @@ namespace CalraNia.GpsTrainer
 			{
 				// Units follow ElapsedDistance: kilometres give km/h, miles give mph. Example: 5
 				// km in 30 min is 10 km/h. Zero elapsed time gives 0.
-				TimeSpan ts = ElapsedTime;
-				if (ts.TotalHours == 0)
+				if (ElapsedTime.TotalHours == 0)
 					return new Speed(0.0, SpeedUnit.KilometersPerHour);
 				else if (ElapsedDistance.Units == DistanceUnit.Kilometers)
 					return new Speed(ElapsedDistance.Value / ElapsedTime.TotalHours,
@@ -2088,8 +2084,7 @@ namespace CalraNia.GpsTrainer
 					{
 						Distance d = prevPosition.DistanceTo(reading.Position, true);
 						d = d.ToMeters();
-						Speed speed = Speed.FromMetersPerSecond(d.Value / diffTime.TotalSeconds);
-						list.Add(speed.ToStatuteMilesPerHour());
+						list.Add(Speed.FromMetersPerSecond(d.Value / diffTime.TotalSeconds).ToStatuteMilesPerHour());
 					}
 				}
 				prevPosition = reading.Position;
@@ -2178,9 +2173,8 @@ namespace CalraNia.GpsTrainer
 
 					// At the finish, the position becomes the finish target and the finish time
 					// becomes the interpolated crossing time, not the time of this reading.
-					bool approachFinish = ApproachFinish(value, CurrentDirection, speed,
-					                                     ElapsedTime, currentTime);
-					if (approachFinish)
+					if (ApproachFinish(value, CurrentDirection, speed,
+					                   ElapsedTime, currentTime))
 					{
 						UpdatePosition(finishIP.TargetPosition);
 						if (learnRace.TargetRace != null)
@@ -2308,8 +2302,7 @@ namespace CalraNia.GpsTrainer
 							}
 							for (int i = 1; i < standingStartPositions.Count; ++i)
 							{
-								PositionEventArgs p = new PositionEventArgs(standingStartPositions[i].Position, standingStartPositions[i].PositionTimeStamp.ToUniversalTime());
-								gps_PositionChanged(this, p);
+								gps_PositionChanged(this, new PositionEventArgs(standingStartPositions[i].Position, standingStartPositions[i].PositionTimeStamp.ToUniversalTime()));
 							}
 							// The replay already raised the position events, so the start-distance
 							// updates below are skipped.

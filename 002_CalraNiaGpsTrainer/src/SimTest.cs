@@ -91,7 +91,7 @@ namespace CalraNia.GpsTrainer
 			RootClass.Root.CurrentUser.Password = password;				
             RootClass.FillRoot();
 
-            if ((User ) DataLayer.SignIn(login, password) == null)
+            if (DataLayer.SignIn(login, password) == null)
                 return null;
 
             /// Simulate the file 
@@ -99,8 +99,7 @@ namespace CalraNia.GpsTrainer
 			Course course = DataLayer.FindCourseDefinition(courseName);
            
 			RaceList races = DataLayer.Races(course);
-            int count = races.Count;
-			if (count < 1)
+			if (races.Count < 1)
 				return null;
 
 			// The race is started and readied before playback, so the first replayed fixes already
@@ -140,7 +139,7 @@ namespace CalraNia.GpsTrainer
             RootClass.Root.CurrentUser.Login = login;
 			RootClass.Root.CurrentUser.Password = password;		
 			RootClass.FillRoot();
-            if ((User ) DataLayer.SignIn(login, password) == null)
+            if (DataLayer.SignIn(login, password) == null)
                 return null;
 
 			// These fields must be set before DetectStartStop is subscribed, because it reads

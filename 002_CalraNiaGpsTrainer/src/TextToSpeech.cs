@@ -30,9 +30,7 @@ namespace CalraNia.GpsTrainer
 		/// </summary>
 		public static void InvokeSay(string word)
 		{
-			string soundPath = Utilities.GetSoundPath;
-
-			Sound.Play(soundPath + word + ".wav");
+			Sound.Play(Utilities.GetSoundPath + word + ".wav");
 		}
 	
 

@@ -448,7 +448,6 @@ namespace CalraNia.GpsTrainer {
 				ts = ts.Negate();
 			}
 
-			string resStr;
 			if (Globals.HighResolution) {
 				// Adding 50 ms makes the single tenth digit of the "f" format round rather than
 				// truncate.
@@ -461,8 +460,7 @@ namespace CalraNia.GpsTrainer {
 				ts = Round(ts);
 				if (ts.TotalHours < 1) {
 					// With pad set, spans under an hour still show as 00:mm:ss.
-					resStr = pad ? "00:" : "";
-					return sign + resStr + new DateTime((long)ts.TotalMilliseconds*10000).ToString("mm:ss", CultureInfo.CurrentCulture);
+					return sign + (pad ? "00:" : "") + new DateTime((long)ts.TotalMilliseconds*10000).ToString("mm:ss", CultureInfo.CurrentCulture);
 				} else
 					return sign + new DateTime((long)ts.TotalMilliseconds*10000).ToString("HH:mm:ss", CultureInfo.CurrentCulture);
 			}

@@ -128,7 +128,7 @@ namespace CalraNia.GpsTrainer
             get
             {
                 // Example: an altitude of 1250 m gives 1.25.
-                return (double) (this.altitude.Distance.ToKilometers().Value);
+                return this.altitude.Distance.ToKilometers().Value;
             }
         }
         public System.Guid CourseId

@@ -21,10 +21,10 @@ namespace CalraNia.GpsTrainer
 		/// </summary>
 		void SetStandingStart();		//for starting at rest (TPs resets to GPS time)
 		/// <summary>
-		/// Called with each new fix, giving position, heading, speed, elapsed time and start time,
+		/// Called with each new fix, giving position, heading, speed, elapsed time and the time of the fix,
 		/// so the implementer can decide whether the point has been reached.
 		/// </summary>
 		bool Approach(Position p, Azimuth d, Speed s, 
-			TimeSpan et, System.DateTime startTime);
+			TimeSpan et, System.DateTime curTime);
 	}
 }

@@ -66,7 +66,7 @@ class IntervalPoint : IIntervalPoint {
 	}
 	bool triggered = false;
 
-	// Sometimes startTime remains static even though GPS updates. Try
+	// Sometimes the fix time remains static even though GPS updates. Try
 	// to detect this and use our PDA clock to do the timing.
 	void Trigger () {
 		// The last fix time is taken before the wait, so the fallback start is that fix time, not
@@ -145,7 +145,7 @@ class IntervalPoint : IIntervalPoint {
 		laps = 1;
 	}
 	double etOnLastLap = 0;
-	public bool Approach (Position curPosition, Azimuth dir, Speed s, System.TimeSpan et, DateTime startTime) {
+	public bool Approach (Position curPosition, Azimuth dir, Speed s, System.TimeSpan et, DateTime curTime) {
 		// Fix Ultimo bug:
 		if ((object) curPosition == null) return false;
 		if (triggered)
@@ -154,7 +154,7 @@ class IntervalPoint : IIntervalPoint {
 		// fix and time are refreshed, so a crossing inside that window never counts as a lap.
 		if (et.TotalSeconds < RunState.MinCourseTime.TotalSeconds + etOnLastLap) {
 			prevPosition = curPosition;
-			PrevTime = startTime;
+			PrevTime = curTime;
 			return false;
 		}
 		if (targetPosition == Position.Empty)
@@ -195,11 +195,11 @@ class IntervalPoint : IIntervalPoint {
 		if (prevAzimuth.IsEmpty) {
 			prevAzimuth = curPosition.BearingTo (targetPosition);
 			prevPosition = curPosition;
-			PrevTime = startTime;
+			PrevTime = curTime;
 			return false;
 		}
 		// MinValue means the segment from the previous fix to this one did not cross the gate.
-		DateTime crossTime = Utilities.InterpolatePosition (prevPosition, curPosition, targetPosition, PrevTime, startTime);
+		DateTime crossTime = Utilities.InterpolatePosition (prevPosition, curPosition, targetPosition, PrevTime, curTime);
 		if (crossTime != DateTime.MinValue) {
 			if (laps >= 1) {
 				laps = laps - 1;
@@ -226,13 +226,13 @@ class IntervalPoint : IIntervalPoint {
 		} else if (waypointTracker != null && waypointTracker.NumberWaypointsToGo == 0 && laps == 0) {
 			Globals.CurrentRunState.OnSpeechChangedEvent ("RaceAborted");
 			Globals.CurrentRunState.AbortRace ();
-			InterpolatedDateTime = startTime;
+			InterpolatedDateTime = curTime;
 			interpolatedPosition = curPosition;
 			Globals.CurrentRunState.RaiseFinishEvent ();
 			return true;
 		}
 		prevPosition = curPosition;
-		PrevTime = startTime;
+		PrevTime = curTime;
 		return false;
 	}
 }

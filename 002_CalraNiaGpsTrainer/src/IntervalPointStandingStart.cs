@@ -129,7 +129,7 @@ namespace CalraNia.GpsTrainer.Src
         /// <param name="dir">Current direction to which we are heading</param>
         /// <param name="s">Current speed</param>
         /// <returns>true if we are heading toward this point otherwise false</returns>
-        public bool Approach(Position curPosition, Azimuth dir, Speed s, TimeSpan et, DateTime startTime)
+        public bool Approach(Position curPosition, Azimuth dir, Speed s, TimeSpan et, DateTime curTime)
         {
             if (curPosition == null) return false;
             if (triggered) return true;
@@ -138,7 +138,7 @@ namespace CalraNia.GpsTrainer.Src
             if (et.TotalSeconds < RunState.MinCourseTime.TotalSeconds + etOnLastLap)
             {
                 prevPosition = curPosition;
-                this.PrevTime = startTime;
+                this.PrevTime = curTime;
                 return false;
             }
             if (targetPosition == Position.Empty) return false;
@@ -189,10 +189,10 @@ namespace CalraNia.GpsTrainer.Src
             {
                 prevAzimuth = curPosition.BearingTo(targetPosition);
                 prevPosition = curPosition;
-                this.PrevTime = startTime;
+                this.PrevTime = curTime;
                 return false;
             }
-            DateTime trigger = Utilities.InterpolatePosition(prevPosition, curPosition, targetPosition, this.PrevTime, startTime);
+            DateTime trigger = Utilities.InterpolatePosition(prevPosition, curPosition, targetPosition, this.PrevTime, curTime);
             if (trigger != DateTime.MinValue)
             {
                 // Laps only count down to zero. With laps at 0 from the start, the first crossing
@@ -226,7 +226,7 @@ namespace CalraNia.GpsTrainer.Src
                 }
             }
             prevPosition = curPosition;
-            this.PrevTime = startTime;
+            this.PrevTime = curTime;
             return false;
         }
 

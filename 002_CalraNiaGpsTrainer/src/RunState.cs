@@ -2549,11 +2549,11 @@ namespace CalraNia.GpsTrainer
 		/// <param name="p">Geographic coordinates.</param>
 		/// <param name="d">The direction.</param>
 		/// <param name="s">The speed.</param>
-		/// <param name="theStartTime"></param>
+		/// <param name="curTime">The time of the fix.</param>
 		/// <returns>True indicates the start has been reached, false indicates otherwise.</returns>
-		private bool ApproachStart(Position p, Azimuth d, Speed s, DateTime theStartTime)
+		private bool ApproachStart(Position p, Azimuth d, Speed s, DateTime curTime)
 		{
-			return startIP.Approach(p, d, s, TimeSpan.MaxValue, theStartTime);
+			return startIP.Approach(p, d, s, TimeSpan.MaxValue, curTime);
 		}
 
 		/// <summary>
@@ -2563,13 +2563,13 @@ namespace CalraNia.GpsTrainer
 		/// <param name="d">The direction.</param>
 		/// <param name="s">The speed.</param>
 		/// <param name="et"></param>
-		/// <param name="theStartTime"></param>
+		/// <param name="curTime">The time of the fix.</param>
 		/// <returns>True indicates the finish has been reached, false indicates otherwise.</returns>
-		private bool ApproachFinish(Position p, Azimuth d, Speed s, TimeSpan et, DateTime theStartTime)
+		private bool ApproachFinish(Position p, Azimuth d, Speed s, TimeSpan et, DateTime curTime)
 		{
 			if (finishIP == null)
 				return false;
-			return finishIP.Approach(p, d, s, et, theStartTime);
+			return finishIP.Approach(p, d, s, et, curTime);
 		}
 	}
 }

@@ -14,18 +14,15 @@ namespace CalraNia.GpsTrainer
 	public class DistanceEditControl : UserControl
 	{
 		private System.Windows.Forms.TextBox textBox1;
-		/// <summary>
-		/// downArrow1 draws the up arrow (Up = true) and steps up; downArrow2 steps down.
-		/// </summary>
-		private DownArrow downArrow1;
-		private DownArrow downArrow2;
+		private DownArrow upArrow;
+		private DownArrow downArrow;
 
 		#region Component Designer generated code
 		private void InitializeComponent()
 		{
 			this.textBox1 = new System.Windows.Forms.TextBox();
-			this.downArrow1 = new CalraNia.GpsTrainer.DownArrow();
-			this.downArrow2 = new CalraNia.GpsTrainer.DownArrow();
+			this.upArrow = new CalraNia.GpsTrainer.DownArrow();
+			this.downArrow = new CalraNia.GpsTrainer.DownArrow();
 			this.SuspendLayout();
 			// 
 			// textBox1
@@ -39,33 +36,33 @@ namespace CalraNia.GpsTrainer
 			this.textBox1.GotFocus += new System.EventHandler(this.textBox1_GotFocus);
 			this.textBox1.LostFocus += new System.EventHandler(this.textBox1_LostFocus);
 			// 
-			// downArrow1
+			// upArrow
 			// 
-			this.downArrow1.ArrowColor = System.Drawing.SystemColors.ControlText;
-			this.downArrow1.ArrowHeight = 5;
-			this.downArrow1.ArrowTip = new System.Drawing.Point(8, 8);
-			this.downArrow1.ArrowWidth = 5;
-			this.downArrow1.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-			this.downArrow1.Location = new System.Drawing.Point(58, 0);
-			this.downArrow1.Name = "downArrow1";
-			this.downArrow1.Size = new System.Drawing.Size(16, 21);
-			this.downArrow1.TabIndex = 1;
-			this.downArrow1.Up = true;
-			this.downArrow1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.downArrow1_MouseDown);
+			this.upArrow.ArrowColor = System.Drawing.SystemColors.ControlText;
+			this.upArrow.ArrowHeight = 5;
+			this.upArrow.ArrowTip = new System.Drawing.Point(8, 8);
+			this.upArrow.ArrowWidth = 5;
+			this.upArrow.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+			this.upArrow.Location = new System.Drawing.Point(58, 0);
+			this.upArrow.Name = "upArrow";
+			this.upArrow.Size = new System.Drawing.Size(16, 21);
+			this.upArrow.TabIndex = 1;
+			this.upArrow.Up = true;
+			this.upArrow.MouseDown += new System.Windows.Forms.MouseEventHandler(this.upArrow_MouseDown);
 			// 
-			// downArrow2
+			// downArrow
 			// 
-			this.downArrow2.ArrowColor = System.Drawing.SystemColors.ControlText;
-			this.downArrow2.ArrowHeight = 4;
-			this.downArrow2.ArrowTip = new System.Drawing.Point(8, 12);
-			this.downArrow2.ArrowWidth = 4;
-			this.downArrow2.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-			this.downArrow2.Location = new System.Drawing.Point(74, 0);
-			this.downArrow2.Name = "downArrow2";
-			this.downArrow2.Size = new System.Drawing.Size(16, 21);
-			this.downArrow2.TabIndex = 2;
-			this.downArrow2.Up = false;
-			this.downArrow2.MouseDown += new System.Windows.Forms.MouseEventHandler(this.downArrow2_MouseDown);
+			this.downArrow.ArrowColor = System.Drawing.SystemColors.ControlText;
+			this.downArrow.ArrowHeight = 4;
+			this.downArrow.ArrowTip = new System.Drawing.Point(8, 12);
+			this.downArrow.ArrowWidth = 4;
+			this.downArrow.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+			this.downArrow.Location = new System.Drawing.Point(74, 0);
+			this.downArrow.Name = "downArrow";
+			this.downArrow.Size = new System.Drawing.Size(16, 21);
+			this.downArrow.TabIndex = 2;
+			this.downArrow.Up = false;
+			this.downArrow.MouseDown += new System.Windows.Forms.MouseEventHandler(this.downArrow_MouseDown);
 			// 
 			// DistanceEditControl
 			// 
@@ -73,8 +70,8 @@ namespace CalraNia.GpsTrainer
 			this.BackColor = System.Drawing.SystemColors.Window;
 			this.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.Controls.Add(this.textBox1);
-			this.Controls.Add(this.downArrow1);
-			this.Controls.Add(this.downArrow2);
+			this.Controls.Add(this.upArrow);
+			this.Controls.Add(this.downArrow);
 			this.Name = "DistanceEditControl";
 			this.Size = new System.Drawing.Size(92, 21);
 			this.ResumeLayout(false);
@@ -137,12 +134,12 @@ namespace CalraNia.GpsTrainer
 			Value = new Distance(Math.Round(d.Value + sign * step, 2), d.Units);
 		}
 
-		private void downArrow1_MouseDown(object sender, MouseEventArgs e)
+		private void upArrow_MouseDown(object sender, MouseEventArgs e)
 		{
 			Step(1);
 		}
 
-		private void downArrow2_MouseDown(object sender, MouseEventArgs e)
+		private void downArrow_MouseDown(object sender, MouseEventArgs e)
 		{
 			Step(-1);
 		}
@@ -161,10 +158,10 @@ namespace CalraNia.GpsTrainer
 
 		protected override void OnEnabledChanged(EventArgs e)
 		{
-			downArrow1.ArrowColor = Enabled ? SystemColors.ControlText : SystemColors.GrayText;
-			downArrow2.ArrowColor = downArrow1.ArrowColor;
-			downArrow1.Refresh();
-			downArrow2.Refresh();
+			upArrow.ArrowColor = Enabled ? SystemColors.ControlText : SystemColors.GrayText;
+			downArrow.ArrowColor = upArrow.ArrowColor;
+			upArrow.Refresh();
+			downArrow.Refresh();
 			base.OnEnabledChanged(e);
 		}
 	}

@@ -17,11 +17,8 @@ namespace CalraNia.GpsTrainer
 		private System.Windows.Forms.TextBox textBoxMM;
 		private System.Windows.Forms.Label label2;
 		private System.Windows.Forms.TextBox textBoxHH;
-		/// <summary>
-		/// downArrow1 draws the up arrow (Up = true) and steps up; downArrow2 steps down.
-		/// </summary>
-		private DownArrow downArrow2;
-		private DownArrow downArrow1;
+		private DownArrow downArrow;
+		private DownArrow upArrow;
 		/// <summary>
 		/// True while a step-repeat loop runs, whether started by an arrow button or by the Up/Down
 		/// keys. Any MouseUp or KeyUp clears it and ends the loop.
@@ -58,8 +55,8 @@ namespace CalraNia.GpsTrainer
             this.textBoxMM = new System.Windows.Forms.TextBox();
             this.label2 = new System.Windows.Forms.Label();
             this.textBoxHH = new System.Windows.Forms.TextBox();
-            this.downArrow2 = new CalraNia.GpsTrainer.DownArrow();
-            this.downArrow1 = new CalraNia.GpsTrainer.DownArrow();
+            this.downArrow = new CalraNia.GpsTrainer.DownArrow();
+            this.upArrow = new CalraNia.GpsTrainer.DownArrow();
             this.SuspendLayout();
             // 
             // textBoxSS
@@ -124,43 +121,43 @@ namespace CalraNia.GpsTrainer
             this.textBoxHH.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.textBoxHH_KeyPress);
             this.textBoxHH.KeyDown += new System.Windows.Forms.KeyEventHandler(this.textBoxHH_KeyDown);
             // 
-            // downArrow2
+            // downArrow
             // 
-            this.downArrow2.ArrowColor = System.Drawing.SystemColors.ControlText;
-            this.downArrow2.ArrowHeight = 4;
-            this.downArrow2.ArrowTip = new System.Drawing.Point(8, 12);
-            this.downArrow2.ArrowWidth = 4;
-            this.downArrow2.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-            this.downArrow2.Location = new System.Drawing.Point(74, 0);
-            this.downArrow2.Name = "downArrow2";
-            this.downArrow2.Size = new System.Drawing.Size(16, 21);
-            this.downArrow2.TabIndex = 0;
-            this.downArrow2.Up = false;
-            this.downArrow2.MouseDown += new System.Windows.Forms.MouseEventHandler(this.downArrowMouseDown);
-            this.downArrow2.MouseUp += new System.Windows.Forms.MouseEventHandler(this.downArrow2_MouseUp);
+            this.downArrow.ArrowColor = System.Drawing.SystemColors.ControlText;
+            this.downArrow.ArrowHeight = 4;
+            this.downArrow.ArrowTip = new System.Drawing.Point(8, 12);
+            this.downArrow.ArrowWidth = 4;
+            this.downArrow.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.downArrow.Location = new System.Drawing.Point(74, 0);
+            this.downArrow.Name = "downArrow";
+            this.downArrow.Size = new System.Drawing.Size(16, 21);
+            this.downArrow.TabIndex = 0;
+            this.downArrow.Up = false;
+            this.downArrow.MouseDown += new System.Windows.Forms.MouseEventHandler(this.downArrowMouseDown);
+            this.downArrow.MouseUp += new System.Windows.Forms.MouseEventHandler(this.downArrow_MouseUp);
             // 
-            // downArrow1
+            // upArrow
             // 
-            this.downArrow1.ArrowColor = System.Drawing.SystemColors.ControlText;
-            this.downArrow1.ArrowHeight = 5;
-            this.downArrow1.ArrowTip = new System.Drawing.Point(8, 8);
-            this.downArrow1.ArrowWidth = 5;
-            this.downArrow1.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-            this.downArrow1.Location = new System.Drawing.Point(58, 0);
-            this.downArrow1.Name = "downArrow1";
-            this.downArrow1.Size = new System.Drawing.Size(16, 21);
-            this.downArrow1.TabIndex = 1;
-            this.downArrow1.Up = true;
-            this.downArrow1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.upArrowMouseDown);
-            this.downArrow1.MouseUp += new System.Windows.Forms.MouseEventHandler(this.downArrow1_MouseUp);
+            this.upArrow.ArrowColor = System.Drawing.SystemColors.ControlText;
+            this.upArrow.ArrowHeight = 5;
+            this.upArrow.ArrowTip = new System.Drawing.Point(8, 8);
+            this.upArrow.ArrowWidth = 5;
+            this.upArrow.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.upArrow.Location = new System.Drawing.Point(58, 0);
+            this.upArrow.Name = "upArrow";
+            this.upArrow.Size = new System.Drawing.Size(16, 21);
+            this.upArrow.TabIndex = 1;
+            this.upArrow.Up = true;
+            this.upArrow.MouseDown += new System.Windows.Forms.MouseEventHandler(this.upArrowMouseDown);
+            this.upArrow.MouseUp += new System.Windows.Forms.MouseEventHandler(this.upArrow_MouseUp);
             // 
             // TimeSpanEditControl
             // 
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Inherit;
             this.BackColor = System.Drawing.SystemColors.Window;
             this.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-            this.Controls.Add(this.downArrow2);
-            this.Controls.Add(this.downArrow1);
+            this.Controls.Add(this.downArrow);
+            this.Controls.Add(this.upArrow);
             this.Controls.Add(this.textBoxHH);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.textBoxMM);
@@ -395,11 +392,11 @@ namespace CalraNia.GpsTrainer
             }
         }
 
-        private void downArrow1_MouseUp(object sender, MouseEventArgs e)
+        private void upArrow_MouseUp(object sender, MouseEventArgs e)
         {
             mouseDown = false;
         }
-        private void downArrow2_MouseUp(object sender, MouseEventArgs e)
+        private void downArrow_MouseUp(object sender, MouseEventArgs e)
         {
             mouseDown = false;
         }
@@ -431,17 +428,17 @@ namespace CalraNia.GpsTrainer
         {
             if (this.Enabled)
             {
-                downArrow1.ArrowColor = SystemColors.ControlText;
-                downArrow2.ArrowColor = SystemColors.ControlText;
+                upArrow.ArrowColor = SystemColors.ControlText;
+                downArrow.ArrowColor = SystemColors.ControlText;
             }
             else
             {
-                downArrow1.ArrowColor = SystemColors.GrayText;
-                downArrow2.ArrowColor = SystemColors.GrayText;
+                upArrow.ArrowColor = SystemColors.GrayText;
+                downArrow.ArrowColor = SystemColors.GrayText;
             }
             // Refresh repaints the arrows at once in the new colour.
-            downArrow1.Refresh();
-            downArrow2.Refresh();
+            upArrow.Refresh();
+            downArrow.Refresh();
             base.OnEnabledChanged(e);
         }
         private void textBoxChanged(object sender, EventArgs e)

@@ -15,55 +15,55 @@ namespace CalraNia.GpsTrainer
 		/// </summary>
 		private class DistanceComparer : IComparer<Course>
 		{
-			public int Compare(Course r1, Course r2)
+			public int Compare(Course c1, Course c2)
 			{
-				if (r1 == null)
+				if (c1 == null)
 					return -1;
-				else if (r2 == null)
+				else if (c2 == null)
 					return 1;
 				else
-					return r1.ElapsedDistance.CompareTo(r2.ElapsedDistance);
+					return c1.ElapsedDistance.CompareTo(c2.ElapsedDistance);
 			}
 		}
 
 		private class AltitudeComparer : IComparer<Course>
 		{
-			public int Compare(Course r1, Course r2)
+			public int Compare(Course c1, Course c2)
 			{
-				if (r1 == null)
+				if (c1 == null)
 					return -1;
-				else if (r2 == null)
+				else if (c2 == null)
 					return 1;
 				else
-					return r1.AltitudeGain.CompareTo(r2.AltitudeGain);
+					return c1.AltitudeGain.CompareTo(c2.AltitudeGain);
 			}
 		}
 
 		private class BestTimeComparer : IComparer<Course>
 		{
-			public int Compare(Course r1, Course r2)
+			public int Compare(Course c1, Course c2)
 			{
-				if (r1 == null)
+				if (c1 == null)
 					return -1;
-				else if (r2 == null)
+				else if (c2 == null)
 					return 1;
 				else
-					return r1.Races.BestTime.CompareTo(r2.Races.BestTime);
+					return c1.Races.BestTime.CompareTo(c2.Races.BestTime);
 			}
 		}
 
 		private class NameComparer : IComparer<Course>
 		{
-			public int Compare(Course r1, Course r2)
+			public int Compare(Course c1, Course c2)
 			{
 				// Compares names with the culture-sensitive default CompareTo. A null Name on the
 				// first course would throw.
-				if (r1 == null)
+				if (c1 == null)
 					return -1;
-				else if (r2 == null)
+				else if (c2 == null)
 					return 1;
 				else
-					return r1.Name.CompareTo(r2.Name);
+					return c1.Name.CompareTo(c2.Name);
 			}
 		}
 
